@@ -1,0 +1,7 @@
+namespace Newtonsoft.Json.Utilities
+{
+  /// <summary>
+  /// Parameterless factory delegate that returns a T.
+  /// </summary>
+  internal delegate T Creator<T>();
+}

@@ -1,0 +1,12 @@
+using SampleClassLibrary;
+using UnityEngine;
+using SSC = SampleClassLibrary.CommonUtil;
+
+/// <summary>
+/// Plain row shape with no lookup map or Open.
+/// </summary>
+public class OuterIntDivision
+{
+    public Area area { get; set; }
+    public int divisionNumber { get; set; }
+}
