@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SampleClassLibrary;
 using UnityEngine;
-using SSC = SampleClassLibrary.CommonUtil;
 
 /// <summary>
 /// カッシュストアデータ

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using SampleClassLibrary;
 using UnityEngine;
-using SSC = SampleClassLibrary.CommonUtil;
 
 /// <summary>
 /// チャレンジミッションデータ

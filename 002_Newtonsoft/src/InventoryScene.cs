@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using FiveRocksUnity;
 using Newtonsoft.Json.Linq;
-using SampleClassLibrary;
 
 public partial class InventoryScene : MonoBehaviour
 {

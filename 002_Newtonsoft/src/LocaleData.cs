@@ -1,9 +1,7 @@
 using System;
-using SampleClassLibrary;
 using System.Text;
 using System.Collections.Generic;
 using UnityEngine;
-using SSC = SampleClassLibrary.CommonUtil;
 
 /// <summary>
 /// ロケールデータ

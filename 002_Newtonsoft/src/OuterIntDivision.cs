@@ -1,6 +1,4 @@
-using SampleClassLibrary;
 using UnityEngine;
-using SSC = SampleClassLibrary.CommonUtil;
 
 /// <summary>
 /// Plain row shape with no lookup map or Open.

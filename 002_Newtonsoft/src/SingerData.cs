@@ -1,6 +1,4 @@
-using SampleClassLibrary;
 using UnityEngine;
-using SSC = SampleClassLibrary.CommonUtil;
 
 /// <summary>
 /// 歌キャラクターデータ

@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine's Time: 1/60 s a frame, advanced by Engine.Step, so runs repeat.
+namespace UnityEngine
+{
+	public static class Time
+	{
+		private static float levelLoadTime;
+
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float realtimeSinceStartup { get { return time; } }
+		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+		public static int frameCount { get { return Engine.FrameCount; } }
+
+		internal static void Advance()
+		{
+			deltaTime = Engine.FrameTime;
+			time += deltaTime;
+		}
+
+		internal static void LevelLoaded()
+		{
+			levelLoadTime = time;
+		}
+
+		internal static void Reset()
+		{
+			time = 0f;
+			deltaTime = 0f;
+			levelLoadTime = 0f;
+		}
+	}
+}
