@@ -283,21 +283,21 @@ public class CardGetPopup : Popup
 		case STATE.Back:
 			switch (Type) {
 			case TYPE.One:
-				if (CardGetObject.STATE.Next == CardGet.State) {
+				if (CardGetObject.STATE.Loop == CardGet.State) {
 					CardGet.OnNext ();
 					return;
 				}
 				CardGet.Close ();
 				break;
 			case TYPE.Normal:
-				if (CardPackOpenObject.STATE.Back == CardPackOpenNormal.State) {
+				if (CardPackOpenObject.STATE.Loop == CardPackOpenNormal.State) {
 					CardPackOpenNormal.OnNext ();
 					return;
 				}
 				CardPackOpenNormal.Close ();
 				break;
 			case TYPE.Premium:
-				if (CardPackOpenObject.STATE.Back == CardPackOpenPremium.State) {
+				if (CardPackOpenObject.STATE.Loop == CardPackOpenPremium.State) {
 					CardPackOpenPremium.OnNext ();
 					return;
 				}

@@ -224,7 +224,7 @@ public class CardPackOpenPopup : Popup
 			case CardPackObject.TYPE.Normal:
 				// The first press on an open pack plays its next step; a later press closes it and
 				// shows the cards.
-				if(CardPackOpenNormal.State == CardPackOpenObject.STATE.Open)
+				if(CardPackOpenNormal.State == CardPackOpenObject.STATE.Loop)
 				{
 					CardPackOpenNormal.OnNext();
 					return;
@@ -232,7 +232,7 @@ public class CardPackOpenPopup : Popup
 				CardPackOpenNormal.Close();
 				break;
 			case CardPackObject.TYPE.Premium:
-				if(CardPackOpenPremium.State == CardPackOpenObject.STATE.Open)
+				if(CardPackOpenPremium.State == CardPackOpenObject.STATE.Loop)
 				{
 					CardPackOpenPremium.OnNext();
 					return;

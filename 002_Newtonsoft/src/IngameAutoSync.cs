@@ -564,7 +564,7 @@ public class IngameAutoSync : MonoBehaviour
                                         int tickDValue = note.JudgeTick - note.TickCali;
                                         float deltaSec = ingame.Context.TickToSec(0 < tickDValue ? tickDValue : -tickDValue);
 
-                                        if (IngameScene.JUDGEMENT.Bad == note.Judge ||
+                                        if (IngameScene.JUDGEMENT.Miss == note.Judge ||
                                             0.2f < deltaSec || -0.2f > deltaSec)
                                         {
                                             syncNote.Invalid();

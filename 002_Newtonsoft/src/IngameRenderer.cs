@@ -1377,7 +1377,7 @@ public class IngameRenderer : MonoBehaviour
 				continue;
 			}
 			var it = this.TouchTracks[ i ];
-			if ( ( IngameScene.TrackInfo.TRACK_STATE.Down == state )
+			if ( ( IngameScene.TrackInfo.TRACK_STATE.UseBegan == state )
 			  || ( IngameScene.TrackInfo.TRACK_STATE.End == state )
 			  || ( IngameScene.TrackInfo.TRACK_STATE.Lost == state )
 			   )

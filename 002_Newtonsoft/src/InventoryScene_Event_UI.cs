@@ -20,7 +20,7 @@ public partial class InventoryScene : MonoBehaviour
 				LoadingIndicator.Active();
 				SSC.SendSceneSession("Inventory", StartTimeStampSec);
 				SSC.SendSceneClick("Lobby");
-				SceneManager.OpenScene( SceneManager.SCENE.Lobby );
+				SceneManager.OpenScene( SceneManager.SCENE.Lobby , null);
 			}
 			break;
 		case	STATE.SelectCard	:

@@ -190,7 +190,7 @@ public class LobbyScene : MonoBehaviour
                 // fetches the new week's ranking.
                 SSC.League_MarkAsDirty();
                 SSC.IsLeagueTimeLess = false;
-                SceneManager.OpenScene(SceneManager.SCENE.Lobby);
+                SceneManager.OpenScene(SceneManager.SCENE.Lobby, null);
             }
         }
         // Set "LeagueTimeLess"
@@ -777,7 +777,7 @@ public class LobbyScene : MonoBehaviour
         Popup.Params param = new UserInfoPopup.Params(
                 RankingItem.OrderList[_index],
                 LeagueAccount.Instance.objectID == RankingItem.OrderList[_index].objectID);
-        Popup.Open("Popup_Info", param);
+        Popup.Open("Popup_Info", param, null);
     }
 
     void OnEventClick()
@@ -808,7 +808,7 @@ public class LobbyScene : MonoBehaviour
                             param.title = LocaleData.Get(query["title"]);
                             param.message = LocaleData.Get(query["msg"]);
                             param.btnOkText = LocaleData.Get(query["btnok"]);
-                            Popup.Open("Popup_Notice_1Btn", param);
+                            Popup.Open("Popup_Notice_1Btn", param, null);
                             break;
                         }
                     case "fullpopup1":
@@ -867,7 +867,7 @@ public class LobbyScene : MonoBehaviour
                             LoadingIndicator.Active();
                             SSC.SendSceneSession("Lobby", StartTimeStampSec);
                             SSC.SendSceneClick("SelectMusic");
-                            SceneManager.OpenScene(SceneManager.SCENE.SelectMusic);
+                            SceneManager.OpenScene(SceneManager.SCENE.SelectMusic, null);
                             break;
                         }
                     case "inventory":
@@ -887,7 +887,7 @@ public class LobbyScene : MonoBehaviour
                             LoadingIndicator.Active();
                             SSC.SendSceneSession("Lobby", StartTimeStampSec);
                             SSC.SendSceneClick("Inventory");
-                            SceneManager.OpenScene(SceneManager.SCENE.Inventory);
+                            SceneManager.OpenScene(SceneManager.SCENE.Inventory, null);
                             break;
                         }
                     case "store":
@@ -919,7 +919,7 @@ public class LobbyScene : MonoBehaviour
                                     break;
                                 default: break;
                             }
-                            Popup.Open("Popup_Shop", param);
+                            Popup.Open("Popup_Shop", param, null);
                             break;
                         }
                     case "signup":
@@ -959,7 +959,7 @@ public class LobbyScene : MonoBehaviour
         LoadingIndicator.Active();
         SSC.SendSceneSession("Lobby", StartTimeStampSec);
         SSC.SendSceneClick("Inventory");
-        SceneManager.OpenScene(SceneManager.SCENE.Inventory);
+        SceneManager.OpenScene(SceneManager.SCENE.Inventory, null);
     }
 
     void OnShop()
@@ -971,14 +971,14 @@ public class LobbyScene : MonoBehaviour
         param.icon = LocaleData.Get("name_shop_pop_icon");
         param.title = LocaleData.Get("name_shop_pop_title");
         param.state = ShopPopup.Enum.Cash;
-        Popup.Open("Popup_Shop", param);
+        Popup.Open("Popup_Shop", param, null);
     }
 
     void OnHelp()
     {
         SoundFx.Play("select" + Setting.ExtSound);
         SSC.SendSceneClick("Help");
-        SceneManager.OpenScene(SceneManager.SCENE.Help);
+        SceneManager.OpenScene(SceneManager.SCENE.Help, null);
     }
 
     void OnNext()
@@ -987,7 +987,7 @@ public class LobbyScene : MonoBehaviour
         LoadingIndicator.Active();
         SSC.SendSceneSession("Lobby", StartTimeStampSec);
         SSC.SendSceneClick("SelectMusic");
-        SceneManager.OpenScene(SceneManager.SCENE.SelectMusic);
+        SceneManager.OpenScene(SceneManager.SCENE.SelectMusic, null);
     }
 
     void OnBack()
@@ -1024,7 +1024,7 @@ public class LobbyScene : MonoBehaviour
         {
             if (SSC.MyRanking != null)
             {
-                SceneManager.OpenScene(SceneManager.SCENE.Lobby);
+                SceneManager.OpenScene(SceneManager.SCENE.Lobby, null);
                 SceneManager.ShowScene();
             }
             else

@@ -141,7 +141,7 @@ public class RankingObject : MonoBehaviour
 			SelectedBox.sprite.color = SelectUpColor;
 		}
 
-		if ( leagueState == LeagueStateType.Enum.DEMOTE ) {
+		if ( leagueState == LeagueStateType.Enum.DEGRADE ) {
 			SelectedBox.gameObject.SetActive( true );
 			SelectedBox.sprite.color = SelectDownColor;
 		}

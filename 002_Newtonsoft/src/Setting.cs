@@ -4,6 +4,9 @@ using Global;
 
 public static class Setting
 {
+	/// <summary>Ending of the built-in sound files.</summary>
+	public const string ExtSound = ".ogg.v";
+
 	/// <summary>
 	/// Bounds in seconds for Calibration; the setter does not clamp to them.
 	/// </summary>

@@ -538,7 +538,7 @@ public class ShopPopup : Popup {
 					int quantity = storeData.quantity + storeData.bonusQuantity;
 					// Only cash payment is accepted here, and the local balance must cover the
 					// price. If the request fails, no balance changes and no dialog opens.
-					if (type == MoneyType.CASH && storeData.price <= SSC.MyCash) {
+					if (type == (int)MoneyType.Enum.CASH && storeData.price <= SSC.MyCash) {
 						LoadingIndicator.Active();
 						// The longer timeout is put back right after the request is issued, not
 						// when its reply comes back.
@@ -596,7 +596,7 @@ public class ShopPopup : Popup {
 				if (btn.isOk) {
 					int type = MoneyType.Get(storeData.paymentType).value;
 					int quantity = storeData.quantity + storeData.bonusQuantity;
-					if (type == MoneyType.CASH && storeData.price <= SSC.MyCash) {
+					if (type == (int)MoneyType.Enum.CASH && storeData.price <= SSC.MyCash) {
 						LoadingIndicator.Active();
 						SSNet.TimeOut = 90f;
 						SSNet.Store_buyPlayTicket(PlayTicketStoreData.OrderList[index].id, delegate(SSNet.CallData c) {
@@ -656,16 +656,16 @@ public class ShopPopup : Popup {
 					if (CardItem.OrderList.Count + storeData.quantity + storeData.bonusQuantity <= CardAccount.Instance.maxCardCount) {
 						int type = MoneyType.Get(storeData.paymentType).value;
 						int quantity = storeData.quantity + storeData.bonusQuantity;
-						if ((type == MoneyType.CASH && storeData.price <= SSC.MyCash) || (type == MoneyType.GOLD && storeData.price <= SSC.MyGold)) {
+						if ((type == (int)MoneyType.Enum.CASH && storeData.price <= SSC.MyCash) || (type == (int)MoneyType.Enum.GOLD && storeData.price <= SSC.MyGold)) {
 							LoadingIndicator.Active();
 							SSNet.TimeOut = 90f;
 							SSNet.Store_buyCardPack(storeData.id, delegate(SSNet.CallData c) {
 								if (c.IsSucceed) {
 									switch (type) {
-										case MoneyType.CASH:
+										case (int)MoneyType.Enum.CASH:
 											SSC.MyCash -= (int)storeData.price;
 											break;
-										case MoneyType.GOLD:
+										case (int)MoneyType.Enum.GOLD:
 											SSC.MyGold -= (int)storeData.price;
 											break;
 									}
@@ -733,7 +733,7 @@ public class ShopPopup : Popup {
 						InvenExpandOverCount();
 					}
 					else {
-						if (paymentType == MoneyType.CASH && price <= SSC.MyCash) {
+						if (paymentType == (int)MoneyType.Enum.CASH && price <= SSC.MyCash) {
 							LoadingIndicator.Active();
 							SSNet.TimeOut = 90f;
 							SSNet.Store_buyCardInvenExpand(storeData.id, delegate(SSNet.CallData c) {
@@ -808,10 +808,10 @@ public class ShopPopup : Popup {
 			param.icon = LocaleData.Get("name_failed_buy_pop_icon");
 			param.title = LocaleData.Get("name_failed_buy_pop_title");
 			switch (type) {
-				case MoneyType.CASH:
+				case (int)MoneyType.Enum.CASH:
 					param.message = LocaleData.Get("name_failed_buy_pop_msg_diamonds");
 					break;
-				case MoneyType.GOLD:
+				case (int)MoneyType.Enum.GOLD:
 					param.message = LocaleData.Get("name_failed_buy_pop_msg_golds");
 					break;
 			}
@@ -819,8 +819,8 @@ public class ShopPopup : Popup {
 		}
 		Popup.Open("Popup_Notice_1Btn", param, delegate(Popup pop, Result btn) {
 			// A failed purchase switches to the tab where the missing currency can be bought.
-			if (type == MoneyType.CASH) SetState(Enum.Cash);
-			if (type == MoneyType.GOLD) SetState(Enum.Gold);
+			if (type == (int)MoneyType.Enum.CASH) SetState(Enum.Cash);
+			if (type == (int)MoneyType.Enum.GOLD) SetState(Enum.Gold);
 			Show();
 		});
 	}
@@ -1004,10 +1004,10 @@ public class ShopPopup : Popup {
 	}
 	private void SendBuyCardPack(string id, int moneyType, long quantity, long price) {
 		switch (moneyType) {
-			case MoneyType.CASH:
+			case (int)MoneyType.Enum.CASH:
 				FiveRocks.TrackEvent("Economy", "Card", "Shop", "Buy", "Premium", quantity, "Diamond", -price, id, 1L);
 				break;
-			case MoneyType.GOLD:
+			case (int)MoneyType.Enum.GOLD:
 				FiveRocks.TrackEvent("Economy", "Card", "Shop", "Buy", "Normal", quantity, "Rhythm Point", -price, id, 1L);
 				break;
 		}

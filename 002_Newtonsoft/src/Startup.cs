@@ -54,7 +54,7 @@ public class Startup : MonoBehaviour
 	{
         if (!this.TestMode)
         {
-            SceneManager.OpenScene(this.StartScene);
+            SceneManager.OpenScene(this.StartScene, null);
         }
     }
     private void OnDestroy()

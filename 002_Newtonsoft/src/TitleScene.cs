@@ -1964,7 +1964,7 @@ public class TitleScene : MonoBehaviour
 				popupParams.message			= LocaleData.Get("name_succeed_buy_cash_pop_msg");
 				popupParams.btnOkText		= LocaleData.Get("name_succeed_buy_cash_pop_btn1");
 				
-				Popup.Open("Popup_Notice_1Btn", popupParams);
+				Popup.Open("Popup_Notice_1Btn", popupParams, null);
 			}
 			else
 			{
@@ -2060,7 +2060,7 @@ public class TitleScene : MonoBehaviour
 		popupParams.message			= LocaleData.Get("name_failed_buy_cash_pop_msg") + "\n" + "(" + responseCode + ")" + "\n" + "[666666FF]From incompleted transaction.[-]";
 		popupParams.btnOkText		= LocaleData.Get("name_failed_buy_cash_pop_btn1");
 		
-		Popup.Open("Popup_Notice_1Btn", popupParams);
+		Popup.Open("Popup_Notice_1Btn", popupParams, null);
 	}
 	
 	void GoToNextScene()
@@ -2092,7 +2092,7 @@ public class TitleScene : MonoBehaviour
 				
 				UserInfo.Instance.UpdateProfileAll();
 				
-				SceneManager.OpenScene(SceneManager.SCENE.Lobby);
+				SceneManager.OpenScene(SceneManager.SCENE.Lobby, null);
 			}
 		});
 	}
@@ -2253,7 +2253,7 @@ public class TitleScene : MonoBehaviour
 
 			UserInfo.Instance.UpdateProfileAll();
 			
-			SceneManager.OpenScene(SceneManager.SCENE.IngameLoading);
+			SceneManager.OpenScene(SceneManager.SCENE.IngameLoading, null);
 		});
 	}
 	

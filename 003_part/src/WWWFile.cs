@@ -799,8 +799,8 @@ public static class WWWFile
 			}
 			yield return wfef;
 		}
-		// The state is left at Sleep, not Empty.
-		worker.state = CoroutineTaskManager.STATE.Sleep;
+		// Back to Empty, so the next load queued on this slot starts the worker again.
+		worker.state = CoroutineTaskManager.STATE.Empty;
 	}
 
 	/// <summary>

@@ -22,6 +22,10 @@ namespace UnityEngine
 			set { if(owner != null) owner.name = value; else base.name = value; }
 		}
 
+		// Unity 4's shortcut. A placeholder scene carries no animations, so the stand-in adds the
+		// Animation the scene would have had.
+		public Animation animation { get { return owner.animation; } }
+
 		public string tag
 		{
 			get { return owner.tag; }

@@ -152,9 +152,13 @@ namespace UnityEngine
 			if(go != null)
 			{
 				foreach(Transform child in go.transform.Children.ToArray()) DestroyNow(child.gameObject);
-				foreach(Component c in go.components.ToArray()) DestroyNow(c);
+				foreach(Component c in go.components.ToArray())
+				{
+					if(!(c is Transform)) DestroyNow(c);
+				}
 				if(go.transform.parent != null) go.transform.parent.Children.Remove(go.transform);
 				roots.Remove(go);
+				go.transform.isDestroyed = true;
 				go.isDestroyed = true;
 				return;
 			}

@@ -39,6 +39,16 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return this; } }
 
+		// Unity 4's shortcut; see Component.animation.
+		public Animation animation
+		{
+			get
+			{
+				Animation a = GetComponent<Animation>();
+				return a != null ? a : AddComponent<Animation>();
+			}
+		}
+
 		public bool activeSelf { get { return activeSelfFlag; } }
 
 		public bool activeInHierarchy

@@ -192,3 +192,17 @@ namespace UnityEngine
 		public override int GetHashCode() { return x.GetHashCode() ^ width.GetHashCode() << 2 ^ y.GetHashCode() >> 2 ^ height.GetHashCode() >> 1; }
 	}
 }
+
+namespace UnityEngine
+{
+	public struct Bounds
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; }
+		public Vector3 extents { get { return size * 0.5f; } }
+		public Vector3 min { get { return center - extents; } }
+		public Vector3 max { get { return center + extents; } }
+
+		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
+	}
+}

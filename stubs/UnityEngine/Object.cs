@@ -103,6 +103,19 @@ namespace UnityEngine
 			return null;
 		}
 
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			List<T> found = new List<T>();
+			foreach(GameObject root in Engine.Roots())
+			{
+				foreach(Component c in root.GetComponentsInChildren<Component>(true))
+				{
+					if(c is T) found.Add((T)(Object)c);
+				}
+			}
+			return found.ToArray();
+		}
+
 		// what the asset stand-ins hand out (textures, clips, text assets ...): a blank object
 		internal static Object Placeholder(Type type)
 		{

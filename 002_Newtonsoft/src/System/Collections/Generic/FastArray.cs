@@ -57,6 +57,32 @@ namespace System.Collections.Generic
 			items[Count++] = item;
 		}
 
+		/// <summary>Sets Count to size: new slots hold default values, dropped ones are cleared.</summary>
+		public void Resize(int size)
+		{
+			Reserve(size);
+			if(size < Count) Array.Clear(items, size, Count - size);
+			Count = size;
+		}
+
+		/// <summary>A new array of count items from start.</summary>
+		public T[] Trim(int start, int count)
+		{
+			T[] array = new T[count];
+			Array.Copy(items, start, array, 0, count);
+			return array;
+		}
+
+		public bool Contains(T item)
+		{
+			return IndexOf(item) >= 0;
+		}
+
+		public void Reverse()
+		{
+			Array.Reverse(items, 0, Count);
+		}
+
 		public int IndexOf(T item)
 		{
 			return Array.IndexOf(items, item, 0, Count);
