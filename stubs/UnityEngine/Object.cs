@@ -93,14 +93,8 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object
 		{
-			foreach(GameObject root in Engine.Roots())
-			{
-				foreach(Component c in root.GetComponentsInChildren<Component>(true))
-				{
-					if(c is T) return (T)(Object)c;
-				}
-			}
-			return null;
+			T[] found = FindObjectsOfType<T>();
+			return found.Length > 0 ? found[0] : null;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
