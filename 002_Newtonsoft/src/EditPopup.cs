@@ -435,7 +435,7 @@ public class EditPopup : Popup
 		// when their cells are created.
 		for (int j = 0; j < Mathf.Min(24, cardProfileUrlList.Count); j++)
 		{
-			waiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.texture, cardProfileUrlList[j], cardProfileFilePathList[j], true, false, false));
+			waiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, cardProfileUrlList[j], cardProfileFilePathList[j], true, false, false, null));
 		}
 		LoadingIndicator.Active();
 		waiting.Callback = delegate(WWWFileWaiting wat)
@@ -465,7 +465,7 @@ public class EditPopup : Popup
 							// The old cached texture for this URL is dropped so the new photo is
 							// loaded again under the shared myphoto path.
 							WWWFile.RemoveRamCache(UserAccount.ProfileImage);
-							WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.texture, UserAccount.ProfileImage, "image/profile/myphoto.png", true, false, false, delegate
+							WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, UserAccount.ProfileImage, "image/profile/myphoto.png", true, false, false, delegate
 							{
 								LoadingIndicator.Complete();
 								// The preloaded textures are released on every exit path: success,

@@ -522,7 +522,7 @@ public class IngameRenderer : MonoBehaviour
 	public static void UpdateGauge( UIFrameAnimationGauge gauge, UIGaugeNormalizedAction gaugeAction )
 	{
 		if ( null != gaugeAction 
-		  && UIGaugeNormalizedAction.STATE.STOP != gaugeAction.State )
+		  && gaugeAction.IsAction )
 		{
 			gaugeAction.Update_( Time.time );
 			gauge.Value = gaugeAction.Value;

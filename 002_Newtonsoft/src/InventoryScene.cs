@@ -263,9 +263,9 @@ public partial class InventoryScene : MonoBehaviour
 			{
 				waiting.Add(
 					WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-						WWWFile.TYPE.Image,
+						WWWFile.TYPE.Texture,
 						item.CardImageUrl_Large,
-						item.CardImageFile_Large, true, true ) );
+						item.CardImageFile_Large, true, true, false, null ) );
 			}
 
 			LoadingIndicator.Active();
@@ -301,9 +301,9 @@ public partial class InventoryScene : MonoBehaviour
 			{
 				waiting.Add(
 					WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-						WWWFile.TYPE.Image,
+						WWWFile.TYPE.Texture,
 						item.CardImageUrl_Large,
-						item.CardImageFile_Large, true, true ) );
+						item.CardImageFile_Large, true, true, false, null ) );
 			}
 
 			LoadingIndicator.Active();

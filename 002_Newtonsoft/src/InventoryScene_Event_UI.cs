@@ -424,7 +424,7 @@ public partial class InventoryScene : MonoBehaviour
 			{
 				waiting.Add(
 					WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-						WWWFile.TYPE.Image, imgUrlList[t], imgFileList[t], true, false, false ) );
+						WWWFile.TYPE.Texture, imgUrlList[t], imgFileList[t], true, false, false, null ) );
 			}
 
 			LoadingIndicator.Active();
@@ -477,7 +477,7 @@ public partial class InventoryScene : MonoBehaviour
 			string				imgFile					= SelectCardItem.CardImageFile_Large;
 			waiting.Add(
 				WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.Image, imgUrl, imgFile, true, false, false ) );
+					WWWFile.TYPE.Texture, imgUrl, imgFile, true, false, false, null ) );
 
 			LoadingIndicator.Active();
 			waiting.Callback							= ( WWWFileWaiting wait ) =>

@@ -84,7 +84,7 @@ public class LeagueGiftSender
 
 			if ( string.IsNullOrEmpty( sender.profileImage ) == false )
 			{
-				wwwFileWaiting.Add( WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network( WWWFile.TYPE.IMAGE, sender.profileImage, "image/profile/gift_ticket_sender.png" ) );
+				wwwFileWaiting.Add( WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network( WWWFile.TYPE.Texture, sender.profileImage, "image/profile/gift_ticket_sender.png", true, false, false, null ) );
 			}
 			LoadingIndicator.Active();
 			// Each popup waits for its profile image to load, and the next one waits until this

@@ -308,7 +308,7 @@ public class LobbyScene : MonoBehaviour
                         // The photo file path is picked by the entry's rank number, not by its
                         // list position.
                         string file = SSD.PATH_FILE_RANKING_PHOTO[history.OrderList[i].Number];
-                        wait.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.TEXTURE, url, file, true, false, false, null));
+                        wait.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, url, file, true, false, false, null));
                     }
 
                     if (history.OrderList[i].BestLeaderCard != null)
@@ -318,11 +318,11 @@ public class LobbyScene : MonoBehaviour
 
                         if (card.Item != null)
                         {
-                            wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.TEXTURE, card.Item.CardImageUrl, card.Item.CardImageFile, true, true, false, null));
+                            wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, card.Item.CardImageUrl, card.Item.CardImageFile, true, true, false, null));
                         }
                         if (group != null)
                         {
-                            wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.TEXTURE, group.EmblemImageUrl, group.EmblemImageFile, true, false, false, null));
+                            wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, group.EmblemImageUrl, group.EmblemImageFile, true, false, false, null));
                         }
                     }
                 }
@@ -411,7 +411,7 @@ public class LobbyScene : MonoBehaviour
                         WWWFileWaiting wait = new WWWFileWaiting();
                         if (!string.IsNullOrEmpty(UserAccount.ProfileImage))
                         {
-                            wait.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.TEXTURE, UserAccount.ProfileImage, "image/profile/myphoto.png", true, false, false, null));
+                            wait.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, UserAccount.ProfileImage, "image/profile/myphoto.png", true, false, false, null));
                         }
 
                         LoadingIndicator.Active();
@@ -527,7 +527,7 @@ public class LobbyScene : MonoBehaviour
             WWWFileWaiting wait = new WWWFileWaiting();
             foreach (CardItem item in card.CardItems)
             {
-                wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.TEXTURE, item.CardImageUrl_Large, item.CardImageFile_Large, true, true, false, null));
+                wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, item.CardImageUrl_Large, item.CardImageFile_Large, true, true, false, null));
             }
 
             LoadingIndicator.Active();
@@ -822,7 +822,7 @@ public class LobbyScene : MonoBehaviour
                             LoadingIndicator.Active();
                             // The load result is kept in this field until the popup closes.
                             fullImageSaveRef = WWWFile.LoadFrom_FileCache_or_Network(
-                                WWWFile.TYPE.TEXTURE, url, file, true, false, true, true, false, (WWWFile.Result ret) =>
+                                WWWFile.TYPE.Texture, url, file, true, false, true, true, false, (WWWFile.Result ret) =>
                                 {
                                     LoadingIndicator.Complete();
                                     param.texture = ret.Value.IsSucceed ? ret.Value.Texture : null;

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -44,20 +45,20 @@ public class NewSuperStarPopup : Popup
             Face.mainTexture = SSC.EmptyFaceTexture;
         }
 
-        // Refresh(null) is used when there is no ranking or no previous best card.
+        // Refresh(null, null) is used when there is no ranking or no previous best card.
         if (SSC.MyRanking != null && SSC.MyRanking.BestLeaderCard != null)
         {
-            PrevCard.Refresh(SSC.MyRanking.BestLeaderCard.Item);
+            PrevCard.Refresh(SSC.MyRanking.BestLeaderCard.Item, SSC.MyRanking.BestLeaderCard.Item.ArtistDefine);
         }
         else
         {
-            PrevCard.Refresh(null);
+            PrevCard.Refresh(null, null);
         }
 
         // With a null card item, NewCard is never refreshed and keeps its prefab state.
         if (parsed.cardItem != null)
         {
-            NewCard.Refresh(parsed.cardItem);
+            NewCard.Refresh(parsed.cardItem, parsed.cardItem.ArtistDefine);
         }
 		
 		Button = BtnOkAsCommon;

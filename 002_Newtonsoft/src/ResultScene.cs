@@ -393,7 +393,7 @@ public class ResultScene : MonoBehaviour
 			{
 				param.isWorldRecord = true;
 				param.title = LocaleData.Get("name_result_new_record_pop_title_world");
-				param.color = SSC.ConvertColor(255, 210, 0);
+				param.color = SSC.ConvertColor(255, 210, 0, 255);
 			}
 			else
 			{
@@ -405,7 +405,7 @@ public class ResultScene : MonoBehaviour
 			WWWFileWaiting wwwFileWaiting = new WWWFileWaiting();
 			if (string.IsNullOrEmpty(UserAccount.ProfileImage) == false)
 			{
-				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.IMAGE, UserAccount.ProfileImage, "image/profile/myphoto.png"));
+				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, UserAccount.ProfileImage, "image/profile/myphoto.png", true, false, false, null));
 			}
 
 			LoadingIndicator.Active();
@@ -455,17 +455,17 @@ public class ResultScene : MonoBehaviour
 			param.cardItem = newBestCard;
 
 			WWWFileWaiting wwwFileWaiting = new WWWFileWaiting();
-			wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, newBestCard.CardImageUrl_Large, newBestCard.CardImageFile_Large));
+			wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, newBestCard.CardImageUrl_Large, newBestCard.CardImageFile_Large, true, false, false, null));
 			if (string.IsNullOrEmpty(UserAccount.ProfileImage) == false)
 			{
-				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.IMAGE, UserAccount.ProfileImage, "image/profile/myphoto.png"));
+				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, UserAccount.ProfileImage, "image/profile/myphoto.png", true, false, false, null));
 			}
 			if (SSC.MyRanking != null && SSC.MyRanking.BestLeaderCard != null)
 			{
 				CardScore bestScore = SSC.MyRanking.BestLeaderCard;
 				if (bestScore.Item != null)
 				{
-					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, bestScore.Item.CardImageUrl, bestScore.Item.CardImageFile));
+					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, bestScore.Item.CardImageUrl, bestScore.Item.CardImageFile, true, false, false, null));
 				}
 			}
 
@@ -519,7 +519,7 @@ public class ResultScene : MonoBehaviour
 			WWWFileWaiting wwwFileWaiting = new WWWFileWaiting();
 			foreach (CardItem card in cardReward.CardItems)
 			{
-				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, card.CardImageUrl_Large, card.CardImageFile_Large));
+				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, card.CardImageUrl_Large, card.CardImageFile_Large, true, false, false, null));
 			}
 
 			LoadingIndicator.Active();
@@ -839,14 +839,14 @@ public class ResultScene : MonoBehaviour
 				// PATH_FILE_RANKING_PHOTO is indexed by ranking Number, so Number has to be within
 				// the range of that table.
 				string path = SSD.PATH_FILE_RANKING_PHOTO[SSC.MyRanking.Number];
-				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.IMAGE, url, path));
+				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, url, path, true, false, false, null));
 			}
 
 			if (string.IsNullOrEmpty(this.OverwhelmList[0].profileImage) == false)
 			{
 				string url = this.OverwhelmList[0].profileImage;
 				string path = SSD.PATH_FILE_RANKING_PHOTO[this.OverwhelmList[0].Number];
-				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.IMAGE, url, path));
+				wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, url, path, true, false, false, null));
 			}
 
 			if (SSC.MyRanking.BestLeaderCard != null)
@@ -855,11 +855,11 @@ public class ResultScene : MonoBehaviour
 				GroupItem group = SSC.GetGroup(bestLeaderCard.GroupIndex);
 				if (bestLeaderCard.Item != null)
 				{
-					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, bestLeaderCard.Item.CardImageUrl, bestLeaderCard.Item.CardImageFile));
+					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, bestLeaderCard.Item.CardImageUrl, bestLeaderCard.Item.CardImageFile, true, false, false, null));
 				}
 				if (group != null)
 				{
-					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, group.EmblemImageUrl, group.EmblemImageFile, true, false));
+					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, group.EmblemImageUrl, group.EmblemImageFile, true, false, false, null));
 				}
 			}
 
@@ -869,11 +869,11 @@ public class ResultScene : MonoBehaviour
 				GroupItem group = SSC.GetGroup(bestLeaderCard.GroupIndex);
 				if (bestLeaderCard.Item != null)
 				{
-					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, bestLeaderCard.Item.CardImageUrl, bestLeaderCard.Item.CardImageFile));
+					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, bestLeaderCard.Item.CardImageUrl, bestLeaderCard.Item.CardImageFile, true, false, false, null));
 				}
 				if (group != null)
 				{
-					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, group.EmblemImageUrl, group.EmblemImageFile, true, false));
+					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, group.EmblemImageUrl, group.EmblemImageFile, true, false, false, null));
 				}
 			}
 
@@ -921,7 +921,7 @@ public class ResultScene : MonoBehaviour
 				{
 					string url = RankingItem.OrderList[i].profileImage;
 					string path = SSD.PATH_FILE_RANKING_PHOTO[RankingItem.OrderList[i].Number];
-					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.IMAGE, url, path));
+					wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileTempCache_or_Network(WWWFile.TYPE.Texture, url, path, true, false, false, null));
 				}
 
 				if (RankingItem.OrderList[i].BestLeaderCard != null)
@@ -930,11 +930,11 @@ public class ResultScene : MonoBehaviour
 					GroupItem group = SSC.GetGroup(bestLeaderCard.GroupIndex);
 					if (bestLeaderCard.Item != null)
 					{
-						wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, bestLeaderCard.Item.CardImageUrl, bestLeaderCard.Item.CardImageFile));
+						wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, bestLeaderCard.Item.CardImageUrl, bestLeaderCard.Item.CardImageFile, true, false, false, null));
 					}
 					if (group != null)
 					{
-						wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.IMAGE, group.EmblemImageUrl, group.EmblemImageFile, true, false));
+						wwwFileWaiting.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(WWWFile.TYPE.Texture, group.EmblemImageUrl, group.EmblemImageFile, true, false, false, null));
 					}
 				}
 			}

@@ -176,7 +176,7 @@ public static class SSMusicFirstInstaller
 
 		if (!instData.MusicItem.IsInstalled_Image)
 		{
-			yield return CoroutineTaskManager.AddTask(OnInstallData(idx, instData, generation, isBuiltIn, WWWFile.TYPE.TEXTURE, mi.ImageUrl, mi.ImageFile));
+			yield return CoroutineTaskManager.AddTask(OnInstallData(idx, instData, generation, isBuiltIn, WWWFile.TYPE.Texture, mi.ImageUrl, mi.ImageFile));
 			if(!IsOpened || generation != Generation)
 				yield break;
 			if (instData.IsInstallChecker) // 정상 설치 됨.
@@ -189,7 +189,7 @@ public static class SSMusicFirstInstaller
 		{
 			// Chart files are never treated as built in, so they always come from the cache or the
 			// network.
-			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 1, instData, generation, false, WWWFile.TYPE.AUDIO, mi.SeqUrl_Easy, mi.SeqFile_Easy));
+			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 1, instData, generation, false, WWWFile.TYPE.Bytes, mi.SeqUrl_Easy, mi.SeqFile_Easy));
 			if(!IsOpened || generation != Generation)
 				yield break;
 			if (instData.IsInstallChecker) // 정상 설치 됨.
@@ -200,7 +200,7 @@ public static class SSMusicFirstInstaller
 
 		if (!instData.MusicItem.IsInstalled_SeqNormal)
 		{
-			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 2, instData, generation, false, WWWFile.TYPE.AUDIO, mi.SeqUrl_Normal, mi.SeqFile_Normal));
+			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 2, instData, generation, false, WWWFile.TYPE.Bytes, mi.SeqUrl_Normal, mi.SeqFile_Normal));
 			if(!IsOpened || generation != Generation)
 				yield break;
 			if (instData.IsInstallChecker) // 정상 설치 됨.
@@ -211,7 +211,7 @@ public static class SSMusicFirstInstaller
 
 		if (!instData.MusicItem.IsInstalled_SeqHard)
 		{
-			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 3, instData, generation, false, WWWFile.TYPE.AUDIO, mi.SeqUrl_Hard, mi.SeqFile_Hard));
+			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 3, instData, generation, false, WWWFile.TYPE.Bytes, mi.SeqUrl_Hard, mi.SeqFile_Hard));
 			if(!IsOpened || generation != Generation)
 				yield break;
 			if (instData.IsInstallChecker) // 정상 설치 됨.
@@ -222,7 +222,7 @@ public static class SSMusicFirstInstaller
 
 		if (!instData.MusicItem.IsInstalled_Sound)
 		{
-			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 4, instData, generation, isBuiltIn, WWWFile.TYPE.AUDIO, mi.SoundUrl, mi.SoundFile));
+			yield return CoroutineTaskManager.AddTask(OnInstallData(idx + 4, instData, generation, isBuiltIn, WWWFile.TYPE.Bytes, mi.SoundUrl, mi.SoundFile));
 			if(!IsOpened || generation != Generation)
 				yield break;
 			if (instData.IsInstallChecker) // 정상 설치 됨.
@@ -244,12 +244,12 @@ public static class SSMusicFirstInstaller
 			// Built-in audio in streaming assets carries the ".v" suffix, so it is added for the
 			// lookup only; the cache path stays unchanged.
 			if(filePath.Contains(".ogg"))
-				ret = WWWFile.LoadFrom_SA_or_FileCache_or_Network(type, filePath + ".v", url, filePath, true, true, true, false, true);
+				ret = WWWFile.LoadFrom_SA_or_FileCache_or_Network(type, filePath + ".v", url, filePath, true, true, true, false, true, null);
 			else
-				ret = WWWFile.LoadFrom_SA_or_FileCache_or_Network(type, filePath, url, filePath, true, true, true, false, true);
+				ret = WWWFile.LoadFrom_SA_or_FileCache_or_Network(type, filePath, url, filePath, true, true, true, false, true, null);
 		}
 		else
-			ret = WWWFile.LoadFrom_FileCache_or_Network(type, url, filePath, true, true, true, false, true);
+			ret = WWWFile.LoadFrom_FileCache_or_Network(type, url, filePath, true, true, true, false, true, null);
 		do
 		{
 			// Progress is written before the wait, so the final value is the one read on the frame

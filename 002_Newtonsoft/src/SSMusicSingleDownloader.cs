@@ -23,15 +23,15 @@ public static class SSMusicSingleDownloader
 		int idx = 0;
 		// Every slot gets a value: files already present count as 1 at once, so progress starts
 		// above zero when some exist.
-		if (!musicItem.IsInstalled_Image)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.Image, idx++, Generation, WWWFile.TYPE.TEXTURE, musicItem.ImageUrl, musicItem.ImageFile));
+		if (!musicItem.IsInstalled_Image)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.Image, idx++, Generation, WWWFile.TYPE.Texture, musicItem.ImageUrl, musicItem.ImageFile));
 		else								{	ProgressUnit[idx++] = 1; }
-		if (!musicItem.IsInstalled_SeqEasy)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.SeqEasy, idx++, Generation, WWWFile.TYPE.AUDIO, musicItem.SeqUrl_Easy, musicItem.SeqFile_Easy));
+		if (!musicItem.IsInstalled_SeqEasy)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.SeqEasy, idx++, Generation, WWWFile.TYPE.Bytes, musicItem.SeqUrl_Easy, musicItem.SeqFile_Easy));
 		else								{	ProgressUnit[idx++] = 1; }
-		if (!musicItem.IsInstalled_SeqNormal)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.SeqNormal, idx++, Generation, WWWFile.TYPE.AUDIO, musicItem.SeqUrl_Normal, musicItem.SeqFile_Normal));
+		if (!musicItem.IsInstalled_SeqNormal)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.SeqNormal, idx++, Generation, WWWFile.TYPE.Bytes, musicItem.SeqUrl_Normal, musicItem.SeqFile_Normal));
 		else								{	ProgressUnit[idx++] = 1; }
-		if (!musicItem.IsInstalled_SeqHard)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.SeqHard, idx++, Generation, WWWFile.TYPE.AUDIO, musicItem.SeqUrl_Hard, musicItem.SeqFile_Hard));
+		if (!musicItem.IsInstalled_SeqHard)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.SeqHard, idx++, Generation, WWWFile.TYPE.Bytes, musicItem.SeqUrl_Hard, musicItem.SeqFile_Hard));
 		else								{	ProgressUnit[idx++] = 1; }
-		if (!musicItem.IsInstalled_Sound)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.Sound, idx++, Generation, WWWFile.TYPE.AUDIO, musicItem.SoundUrl, musicItem.SoundFile));
+		if (!musicItem.IsInstalled_Sound)	CoroutineTaskManager.AddTask(OnInstallData(musicItem, MusicItem.EXISTS.Sound, idx++, Generation, WWWFile.TYPE.Bytes, musicItem.SoundUrl, musicItem.SoundFile));
 		else								{	ProgressUnit[idx++] = 1; }
 		// If all five files exist, progress is already 1 and the update loop completes on its
 		// first pass.
@@ -113,7 +113,7 @@ public static class SSMusicSingleDownloader
 	}
 	private static IEnumerator OnInstallData(MusicItem musicItem, MusicItem.EXISTS exists, int index, int generation, WWWFile.TYPE type, string url, string filePath)
 	{
-		var ret = WWWFile.LoadFrom_FileCache_or_Network_Solo(type, url, filePath, true, true, true, true);
+		var ret = WWWFile.LoadFrom_FileCache_or_Network_Solo(type, url, filePath, true, true, true, true, null);
 		do
 		{
 			// It waits before reading progress; a closed or replaced download cancels its request

@@ -283,9 +283,9 @@ public class ShopPopup : Popup {
 					}
 
 					wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-						WWWFile.TYPE.IMAGE,
+						WWWFile.TYPE.Texture,
 
-						imageUrl, imageFile, true
+						imageUrl, imageFile, true, false, false, null
 					));
 				}
 			}
@@ -328,9 +328,9 @@ public class ShopPopup : Popup {
 		{
 			if (!string.IsNullOrEmpty(imageUrl)) {
 				wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.IMAGE,
+					WWWFile.TYPE.Texture,
 
-					imageUrl, imageFile, true
+					imageUrl, imageFile, true, false, false, null
 				));
 			}
 		}
@@ -524,9 +524,9 @@ public class ShopPopup : Popup {
 		{
 			if (!string.IsNullOrEmpty(imageUrl)) {
 				wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.IMAGE,
+					WWWFile.TYPE.Texture,
 
-					imageUrl, imageFile, true
+					imageUrl, imageFile, true, false, false, null
 				));
 			}
 		}
@@ -584,9 +584,9 @@ public class ShopPopup : Popup {
 		{
 			if (!string.IsNullOrEmpty(imageUrl)) {
 				wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.IMAGE,
+					WWWFile.TYPE.Texture,
 
-					imageUrl, imageFile, true
+					imageUrl, imageFile, true, false, false, null
 				));
 			}
 		}
@@ -640,9 +640,9 @@ public class ShopPopup : Popup {
 		{
 			if (!string.IsNullOrEmpty(imageUrl)) {
 				wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.IMAGE,
+					WWWFile.TYPE.Texture,
 
-					imageUrl, imageFile, true
+					imageUrl, imageFile, true, false, false, null
 				));
 			}
 		}
@@ -712,9 +712,9 @@ public class ShopPopup : Popup {
 		{
 			if (!string.IsNullOrEmpty(imageUrl)) {
 				wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.IMAGE,
+					WWWFile.TYPE.Texture,
 
-					imageUrl, imageFile, true
+					imageUrl, imageFile, true, false, false, null
 				));
 			}
 		}
@@ -926,9 +926,9 @@ public class ShopPopup : Popup {
 		{
 			foreach (CardItem item in cardItems) {
 				wait.Add(WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.IMAGE,
+					WWWFile.TYPE.Texture,
 
-					item.CardImageUrl_Large, item.CardImageFile_Large, true, true
+					item.CardImageUrl_Large, item.CardImageFile_Large, true, true, false, null
 				));
 			}
 		}

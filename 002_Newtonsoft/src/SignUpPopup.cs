@@ -446,10 +446,10 @@ public class SignUpPopup : Popup
 		{
 			wait.Add(
 			WWWFile.LoadFrom_RamCache_or_FileCache_or_Network(
-					WWWFile.TYPE.FILECACHE_IMG,
+					WWWFile.TYPE.Texture,
 					cardItem.CardImageUrl_Large,
 					cardItem.CardImageFile_Large,
-					true, true, false));
+					true, true, false, null));
 		}
 
 		// 가입 이벤트.

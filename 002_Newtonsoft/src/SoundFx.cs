@@ -19,12 +19,17 @@ public static class SoundFx
 
 	public static int Play(string name)
 	{
+		return Play(name, 1.0f, 0f);
+	}
+
+	public static int Play(string name, float volume, float sec)
+	{
 		MiniAudioCS clip;
 		if(!Clips.TryGetValue(name, out clip))
 		{
 			clip = MiniAudioCS.OpenOneshot(FolderUrl + name, false);
 			Clips.Add(name, clip);
 		}
-		return clip.Play(1.0f, 0.5f, 0f, false);
+		return clip.Play(volume, 0.5f, sec, false);
 	}
 }

@@ -617,18 +617,16 @@ public class TitleScene : MonoBehaviour
 		HashSet<String> duplicationChecker = new HashSet<String>();
 		
 		//L. Enlight Team
-		foreach (TeamData value in AssetData.Instance.Table_Team.Values)
+		foreach (TeamData value in TeamData.Map.Values)
 		{
 			TeamData team = value;
 			
-			String url = AssetPath.ExternalResourceServer(team.iconPath);
-			String path = team.iconPath;
+			String url = team.emblemImage;
+			String path = SSD.MakeEmblemImageFilePath(team.id);
 			
 			if (RequireDownload(url, path, duplicationChecker))
 			{
-				WWWFile.Result result = new WWWFile.Result();
-				
-				StartCoroutine(WWWFile.Download(url, path, result));
+				WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 				
 				results.AddLast(result);
 			}
@@ -666,7 +664,7 @@ public class TitleScene : MonoBehaviour
 				// successor.
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -695,20 +693,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. Card Theme
-		foreach (CardThemeData data in AssetData.Instance.Table_CardTheme.Values)
+		foreach (CardThemeData data in CardThemeData.Map.Values)
 		{
 			CardThemeData theme = data;
 			
 			//L. Card Theme Icon
 			{
-				String url = AssetPath.ExternalResourceServer(theme.iconPath);
-				String path = theme.iconPath;
+				String url = theme.smallNameImage;
+				String path = SSD.MakeThemeNameImageFilePath(theme.id);
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -720,14 +716,12 @@ public class TitleScene : MonoBehaviour
 			
 			//L. Card Theme Image
 			{
-				String url = AssetPath.ExternalResourceServer(theme.imagePath);
-				String path = theme.imagePath;
+				String url = theme.largeNameImage;
+				String path = SSD.MakeThemeNameImageFilePath_Large(theme.id);
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -756,7 +750,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -782,20 +776,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. Artist
-		foreach (ArtistData data in AssetData.Instance.Table_Artist.Values)
+		foreach (ArtistData data in ArtistData.Map.Values)
 		{
 			ArtistData artist = data;
 			
 			//L. Artist Icon
 			{
-				String url = AssetPath.ExternalResourceServer(artist.iconPath);
-				String path = artist.iconPath;
+				String url = artist.nameImage;
+				String path = SSD.MakeArtistNameImageFilePath(artist.id);
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -824,7 +816,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -850,20 +842,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 
 		//L. Card
-		FastArray<CardData> openedAlbumCaedsFArr = AssetData.Instance.GetOpenedCardsOnOpenedAlbums();
+		IEnumerable<CardData> openedAlbumCaedsFArr = CardData.Map.Values;
 
 		foreach (CardData data in openedAlbumCaedsFArr)
 		{
 			CardData card = data;
 			
-			String url = AssetPath.ExternalResourceServer_CardWithIconPath(card.level);
-			String path = card.iconPath;
+			String url = card.cardImageSmall;
+			String path = SSD.MakeCardImageFilePath(card.id);
 			
 			if (RequireDownload(url, path, duplicationChecker))
 			{
-				WWWFile.Result result = new WWWFile.Result();
-				
-				StartCoroutine(WWWFile.Download(url, path, result));
+				WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 				
 				results.AddLast(result);
 			}
@@ -891,7 +881,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -917,20 +907,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 
 		//L. Album
-		foreach (AlbumData data in AssetData.Instance.Table_Album.Values)
+		foreach (AlbumData data in AlbumData.Map.Values)
 		{
 			AlbumData album = data;
 
 			//L. Album Icon
 			{
-				String url = AssetPath.ExternalResourceServer(album.iconPath);
-				String path = album.iconPath;
+				String url = album.image;
+				String path = SSD.MakeAlbumImageFilePath(album.id);
 
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 
 					results.AddLast(result);
 				}
@@ -942,33 +930,14 @@ public class TitleScene : MonoBehaviour
 
 			//L. Album Image
 			{
-				String url = AssetPath.ExternalResourceServer(album.imagePath);
-				String path = album.imagePath;
+				String url = album.image;
+				String path = SSD.MakeAlbumImageFilePath(album.id);
 
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 
 					results.AddLast(result);
-				}
-				else
-				{
-					download_CurrentResult++;
-				}
-			}
-
-			//L. Album Video
-			{
-				String url = AssetPath.ExternalResourceServer(album.videoPath);
-				String path = album.videoPath;
-
-				if (RequireDownload(url, path, duplicationChecker))
-				{
-					// Album videos are queued as a Result built from url and path, and no download
-					// coroutine is started for them here.
-					results.AddLast(new WWWFile.Result(url, path));
 				}
 				else
 				{
@@ -995,7 +964,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -1021,20 +990,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 
 		//L. News
-		foreach (NewsData data in AssetData.Instance.Table_News.Values)
+		foreach (NewsData data in NewsData.Map.Values)
 		{
 			NewsData news = data;
 			
 			//L. News Icon
 			{
-				String url = AssetPath.ExternalResourceServer(news.iconPath);
-				String path = news.iconPath;
+				String url = news.image;
+				String path = SSD.MakeNewsImageFilePath(news.id);
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -1046,14 +1013,12 @@ public class TitleScene : MonoBehaviour
 			
 			//L. News Image
 			{
-				String url = AssetPath.ExternalResourceServer(news.imagePath);
-				String path = news.imagePath;
+				String url = news.image;
+				String path = SSD.MakeNewsImageFilePath(news.id);
 
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -1082,7 +1047,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -1108,20 +1073,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. Cash Store
-		foreach (CashStoreData value in CashStoreData.List)
+		foreach (CashStoreData value in CashStoreData.Map.Values)
 		{
 			CashStoreData data = value;
 			
 			//L. Cash Store Icon
 			{
-				String url = AssetPath.ExternalResourceServer(data.iconPath);
-				String path = data.iconPath;
+				String url = data.productImage;
+				String path = SSD.MakeShopImageFilePath(data.id.ToLower());
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -1150,7 +1113,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -1176,20 +1139,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. Gold Store
-		foreach (GoldStoreData value in GoldStoreData.List)
+		foreach (GoldStoreData value in GoldStoreData.Map.Values)
 		{
 			GoldStoreData data = value;
 			
 			//L. Gold Store Icon
 			{
-				String url = AssetPath.ExternalResourceServer(data.iconPath);
-				String path = data.iconPath;
+				String url = data.productImage;
+				String path = SSD.MakeShopImageFilePath(data.id.ToLower());
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -1218,7 +1179,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -1244,20 +1205,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. Ticket Store
-		foreach (PlayTicketStoreData value in PlayTicketStoreData.List)
+		foreach (PlayTicketStoreData value in PlayTicketStoreData.Map.Values)
 		{
 			PlayTicketStoreData data = value;
 			
 			//L. Ticket Store Icon
 			{
-				String url = AssetPath.ExternalResourceServer(data.iconPath);
-				String path = data.iconPath;
+				String url = data.productImage;
+				String path = SSD.MakeShopImageFilePath(data.id.ToLower());
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -1286,7 +1245,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -1312,20 +1271,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. Card Store
-		foreach (CardStoreData value in CardStoreData.List)
+		foreach (CardStoreData value in CardStoreData.Map.Values)
 		{
 			CardStoreData data = value;
 			
 			//L. Card Store Icon
 			{
-				String url = AssetPath.ExternalResourceServer(data.iconPath);
-				String path = data.iconPath;
+				String url = data.productImage;
+				String path = SSD.MakeShopImageFilePath(data.id.ToLower());
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -1336,85 +1293,31 @@ public class TitleScene : MonoBehaviour
 			}
 		}
 		
-		// #31 &OFF=do_server#ON=local_server: card_store에 대한 스토리지 서버 분기. api.content 에서 리스팅됨.
-		bool do_server = Storage.DataFlag(Storage.Flag.do_server);
-		
 		// This is a second pass over the same list. The icons above and these images share one
 		// duplicate checker.
-		foreach (CardStoreData value in CardStoreData.List)
+		foreach (CardStoreData value in CardStoreData.Map.Values)
 		{
 			CardStoreData data = value;
 			
 			//L. Card Store Image
-			if (do_server)
+			String url = data.productImage;
+			String path = SSD.MakeShopImageFilePath(data.id.ToLower());
+			
+			if (RequireDownload(url, path, duplicationChecker))
 			{
-				String path = data.imagePath;
+				WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 				
-				if (data.isCardType)
-				{
-					String filename = AssetPath.FilePathWithoutExtension(path);
-					String extension = AssetPath.FileExtension(path);
-
-					// Card-type images use a path with the level inserted before the extension, as
-					// file + "_" + level + "." + extension.
-					path = filename + "_" + CardDetailData.LEVEL + "." + extension;
-
-					if (CardStorageServerAsync.RequireDownload(path, duplicationChecker))
-					{
-						WWWFile.Result result = new WWWFile.Result();
-
-						CardStorageServerAsync.Download(result, path);
-
-						results.AddLast(result);
-					}
-					else
-					{
-						download_CurrentResult++;
-					}
-				}
-				else
-				{
-					String url = AssetPath.ExternalResourceServer(path);
-
-					if (RequireDownload(url, path, duplicationChecker))
-					{
-						WWWFile.Result result = new WWWFile.Result();
-						
-						StartCoroutine(WWWFile.Download(url, path, result));
-						
-						results.AddLast(result);
-					}
-					else
-					{
-						download_CurrentResult++;
-					}
-				}
+				results.AddLast(result);
 			}
 			else
 			{
-				String url = AssetPath.ExternalResourceServer(data.imagePath);
-				String path = data.imagePath;
-				
-				if (RequireDownload(url, path, duplicationChecker))
-				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
-					
-					results.AddLast(result);
-				}
-				else
-				{
-					download_CurrentResult++;
-				}
+				download_CurrentResult++;
 			}
 		}
 		
 		download_MaxNumResult = download_CurrentResult + results.Count;
 		
 		node = results.First;
-		
-		bool needClearStorageServer = false;
 
 		while (0 < results.Count)
 		{
@@ -1430,19 +1333,11 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
 					download_CurrentResult++;
-
-					// If any finished storage-server result's string16 contains the filter plus
-					// "_mobile", the storage server cache is reset once after all downloads
-					// finish.
-					if (do_server && result.string16.Contains(CardStorageServerAsync.FILTER + "_mobile"))
-					{
-						needClearStorageServer = true;
-					}
 				}
 				
 				node = next;
@@ -1453,12 +1348,6 @@ public class TitleScene : MonoBehaviour
 			}
 		}
 		
-		//#31
-		if (needClearStorageServer)
-		{
-			CardStorageServerAsync.ResetCache();
-		}
-
 		UpdateLoadingGauge(download_CurrentStep, download_MaxNumStep, 0f, 1f, 1f);
 
 		yield return wfef;
@@ -1468,20 +1357,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. Resource URL
-		foreach (ResourceURLData value in ResourceURLData.List)
+		foreach (ResourceURLData value in ResourceURLData.Map.Values)
 		{
 			ResourceURLData data = value;
 			
 			// Resource URL images come from the asset server, not from the external resource
 			// server.
-			String url = AssetPath.AssetServer(data.imagePath);
-			String path = data.imagePath;
+			String url = data.url;
+			String path = SSD.PATH_FOLDER_IMAGE_TUTORIAL + data.id + ".png";
 			
 			if (RequireDownload(url, path, duplicationChecker))
 			{
-				WWWFile.Result result = new WWWFile.Result();
-				
-				StartCoroutine(WWWFile.Download(url, path, result));
+				WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 				
 				results.AddLast(result);
 			}
@@ -1509,7 +1396,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					
@@ -1535,20 +1422,18 @@ public class TitleScene : MonoBehaviour
 		download_CurrentResult = 0;
 		
 		//L. League Class
-		foreach (LeagueType value in LeagueType.List)
+		foreach (LeagueType value in LeagueType.Map.Values)
 		{
 			LeagueType data = value;
 			
 			//L. League Class Icon
 			{
-				String url = AssetPath.ExternalResourceServer(data.iconPath);
-				String path = data.iconPath;
+				String url = data.trophyImage;
+				String path = SSD.PATH_FOLDER_IMAGE + "league/" + data.id.ToLower() + ".png";
 				
 				if (RequireDownload(url, path, duplicationChecker))
 				{
-					WWWFile.Result result = new WWWFile.Result();
-					
-					StartCoroutine(WWWFile.Download(url, path, result));
+					WWWFile.Result result = WWWFile.LoadFrom_FileCache_or_Network(WWWFile.TYPE.Bytes, url, path, true, true, true, false, false, null);
 					
 					results.AddLast(result);
 				}
@@ -1577,7 +1462,7 @@ public class TitleScene : MonoBehaviour
 				
 				LinkedListNode<WWWFile.Result> next = node.Next;
 				
-				if (result.isDone)
+				if (result.Value.IsDone)
 				{
 					results.Remove(node);
 					

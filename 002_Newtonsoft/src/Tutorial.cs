@@ -101,7 +101,7 @@ public class Tutorial : MonoBehaviour
           path = SSD.PATH_FILE_TUTORIAL_LOBBY_US[NextIndex];
         }
         CurrentHandle = WWWFile.LoadFrom_FileCache(
-	  WWWFile.TYPE.BASE,
+	  WWWFile.TYPE.Texture,
 	  url,
 	  path,
 	  true, true, false,
@@ -135,7 +135,7 @@ public class Tutorial : MonoBehaviour
           path = SSD.PATH_FILE_TUTORIAL_SELECT_MUSIC_US[NextIndex];
         }
         CurrentHandle = WWWFile.LoadFrom_FileCache(
-	  WWWFile.TYPE.BASE,
+	  WWWFile.TYPE.Texture,
 	  url,
 	  path,
 	  true, true, false,
@@ -166,7 +166,7 @@ public class Tutorial : MonoBehaviour
           path = SSD.PATH_FILE_TUTORIAL_INVEN_US[NextIndex];
         }
         CurrentHandle = WWWFile.LoadFrom_FileCache(
-	  WWWFile.TYPE.BASE,
+	  WWWFile.TYPE.Texture,
 	  url,
 	  path,
 	  true, true, false,

@@ -39,6 +39,7 @@ namespace UnityEngine
 		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
 		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
 		public float magnitude { get { return Mathf.Sqrt(x * x + y * y + z * z); } }
+		public Vector3 normalized { get { float m = magnitude; return m > 0f ? new Vector3(x / m, y / m, z / m) : new Vector3(0f, 0f, 0f); } }
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }

@@ -1,0 +1,69 @@
+// Stand-in for the in-app purchase plug-in (SSIAPCS). There is no store here: a purchase flow
+// always ends unpaid (the player cancelled), and a recovery flow finds no unfinished purchase.
+// Only a test's own call to ApproveNextPurchaseForTest makes the next flow pay.
+namespace Global
+{
+	public static class SSIAPCS
+	{
+		// Flow states the callers read: 11 purchasing, 12 failed with LastError, 13 paid (receipt
+		// ready), 21 store failure, 22 cancelled; 101 recovering, 102 nothing to recover, 103 an
+		// unfinished purchase was found.
+		public const int STATE_NONE = 0;
+
+		public static bool IsOpened { get; private set; }
+		public static bool IsAvaliable { get { return IsOpened; } }
+		public static bool IsLoaded { get { return IsOpened; } }
+		public static bool IsDone { get { return State == STATE_NONE; } }
+		public static int State { get; private set; }
+		public static int LastError { get; private set; }
+		public static byte[] Receipt { get; private set; }
+		public static string SkuFromIncompletePurchase { get; private set; }
+		public static string StoreAuthToken { get; set; }
+
+		private static byte[] approvedReceipt;
+
+		public static void Open() { IsOpened = true; }
+
+		public static void Close() { IsOpened = false; }
+
+		public static void ApproveNextPurchaseForTest(byte[] receipt)
+		{
+			approvedReceipt = receipt;
+		}
+
+		public static void StartPurchaseFlow(string sku)
+		{
+			if (approvedReceipt != null)
+			{
+				Receipt = approvedReceipt;
+				approvedReceipt = null;
+				State = 13;
+			}
+			else
+			{
+				State = 22;
+			}
+		}
+
+		public static void StartIncompletePurchaseFlow()
+		{
+			State = 102;
+		}
+
+		public static void FinishPurchase()
+		{
+			State = STATE_NONE;
+			Receipt = null;
+		}
+
+		public static void ForceClearPurchase()
+		{
+			FinishPurchase();
+		}
+
+		public static void ClearLastError()
+		{
+			LastError = 0;
+		}
+	}
+}
