@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using Xunit;
 
+[Collection("engine")]
 public class DataRulesTests
 {
 	[Fact]
@@ -48,5 +49,28 @@ public class DataRulesTests
 		byte[] wrong = Encoding.ASCII.GetBytes("1123456789abcdef0123456789abcdef");
 		Assert.Null(Chiper.Decrypt(wrong, iv, sealedText));
 		Chiper.Close();
+	}
+
+	[Fact]
+	public void LocaleDataOpenMergesIntoTheBuiltInTextsAndGivesImgValuesTheirFontFile()
+	{
+		LocaleData.OpenWithInit(new LocaleData[] { new LocaleData("kept", "", "built-in", "", "", "", "", "", "", "", ""), new LocaleData("changed", "", "old", "", "", "", "", "", "", "", "") });
+		LocaleData.Open(new LocaleData[] { new LocaleData("changed", "", "new", "", "", "", "", "", "", "", ""), new LocaleData("logo", "", "img?w=10", "", "", "", "", "", "", "", "") });
+
+		Assert.Equal("built-in", LocaleData.Find("kept", "enUS"));
+		Assert.Equal("new", LocaleData.Find("changed", "enUS"));
+		Assert.Equal("img?w=10&file=image/font/enUS/logo.png", LocaleData.Find("logo", "enUS"));
+	}
+
+	[Fact]
+	public void AnOrderListIsIndexedByOrderIndexWhateverTheRowOrder()
+	{
+		MusicData second = new MusicData { id = "b", orderIndex = 1 };
+		MusicData first = new MusicData { id = "a", orderIndex = 0 };
+		MusicData.Open(new MusicData[] { second, first });
+
+		Assert.Same(first, MusicData.OrderList[0]);
+		Assert.Same(second, MusicData.OrderList[1]);
+		Assert.Same(second, MusicData.Get("b"));
 	}
 }

@@ -24,7 +24,7 @@ public static class TestEnv
 		{
 			if(done()) return true;
 			Engine.Step();
-			if(i % 60 == 59) System.Threading.Thread.Sleep(1);
+			if(i % 10 == 9) System.Threading.Thread.Sleep(1);
 		}
 		return done();
 	}

@@ -187,6 +187,12 @@ namespace UnityEngine
 
 		private static object Make(Type t, GameObject owner, string name, int depth)
 		{
+			// A text asset field named X is the file Assets/X.* where the build ships one.
+			if(t == typeof(TextAsset) && Directory.Exists(Application.dataPath))
+			{
+				string[] files = Directory.GetFiles(Application.dataPath, name + ".*");
+				if(files.Length > 0) return TextAsset.FromFile(files[0]);
+			}
 			if(IsAsset(t)) return Object.Placeholder(t);
 			GameObject child = new GameObject(name);
 			child.transform.SetParent(owner.transform);
