@@ -12,9 +12,34 @@ public static class TestEnv
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 	}
 
+	/// <summary>A fresh engine over an emptied data folder (no installed data, no saved account).</summary>
 	public static void Start()
 	{
+		Host.Shutdown();
 		Engine.Reset();
+		if(Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+	}
+
+	/// <summary>The server stand-in in process on a free port, and the game started from scene 0 against it.</summary>
+	public static GameServer.Server Boot()
+	{
+		Start();
+		GameServer.Server server = GameServer.Server.Start(0, GameServer.Server.DefaultContentDir);
+		Host.Boot(server.BaseUrl);
+		return server;
+	}
+
+	/// <summary>Boots and waits for the title's Login / New Game choice.</summary>
+	public static GameServer.Server BootToTitle()
+	{
+		GameServer.Server server = Boot();
+		Xunit.Assert.True(StepUntil(() => Title != null && Title.State == TitleScene.STATE.Select, 20000));
+		return server;
+	}
+
+	public static TitleScene Title
+	{
+		get { return Host.Scene == null ? null : Host.Scene.GetComponent<TitleScene>(); }
 	}
 
 	/// <summary>Steps frames until done() or the frame budget runs out; false on time-out.</summary>
@@ -24,7 +49,7 @@ public static class TestEnv
 		{
 			if(done()) return true;
 			Engine.Step();
-			if(i % 10 == 9) System.Threading.Thread.Sleep(1);
+			System.Threading.Thread.Sleep(1);
 		}
 		return done();
 	}

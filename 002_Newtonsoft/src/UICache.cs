@@ -22,10 +22,16 @@ public class UICache
 	}
 
 	public GameObject gameObject { get { return target; } }
-	public Transform transform { get; private set; }
-	public UISprite sprite { get; private set; }
-	public Animation animation { get; private set; }
-	public AnimationState defaultAnimState { get; private set; }
+	// Read from the object on first use, as a cache filled in the inspector starts out.
+	private Transform mTransform;
+	private UISprite mSprite;
+	private Animation mAnimation;
+	private AnimationState mDefaultAnimState;
+
+	public Transform transform { get { Cache(); return mTransform; } }
+	public UISprite sprite { get { Cache(); return mSprite; } }
+	public Animation animation { get { Cache(); return mAnimation; } }
+	public AnimationState defaultAnimState { get { Cache(); return mDefaultAnimState; } }
 
 	public static implicit operator bool(UICache cache)
 	{
@@ -34,11 +40,11 @@ public class UICache
 
 	private void Cache()
 	{
-		if(null != transform || null == target) return;
-		transform = target.transform;
-		sprite = target.GetComponent<UISprite>();
-		animation = target.animation;
-		defaultAnimState = (null != animation && null != animation.clip) ? animation[animation.clip.name] : null;
+		if(null != mTransform || null == target) return;
+		mTransform = target.transform;
+		mSprite = target.GetComponent<UISprite>();
+		mAnimation = target.animation;
+		mDefaultAnimState = (null != mAnimation && null != mAnimation.clip) ? mAnimation[mAnimation.clip.name] : null;
 	}
 
 	/// <summary>Reads the components of go again and leaves it shown or hidden.</summary>
@@ -56,7 +62,7 @@ public class UICache
 	public void Rebuild(GameObject go)
 	{
 		target = go;
-		transform = null;
+		mTransform = null;
 		Cache();
 	}
 
@@ -100,7 +106,7 @@ public class UICache
 	public void ChangeAnimByClipAndState(AnimationClip clip, AnimationState state)
 	{
 		Cache();
-		animation.clip = clip;
-		defaultAnimState = state;
+		mAnimation.clip = clip;
+		mDefaultAnimState = state;
 	}
 }

@@ -57,7 +57,14 @@ public class UIAtlas : MonoBehaviour
 	}
 
 	public List<Sprite> spriteList = new List<Sprite>();
-	public Texture texture { get; set; }
+	private Texture mTexture;
+
+	/// <summary>A placeholder atlas has a blank 1024x1024 texture.</summary>
+	public Texture texture
+	{
+		get { if(mTexture == null) mTexture = new Texture2D(1024, 1024); return mTexture; }
+		set { mTexture = value; }
+	}
 
 	public int FindSpriteIndex(string name)
 	{

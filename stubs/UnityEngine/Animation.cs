@@ -70,7 +70,8 @@ namespace UnityEngine
 	{
 		private readonly List<AnimationState> states = new List<AnimationState>();
 
-		public AnimationClip clip { get; set; }
+		/// <summary>As set in the scene: a blank placeholder clip until a script sets another.</summary>
+		public AnimationClip clip { get; set; } = new AnimationClip { name = "default" };
 		public WrapMode wrapMode { get; set; }
 		public bool playAutomatically { get; set; }
 

@@ -22,6 +22,15 @@ namespace UnityEngine
 
 		public static int FrameCount { get; private set; }
 
+		/// <summary>The last exception a script threw (logged, as Unity does); null when none.</summary>
+		public static Exception LastException { get; set; }
+
+		private static void Fault(Exception e)
+		{
+			LastException = e;
+			Debug.LogException(e);
+		}
+
 		internal static void AddRoot(GameObject go)
 		{
 			if(!go.isAsset && !roots.Contains(go)) roots.Add(go);
@@ -32,7 +41,7 @@ namespace UnityEngine
 			roots.Remove(go);
 		}
 
-		internal static GameObject[] Roots()
+		public static GameObject[] Roots()
 		{
 			return roots.ToArray();
 		}
@@ -48,6 +57,8 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			QuitRequested = false;
+			LastException = null;
+			PlayerPrefs.Reload();
 			FrameCount = 0;
 		}
 
@@ -107,8 +118,9 @@ namespace UnityEngine
 			}
 			catch(TargetInvocationException e)
 			{
-				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-				throw;
+				// As in Unity, a script's exception is logged and the frame goes on.
+				Fault(e.InnerException);
+				return true;
 			}
 			if(result is IEnumerator && target is MonoBehaviour)
 			{
@@ -206,7 +218,15 @@ namespace UnityEngine
 			foreach(Coroutine co in coroutines.ToArray())
 			{
 				if(!co.IsDone && (co.Owner == null || !co.Owner.gameObject.activeInHierarchy)) co.Stop();
-				if(!co.IsDone) co.Resume(endOfFrame);
+				try
+				{
+					if(!co.IsDone) co.Resume(endOfFrame);
+				}
+				catch(Exception e)
+				{
+					Fault(e);
+					co.Stop();
+				}
 			}
 			coroutines.RemoveAll(co => co.IsDone);
 		}

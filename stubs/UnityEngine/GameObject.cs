@@ -110,6 +110,16 @@ namespace UnityEngine
 			return null;
 		}
 
+		public T[] GetComponents<T>() where T : class
+		{
+			List<T> found = new List<T>();
+			foreach(Component c in components)
+			{
+				if(c is T && !c.isDestroyed) found.Add(c as T);
+			}
+			return found.ToArray();
+		}
+
 		public T GetComponentInChildren<T>() where T : class
 		{
 			T[] all = GetComponentsInChildren<T>(false);

@@ -28,6 +28,12 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Reads the file again on next use (a new run of the program).</summary>
+		internal static void Reload()
+		{
+			values = null;
+		}
+
 		private static void Set(string key, object value)
 		{
 			Values[key] = value;

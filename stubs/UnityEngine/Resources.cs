@@ -31,7 +31,8 @@ namespace UnityEngine
 			if(prefabs.TryGetValue(path, out prefab) && prefab) return prefab;
 			string file = Path.Combine(Application.dataPath, "Resources", path + ".prefab");
 			if(!File.Exists(file)) return null;
-			string className = File.ReadAllText(file).Trim();
+			string[] lines = File.ReadAllLines(file);
+			string className = lines.Length > 0 ? lines[0].Trim() : "";
 			Type script = SceneLoader.FindScript(className);
 			if(script == null)
 			{
@@ -39,6 +40,7 @@ namespace UnityEngine
 				return null;
 			}
 			prefab = SceneLoader.Build(Path.GetFileName(path), script, true);
+			SceneLoader.AddListedObjects(prefab, lines, 1);
 			prefabs[path] = prefab;
 			return prefab;
 		}

@@ -24,7 +24,7 @@ namespace UnityEngine
 		/// <summary>Array fields get this many elements.</summary>
 		public const int ArrayLength = 16;
 		/// <summary>How deep components inside components are wired.</summary>
-		public const int MaxDepth = 3;
+		public const int MaxDepth = 5;
 
 		public static int LoadedLevel { get; private set; }
 		public static string LoadedLevelName { get; private set; }
@@ -76,7 +76,9 @@ namespace UnityEngine
 					if(pair.Value.Key == p.name) { script = pair.Value.Value; LoadedLevel = pair.Key; }
 				}
 				if(script == null) script = FindScript(p.name);
-				Build(p.name, script, false);
+				GameObject built = Build(p.name, script, false);
+				string listed = Path.Combine(Application.dataPath, "Scenes", p.name + ".scene");
+				if(File.Exists(listed)) AddListedObjects(built, File.ReadAllLines(listed), 0);
 				if(!p.additive)
 				{
 					LoadedLevelName = p.name;
@@ -109,6 +111,84 @@ namespace UnityEngine
 			}
 			if(!asAsset) go.SetActive(true);
 			return go;
+		}
+
+		/// <summary>
+		/// The few objects that scripts look up by path (Transform.Find) rather than through a
+		/// field: each line "path/to/object ComponentType" of a prefab or scene placeholder makes
+		/// the objects along the path and gives the last one that component, wired as a field is;
+		/// a line "Field[N]" gives an array field its length.
+		/// </summary>
+		internal static void AddListedObjects(GameObject root, string[] lines, int first)
+		{
+			for(int i = first; i < lines.Length; ++i)
+			{
+				string[] words = lines[i].Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				if(words.Length == 0) continue;
+				if(words[0].EndsWith("]"))
+				{
+					SetArrayLength(root, words[0]);
+					continue;
+				}
+				Transform t = root.transform;
+				foreach(string part in words[0].Split('/'))
+				{
+					Transform next = t.Find(part);
+					if(next == null)
+					{
+						GameObject child = new GameObject(part);
+						child.transform.SetParent(t);
+						next = child.transform;
+					}
+					t = next;
+				}
+				Type type = words.Length > 1 ? FindScript(words[1]) ?? FindScript("UnityEngine." + words[1]) : null;
+				if(type != null && t.gameObject.GetComponent(type.Name) == null)
+				{
+					Wire(Engine.Attach(t.gameObject, type), t.gameObject, 1);
+				}
+			}
+		}
+
+		/// <summary>"Field[N]": the root script's array field holds N elements, not ArrayLength.</summary>
+		private static void SetArrayLength(GameObject root, string word)
+		{
+			string name = word.Substring(0, word.IndexOf('['));
+			int length = int.Parse(word.Substring(name.Length + 1, word.Length - name.Length - 2));
+			foreach(Component c in root.components)
+			{
+				FieldInfo f = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				Array array = f == null ? null : f.GetValue(c) as Array;
+				if(array == null) continue;
+				Array kept = Array.CreateInstance(array.GetType().GetElementType(), length);
+				Array.Copy(array, kept, Math.Min(length, array.Length));
+				for(int i = length; i < array.Length; ++i)
+				{
+					Component extra = array.GetValue(i) as Component;
+					if(extra != null) Engine.DestroyNow(extra.gameObject);
+				}
+				f.SetValue(c, kept);
+			}
+		}
+
+		/// <summary>
+		/// A serialisable slot that exposes a component of the object it holds (UICache.sprite,
+		/// .animation) holds an object that carries that component in the scene: give it one.
+		/// </summary>
+		private static void AddExposedComponents(object slot)
+		{
+			foreach(FieldInfo f in SerialisedFields(slot.GetType()))
+			{
+				GameObject held = f.GetValue(slot) as GameObject;
+				if(held == null) continue;
+				foreach(PropertyInfo p in slot.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+				{
+					if(IsComponent(p.PropertyType) && p.PropertyType != typeof(Transform) && held.GetComponent(p.PropertyType.Name) == null)
+					{
+						Wire(Engine.Attach(held, p.PropertyType), held, MaxDepth);
+					}
+				}
+			}
 		}
 
 		//--------------------------------------------------------------------------------
@@ -200,6 +280,7 @@ namespace UnityEngine
 			if(t == typeof(Transform)) return child.transform;
 			object made = typeof(Component).IsAssignableFrom(t) ? (object)Engine.Attach(child, t) : Activator.CreateInstance(t, true);
 			Wire(made, child, depth + 1);
+			if(!(made is Component)) AddExposedComponents(made);
 			return made;
 		}
 	}

@@ -31,9 +31,11 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> requestHeaders)
 		{
 			this.url = url;
-			if(url.StartsWith("file://"))
+			// A rooted local path is read as a file too: on the device the streaming assets path
+			// is already a URI, and the scripts use it as one.
+			if(url.StartsWith("file://") || Path.IsPathRooted(url))
 			{
-				string path = Uri.UnescapeDataString(url.Substring("file://".Length));
+				string path = url.StartsWith("file://") ? Uri.UnescapeDataString(url.Substring("file://".Length)) : url;
 				if(File.Exists(path)) data = File.ReadAllBytes(path);
 				else failure = "Couldn't open file " + path;
 				done = true;
