@@ -134,7 +134,7 @@ public class UIDraggableCircularPanel : MonoBehaviour
 		Refresh();
 	}
 
-	/// <summary>Fills every control from the rows now in view; a control past the last row is hidden.</summary>
+	/// <summary>Names every control after its row and fills it from the rows now in view; a control past the last row is hidden.</summary>
 	public void Refresh()
 	{
 		int first = (int)Math.Floor(mScroll);
@@ -143,9 +143,9 @@ public class UIDraggableCircularPanel : MonoBehaviour
 			GameObject go = Items[i].go;
 			int row = first + i;
 			bool visible = row >= 0 && row < mCount;
+			go.name = (row + ItemOffsetCount).ToString();
 			go.SetActive(visible);
 			if (!visible) continue;
-			go.name = (row + ItemOffsetCount).ToString();
 			if (OnEventUpdateData != null)
 			{
 				OnEventUpdateDataParam e = new OnEventUpdateDataParam();

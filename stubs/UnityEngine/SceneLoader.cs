@@ -117,7 +117,8 @@ namespace UnityEngine
 		/// The few objects that scripts look up by path (Transform.Find) rather than through a
 		/// field: each line "path/to/object ComponentType" of a prefab or scene placeholder makes
 		/// the objects along the path and gives the last one that component, wired as a field is;
-		/// a line "Field[N]" gives an array field its length.
+		/// a line "Field[N]" gives an array field its length, "a/b = c/d" puts the object made at
+		/// c/d at a/b.
 		/// </summary>
 		internal static void AddListedObjects(GameObject root, string[] lines, int first)
 		{
@@ -128,6 +129,22 @@ namespace UnityEngine
 				if(words[0].EndsWith("]"))
 				{
 					SetArrayLength(root, words[0]);
+					continue;
+				}
+				if(words.Length == 3 && words[1] == "=")
+				{
+					// "a/b = c/d": the object a field made at c/d also stands at a/b.
+					Transform same = root.transform.Find(words[2]);
+					int cut = words[0].LastIndexOf('/');
+					Transform parent = cut < 0 ? root.transform : root.transform.Find(words[0].Substring(0, cut));
+					if(same == null) continue;
+					if(parent == null)
+					{
+						AddListedObjects(root, new string[] { words[0].Substring(0, cut) }, 0);
+						parent = root.transform.Find(words[0].Substring(0, cut));
+					}
+					same.SetParent(parent);
+					same.gameObject.name = words[0].Substring(cut + 1);
 					continue;
 				}
 				Transform t = root.transform;
@@ -150,12 +167,17 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>"Field[N]": the root script's array field holds N elements, not ArrayLength.</summary>
+		/// <summary>"path/Field[N]": the array field of the script on that object (the root when no
+		/// path) holds N elements, not ArrayLength.</summary>
 		private static void SetArrayLength(GameObject root, string word)
 		{
+			int slash = word.LastIndexOf('/');
+			Transform owner = slash < 0 ? root.transform : root.transform.Find(word.Substring(0, slash));
+			word = word.Substring(slash + 1);
 			string name = word.Substring(0, word.IndexOf('['));
 			int length = int.Parse(word.Substring(name.Length + 1, word.Length - name.Length - 2));
-			foreach(Component c in root.components)
+			if(owner == null) return;
+			foreach(Component c in owner.gameObject.components)
 			{
 				FieldInfo f = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 				Array array = f == null ? null : f.GetValue(c) as Array;
