@@ -5,9 +5,11 @@ using Xunit;
 [Collection("engine")]
 public class AccountTests
 {
+	/// <summary>Taps OK and lets a moment pass, as a player does.</summary>
 	private static void Ok()
 	{
 		Host.Click("OnClick", "BtnOkBase");
+		TestEnv.StepUntil(() => false, 12);
 	}
 
 	private static void WaitFor<T>() where T : Popup
@@ -62,9 +64,70 @@ public class AccountTests
 			Assert.Contains("api user/tutorialComplete -> 0", server.Log);
 			Assert.EndsWith("card_fx_a1_love_p.png", UserAccount.ProfileImage);
 			Assert.Equal(30, CardItem.OrderList.Count);
-			Assert.Contains(CardItem.OrderList.ToArray(), c => c.IsEquip);
+			Assert.True(TestEnv.StepUntil(() => CardItem.OrderList.ToArray().Any(c => c.IsEquip)));
 			Assert.Equal("LobbyScene", SceneLoader.LoadedLevelName);
-			Assert.Null(Engine.LastException);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void EmailLoginFromTheTitleRejectsAWrongPasswordThenLandsInTheLobby()
+	{
+		using(GameServer.Server server = TestEnv.BootToTitle())
+		{
+			string userID, password;
+			string session = TestEnv.Guest(server, "Mailer", out userID, out password);
+			TestEnv.Api(server, "user/putAuthVendor", new { session = session, provider = "SSNET", email = "mailer@example.com", password = "secret12" });
+
+			Host.Click("OnClickLogin", null);
+			WaitFor<LoginPopup>();
+			Host.Type(1, "mailer@example.com");
+			Host.Type(2, "wrong123");
+			Host.Click("OnLogin", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/login -> -3013") && Popup.Focused != null && !(Popup.Focused is LoginPopup)));
+			Ok();
+			WaitFor<LoginPopup>();
+			Assert.Equal(string.Empty, ((LoginPopup)Popup.Focused).PWInput.text);
+
+			Host.Type(2, "secret12");
+			Host.Click("OnLogin", null);
+			Assert.True(TestEnv.StepUntil(() => SSNet.IsLogin && Popup.Focused != null && !(Popup.Focused is LoginPopup)));
+			Ok();
+			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene"));
+			Assert.True(UserAccount.IsRegular);
+			Assert.Equal("Mailer", UserAccount.NickName);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void AGuestSignsUpFromMyInfoAndGetsTheRewardCards()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Guesty"))
+		{
+			int before = CardItem.OrderList.Count;
+			Host.Click("OnProfileClick", null);
+			WaitFor<UserInfoPopup>();
+			Host.Click("OnSignUp", null);
+			WaitFor<SignUpPopup>();
+			Host.Click("OnRegister1Click", null);
+			Host.Type(1, "guesty@example.com");
+			Host.Type(2, "pass1234");
+			Host.Type(3, "pass9999");
+			SignUpPopup signUp = (SignUpPopup)Popup.Focused;
+			Assert.False(signUp.NextBtn.IsEnable);
+			Assert.NotEqual(string.Empty, signUp.VerifyLabel.text);
+			Host.Type(3, "pass1234");
+			Assert.True(signUp.NextBtn.IsEnable);
+			Host.Click("OnNextClick", null);
+			Host.Click("OnYesClick", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/putAuthVendor -> 0") && Popup.Focused != null && Popup.Focused.name.StartsWith("Popup_Notice_1Btn")));
+			Ok();
+			WaitFor<CardGetPopup>();
+
+			Assert.True(UserAccount.IsRegular);
+			Assert.Equal(before + 5, CardItem.OrderList.Count);
+			TestEnv.NoFault();
 		}
 	}
 }

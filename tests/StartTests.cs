@@ -19,7 +19,7 @@ public class StartTests
 			Assert.Contains("file Data/assetData.json", server.Log);
 			Assert.Contains(server.Log, line => line.StartsWith("file image/"));
 			Assert.True(Popup.Focused == null);
-			Assert.Null(Engine.LastException);
+			TestEnv.NoFault();
 		}
 	}
 
@@ -33,6 +33,6 @@ public class StartTests
 		Assert.False(SSNet.IsServerValid);
 		Assert.True(SSNet.ServerState == SSNet.SERVER_STATE.Maintenance || SSNet.ServerState == SSNet.SERVER_STATE.TimeOut);
 		Assert.NotNull(TestEnv.Title);
-		Assert.Null(Engine.LastException);
+		TestEnv.NoFault();
 	}
 }

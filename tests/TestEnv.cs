@@ -37,6 +37,48 @@ public static class TestEnv
 		return server;
 	}
 
+	/// <summary>Another client's call to the server, to set up an account before the game starts.</summary>
+	public static Newtonsoft.Json.Linq.JObject Api(GameServer.Server server, string path, object body)
+	{
+		using(System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			string json = Newtonsoft.Json.JsonConvert.SerializeObject(body);
+			string answer = http.PostAsync(server.BaseUrl + "/" + path, new System.Net.Http.StringContent(json)).Result.Content.ReadAsStringAsync().Result;
+			return Newtonsoft.Json.Linq.JObject.Parse(answer);
+		}
+	}
+
+	/// <summary>A guest who has played the tutorial, made through the server; returns its session.</summary>
+	public static string Guest(GameServer.Server server, string nickname, out string userID, out string password)
+	{
+		Newtonsoft.Json.Linq.JObject auth = (Newtonsoft.Json.Linq.JObject)Api(server, "user/create", new { nickname = nickname })["result"];
+		userID = (string)auth["userID"];
+		password = (string)auth["password"];
+		string session = (string)Api(server, "user/login", new { provider = "TEMP", userID = userID, password = password })["result"]["gameAccount"]["sessionID"];
+		Api(server, "user/tutorialComplete", new { session = session });
+		return session;
+	}
+
+	/// <summary>Boots with a saved guest account and logs it in as the title's auto login does, up to the lobby.</summary>
+	public static GameServer.Server BootGuestToLobby(string nickname)
+	{
+		GameServer.Server server = BootToTitle();
+		string userID, password;
+		Guest(server, nickname, out userID, out password);
+		PlayerPrefs.SetString("User_Auth_Type", "TEMP");
+		UserAccount.UserId = userID;
+		UserAccount.Password = password;
+		Host.Click("AutoLogin", null);
+		Xunit.Assert.True(StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene" && Host.Scene != null && Popup.Focused == null, 12000));
+		return server;
+	}
+
+	/// <summary>No script has thrown since the start.</summary>
+	public static void NoFault()
+	{
+		if(Engine.LastException != null) Xunit.Assert.Fail(Engine.LastException.ToString());
+	}
+
 	public static TitleScene Title
 	{
 		get { return Host.Scene == null ? null : Host.Scene.GetComponent<TitleScene>(); }

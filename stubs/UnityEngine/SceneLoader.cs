@@ -162,9 +162,17 @@ namespace UnityEngine
 				Type type = words.Length > 1 ? FindScript(words[1]) ?? FindScript("UnityEngine." + words[1]) : null;
 				if(type != null && t.gameObject.GetComponent(type.Name) == null)
 				{
-					Wire(Engine.Attach(t.gameObject, type), t.gameObject, 1);
+					AttachWired(t.gameObject, type, 1);
 				}
 			}
+		}
+
+		/// <summary>A component added to a built object, wired, and woken if the object is live.</summary>
+		private static void AttachWired(GameObject go, Type type, int depth)
+		{
+			Component c = Engine.Attach(go, type);
+			Wire(c, go, depth);
+			if(go.activeInHierarchy && !go.isAsset) Engine.Awaken(c);
 		}
 
 		/// <summary>"path/Field[N]": the array field of the script on that object (the root when no
@@ -207,7 +215,7 @@ namespace UnityEngine
 				{
 					if(IsComponent(p.PropertyType) && p.PropertyType != typeof(Transform) && held.GetComponent(p.PropertyType.Name) == null)
 					{
-						Wire(Engine.Attach(held, p.PropertyType), held, MaxDepth);
+						AttachWired(held, p.PropertyType, MaxDepth);
 					}
 				}
 			}
