@@ -12,9 +12,18 @@ public class AccountTests
 		TestEnv.StepUntil(() => false, 12);
 	}
 
+	private static void Wait(int frames)
+	{
+		TestEnv.StepUntil(() => false, frames);
+	}
+
 	private static void WaitFor<T>() where T : Popup
 	{
-		Assert.True(TestEnv.StepUntil(() => Popup.Focused is T && Popup.Focused.IsOpened));
+		if(!TestEnv.StepUntil(() => Popup.Focused is T && Popup.Focused.IsOpened))
+		{
+			TestEnv.NoFault();
+			Assert.Fail("no " + typeof(T).Name + " opened; focused: " + (Popup.Focused == null ? "none" : Popup.Focused.name));
+		}
 	}
 
 	/// <summary>Title → New Game → welcome → nickname → confirm: the account is made and logged in.</summary>
@@ -127,6 +136,158 @@ public class AccountTests
 
 			Assert.True(UserAccount.IsRegular);
 			Assert.Equal(before + 5, CardItem.OrderList.Count);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void MyInfoShowsMyProfileKeepsTheSyncSettingAndARankingRowShowsAnotherPlayer()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Viewer"))
+		{
+			Host.Click("OnProfileClick", null);
+			WaitFor<UserInfoPopup>();
+			UserInfoPopup mine = (UserInfoPopup)Popup.Focused;
+			Assert.Equal("Viewer", mine.UserName.text);
+			mine.gameObject.SendMessage("OnBGMSync3", UICheckbox.FLAG.IS_CHECK);
+			Assert.Equal(3, Setting.NoteSync);
+			Host.Click("OnClick", "BtnXBase");
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused == null, 120));
+
+			UIDraggableCircularPanel list = Host.Scene.GetComponent<LobbyScene>().RankingListPanel;
+			GameObject row = list.Items.Select(item => item.go).First(go => go.activeSelf && RankingItem.OrderList[int.Parse(go.name) - list.ItemOffsetCount].objectID != LeagueAccount.Instance.objectID);
+			RankingItem other = RankingItem.OrderList[int.Parse(row.name) - list.ItemOffsetCount];
+			Host.Click("OnRankingClick", row.name);
+			WaitFor<UserInfoPopup>();
+			Assert.Equal(other.nickname, ((UserInfoPopup)Popup.Focused).UserName.text);
+			TestEnv.NoFault();
+		}
+	}
+
+	private static void Rename(string name)
+	{
+		Host.Click("OnNameClick", null);
+		WaitFor<InputPopup>();
+		Host.Type(1, name);
+		Ok();
+		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.name.StartsWith("Popup_Notice_2Btn_3Msg") && Popup.Focused.IsOpened));
+		Ok();
+		WaitFor<EditPopup>();
+	}
+
+	[Fact]
+	public void EditRenamesAndBuysANicknameChangerWithDiamondsWhenNoneIsLeft()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Renamer"))
+		{
+			Host.Click("OnProfileClick", null);
+			WaitFor<UserInfoPopup>();
+			Host.Click("OnModify", null);
+			WaitFor<EditPopup>();
+			Assert.Equal(1, UserAccount.NickNameChanger);
+
+			Rename("Renamed1");
+			Assert.Equal("Renamed1", UserAccount.NickName);
+			Assert.Equal(0, UserAccount.NickNameChanger);
+
+			int cash = SSC.MyCash;
+			Rename("Renamed2");
+			Assert.Contains("api store/buyNicknameChanger -> 0", server.Log);
+			Assert.Equal("Renamed2", UserAccount.NickName);
+			Assert.Equal(cash - (int)NicknameChangerStoreData.OrderList[0].price, SSC.MyCash);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void EditChangesTheProfilePhotoAndTheCountry()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Traveller"))
+		{
+			Host.Click("OnProfileClick", null);
+			WaitFor<UserInfoPopup>();
+			Host.Click("OnModify", null);
+			WaitFor<EditPopup>();
+
+			Host.Click("OnProfileClick", null);
+			WaitFor<SelectPopup>();
+			Host.Click("OnSelect", "card_ek_a2_stage_p.png");
+			Ok();
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changeProfileImageWithURL -> 0")));
+			Assert.EndsWith("card_ek_a2_stage_p.png", UserAccount.ProfileImage);
+
+			WaitFor<EditPopup>();
+			Host.Click("OnNationClick", null);
+			WaitFor<SelectPopup>();
+			Host.Click("OnSelect", "KR");
+			Ok();
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changeIsoCode -> 0")));
+			Assert.Equal("KR", UserAccount.IsoCode);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void ChangeEmailTurnsDownAWrongPasswordThenChangesIt()
+	{
+		using(GameServer.Server server = TestEnv.BootRegularToLobby("Mover", "mover@example.com", "secret12"))
+		{
+			Host.Click("OnProfileClick", null);
+			WaitFor<UserInfoPopup>();
+			Host.Click("OnChangeEmail", null);
+			WaitFor<ChangeEmailPopup>();
+			Host.Type(1, "moved@example.com");
+			Host.Type(2, "wrongpw1");
+			Host.Click("OnChange", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changeEmail -> -3000") && Popup.Focused != null && !(Popup.Focused is ChangeEmailPopup)));
+			Ok();
+			WaitFor<ChangeEmailPopup>();
+			Host.Type(2, "secret12");
+			Host.Click("OnChange", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changeEmail -> 0")));
+			Assert.True(TestEnv.StepUntil(() => UserAccount.UserId == "moved@example.com"));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void ChangePasswordChecksTheRetypeThenChangesIt()
+	{
+		using(GameServer.Server server = TestEnv.BootRegularToLobby("Keeper", "keeper@example.com", "secret12"))
+		{
+			Host.Click("OnProfileClick", null);
+			WaitFor<UserInfoPopup>();
+			Host.Click("OnChangePassword", null);
+			WaitFor<ChangePasswordPopup>();
+			Host.Type(1, "secret12");
+			Host.Type(2, "newpass12");
+			Host.Type(3, "newpass99");
+			Assert.NotEqual(string.Empty, ((ChangePasswordPopup)Popup.Focused).Verify.text);
+			Host.Type(3, "newpass12");
+			Host.Click("OnChange", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changePassword -> 0")));
+			Assert.True(TestEnv.StepUntil(() => UserAccount.Password == "newpass12"));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void DeleteAccountLeavesTheServerAndRestartsTheGame()
+	{
+		using(GameServer.Server server = TestEnv.BootRegularToLobby("Leaver", "leaver@example.com", "secret12"))
+		{
+			Host.Click("OnProfileClick", null);
+			WaitFor<UserInfoPopup>();
+			Host.Click("OnSignOut", null);
+			WaitFor<DeleteAccountPopup>();
+			Host.Click("OnDeleteStep1", null);
+			Host.Type(1, "secret12");
+			Host.Type(2, "secret12");
+			Host.Click("OnDeleteStep2", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/leave -> 0")));
+			Assert.True(TestEnv.StepUntil(() => !UserAccount.IsValid && Popup.Focused != null && Popup.Focused.IsOpened));
+			Ok();
+			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "TitleScene", 20000));
 			TestEnv.NoFault();
 		}
 	}

@@ -69,7 +69,35 @@ public static class TestEnv
 		UserAccount.UserId = userID;
 		UserAccount.Password = password;
 		Host.Click("AutoLogin", null);
-		Xunit.Assert.True(StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene" && Host.Scene != null && Popup.Focused == null, 12000));
+		Xunit.Assert.True(StepUntil(LobbyReady, 12000));
+		return server;
+	}
+
+	/// <summary>The lobby has loaded: no popup or loading indicator, and its ranking rows are filled.</summary>
+	public static bool LobbyReady()
+	{
+		if(SceneLoader.LoadedLevelName != "LobbyScene" || Host.Scene == null || Popup.Focused != null || LoadingIndicator.IsActive) return false;
+		LobbyScene lobby = Host.Scene.GetComponent<LobbyScene>();
+		int n;
+		return lobby != null && lobby.RankingListPanel.Items.Count > 0 && int.TryParse(lobby.RankingListPanel.Items[0].go.name, out n);
+	}
+
+	/// <summary>An account with an email login, made through the server, logged in from the title's Login.</summary>
+	public static GameServer.Server BootRegularToLobby(string nickname, string email, string password)
+	{
+		GameServer.Server server = BootToTitle();
+		string userID, guestPassword;
+		string session = Guest(server, nickname, out userID, out guestPassword);
+		Api(server, "user/putAuthVendor", new { session = session, provider = "SSNET", email = email, password = password });
+		Host.Click("OnClickLogin", null);
+		Xunit.Assert.True(StepUntil(() => Popup.Focused is LoginPopup && Popup.Focused.IsOpened));
+		Host.Type(1, email);
+		Host.Type(2, password);
+		Host.Click("OnLogin", null);
+		Xunit.Assert.True(StepUntil(() => SSNet.IsLogin && Popup.Focused != null && !(Popup.Focused is LoginPopup)));
+		StepUntil(() => false, 12);
+		Host.Click("OnClick", "BtnOkBase");
+		Xunit.Assert.True(StepUntil(LobbyReady, 12000));
 		return server;
 	}
 

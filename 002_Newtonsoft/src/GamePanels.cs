@@ -37,10 +37,25 @@ public class GamePanels : MonoBehaviour
 		case SceneManager.SCENE.SelectMusic:
 		case SceneManager.SCENE.Result:
 			UserInfo.Instance.Show();
+			OpenMovie(scene);
+			break;
+		case SceneManager.SCENE.Entry:
+		case SceneManager.SCENE.Title:
+			UserInfo.Instance.Hide();
+			OpenMovie(scene);
 			break;
 		default:
 			UserInfo.Instance.Hide();
 			break;
+		}
+	}
+
+	/// <summary>The out-game scenes play their background movie (the lobby waits for it).</summary>
+	private static void OpenMovie(SceneManager.SCENE scene)
+	{
+		if(null != OutGameMovie.Instance)
+		{
+			OutGameMovie.Instance.Open(OutGameMovie.GetMovieType(scene), true);
 		}
 	}
 
