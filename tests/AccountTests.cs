@@ -267,6 +267,7 @@ public class AccountTests
 			Host.Click("OnChange", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changePassword -> 0")));
 			Assert.True(TestEnv.StepUntil(() => UserAccount.Password == "newpass12"));
+			Assert.Equal(0, (int)TestEnv.Api(server, "user/login", new { provider = "SSNET", userID = "keeper@example.com", password = "newpass12" })["code"]);
 			TestEnv.NoFault();
 		}
 	}
@@ -287,7 +288,13 @@ public class AccountTests
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/leave -> 0")));
 			Assert.True(TestEnv.StepUntil(() => !UserAccount.IsValid && Popup.Focused != null && Popup.Focused.IsOpened));
 			Ok();
-			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "TitleScene", 20000));
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Title != null && TestEnv.Title.State == TitleScene.STATE.Select, 20000));
+			Host.Click("OnClickLogin", null);
+			WaitFor<LoginPopup>();
+			Host.Type(1, "leaver@example.com");
+			Host.Type(2, "secret12");
+			Host.Click("OnLogin", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/login -> -3000")));
 			TestEnv.NoFault();
 		}
 	}
