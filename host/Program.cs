@@ -66,7 +66,7 @@ public static class Program
 				Console.Write(Host.Screen());
 				break;
 			case "click":
-				if (words.Length > 1) Host.Click(words[1], words.Length > 2 ? words[2] : null);
+				if (words.Length > 1 && !Host.Click(words[1], words.Length > 2 ? words[2] : null)) Console.WriteLine("that button is off");
 				break;
 			case "type":
 				int n;

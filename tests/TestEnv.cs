@@ -62,14 +62,23 @@ public static class TestEnv
 	/// <summary>Boots with a saved guest account and logs it in as the title's auto login does, up to the lobby.</summary>
 	public static GameServer.Server BootGuestToLobby(string nickname)
 	{
+		GameServer.Server server = BootGuest(nickname, null);
+		Xunit.Assert.True(StepUntil(LobbyReady, 12000));
+		return server;
+	}
+
+	/// <summary>The same up to the auto login; prepare can change the server first.</summary>
+	public static GameServer.Server BootGuest(string nickname, Action<GameServer.Server> prepare)
+	{
 		GameServer.Server server = BootToTitle();
 		string userID, password;
 		Guest(server, nickname, out userID, out password);
+		if(prepare != null) prepare(server);
 		PlayerPrefs.SetString("User_Auth_Type", "TEMP");
 		UserAccount.UserId = userID;
 		UserAccount.Password = password;
 		Host.Click("AutoLogin", null);
-		Xunit.Assert.True(StepUntil(LobbyReady, 12000));
+		Xunit.Assert.True(StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene", 12000));
 		return server;
 	}
 

@@ -112,7 +112,8 @@ public class MiniAudioCS
 			float length = v.clip.Info.secTimeLength;
 			if(length <= v.sec)
 			{
-				if(v.loop && length > 0f) v.sec %= length;
+				// a looping clip plays on; a silent clip of length 0 loops in place
+				if(v.loop) v.sec = length > 0f ? v.sec % length : 0f;
 				else voices.Remove(pair.Key);
 			}
 		}
