@@ -37,20 +37,19 @@ public class GamePanels : MonoBehaviour
 		case SceneManager.SCENE.SelectMusic:
 		case SceneManager.SCENE.Result:
 			UserInfo.Instance.Show();
-			OpenMovie(scene);
-			break;
-		case SceneManager.SCENE.Entry:
-		case SceneManager.SCENE.Title:
-			UserInfo.Instance.Hide();
-			OpenMovie(scene);
 			break;
 		default:
 			UserInfo.Instance.Hide();
 			break;
 		}
+		// The play itself keeps whatever movie its loading scene left on.
+		if(SceneManager.SCENE.Ingame != scene)
+		{
+			OpenMovie(scene);
+		}
 	}
 
-	/// <summary>The out-game scenes play their background movie (the lobby waits for it).</summary>
+	/// <summary>Out of play each scene shows its background movie (the lobby and the loading scene wait for it).</summary>
 	private static void OpenMovie(SceneManager.SCENE scene)
 	{
 		if(null != OutGameMovie.Instance)

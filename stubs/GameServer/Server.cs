@@ -3,7 +3,7 @@
 // client (SSNet) from the request and that state, in the shapes the client parses:
 // POST /<category>/<verb> with a JSON body, answered { "code": 0, "result": ..., side data }.
 // It also serves the files under content/ (the master data, charts, sounds, images); a missing
-// image is a blank PNG and a missing sound or video an empty (silent) file.
+// image is a blank PNG (85x120 for a small card picture) and a missing sound or video an empty (silent) file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,8 +43,53 @@ namespace GameServer
 		public const int ERROR_UNKNOWN_API = -2002;
 		public const int LEAGUE_IS_NOT_IN = -5002;
 
-		private static readonly byte[] BlankPng = Convert.FromBase64String(
-			"iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
+		/// <summary>A transparent PNG of the given size.</summary>
+		private static byte[] BlankPng(int width, int height)
+		{
+			MemoryStream raw = new MemoryStream();
+			using (System.IO.Compression.ZLibStream z = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.Fastest, true))
+			{
+				byte[] row = new byte[1 + width * 4];
+				for (int y = 0; y < height; ++y) z.Write(row, 0, row.Length);
+			}
+			MemoryStream png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			byte[] header = new byte[13];
+			BigEndian(header, 0, width);
+			BigEndian(header, 4, height);
+			header[8] = 8;
+			header[9] = 6;
+			Chunk(png, "IHDR", header);
+			Chunk(png, "IDAT", raw.ToArray());
+			Chunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		private static void BigEndian(byte[] b, int at, int value)
+		{
+			b[at] = (byte)(value >> 24); b[at + 1] = (byte)(value >> 16); b[at + 2] = (byte)(value >> 8); b[at + 3] = (byte)value;
+		}
+
+		private static void Chunk(Stream png, string type, byte[] data)
+		{
+			byte[] head = new byte[8];
+			BigEndian(head, 0, data.Length);
+			Encoding.ASCII.GetBytes(type).CopyTo(head, 4);
+			png.Write(head, 0, 8);
+			png.Write(data, 0, data.Length);
+			uint crc = 0xffffffff;
+			foreach (byte[] part in new byte[][] { Encoding.ASCII.GetBytes(type), data })
+			{
+				foreach (byte x in part)
+				{
+					crc ^= x;
+					for (int k = 0; k < 8; ++k) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1;
+				}
+			}
+			byte[] tail = new byte[4];
+			BigEndian(tail, 0, (int)~crc);
+			png.Write(tail, 0, 4);
+		}
 
 		public static string DefaultContentDir
 		{
@@ -175,7 +220,9 @@ namespace GameServer
 				}
 				return System.IO.File.ReadAllBytes(full);
 			}
-			if (path.EndsWith(".png")) { type = "image/png"; return BlankPng; }
+			// a small card picture is 85x120, the cell the loading scene copies it into
+			if (path.EndsWith("_s.png")) { type = "image/png"; return BlankPng(85, 120); }
+			if (path.EndsWith(".png")) { type = "image/png"; return BlankPng(1, 1); }
 			if (path.EndsWith(".ogg") || path.EndsWith(".webm")) return new byte[0];
 			return null;
 		}

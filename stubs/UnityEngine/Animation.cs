@@ -96,13 +96,10 @@ namespace UnityEngine
 			return state;
 		}
 
+		/// <summary>As the indexer does, a clip the scripts name is there (the scene holds it): a blank one.</summary>
 		public AnimationClip GetClip(string name)
 		{
-			foreach(AnimationState s in states)
-			{
-				if(s.name == name) return s.clip;
-			}
-			return null;
+			return this[name].clip;
 		}
 
 		public bool isPlaying

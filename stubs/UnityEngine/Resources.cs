@@ -33,8 +33,9 @@ namespace UnityEngine
 			if(!File.Exists(file)) return null;
 			string[] lines = File.ReadAllLines(file);
 			string className = lines.Length > 0 ? lines[0].Trim() : "";
-			Type script = SceneLoader.FindScript(className);
-			if(script == null)
+			// an empty class name: a prefab whose root carries no script
+			Type script = className.Length == 0 ? null : SceneLoader.FindScript(className);
+			if(script == null && className.Length > 0)
 			{
 				Debug.LogError("prefab " + path + " names no script class: " + className);
 				return null;
