@@ -45,7 +45,7 @@ public class LobbyTests
 	[Fact]
 	public void AnEndedSeasonShowsTheRankingResultAndRewardAndCreditsIt()
 	{
-		using(GameServer.Server server = TestEnv.BootGuest("Finisher", s => s.EndSeason()))
+		using(GameServer.Server server = TestEnv.BootGuest("Finisher", (s, session) => s.EndSeason()))
 		{
 			int cash = -1;
 			Assert.True(TestEnv.StepUntil(() => Focused("Popup_League_Ranking")));
@@ -65,7 +65,7 @@ public class LobbyTests
 	[Fact]
 	public void AGiftTicketFromALeagueMemberAddsATicket()
 	{
-		using(GameServer.Server server = TestEnv.BootGuest("Taker", s =>
+		using(GameServer.Server server = TestEnv.BootGuest("Taker", (s, session) =>
 		{
 			string id, pw;
 			TestEnv.Guest(s, "Giver", out id, out pw);

@@ -68,12 +68,12 @@ public static class TestEnv
 	}
 
 	/// <summary>The same up to the auto login; prepare can change the server first.</summary>
-	public static GameServer.Server BootGuest(string nickname, Action<GameServer.Server> prepare)
+	public static GameServer.Server BootGuest(string nickname, Action<GameServer.Server, string> prepare)
 	{
 		GameServer.Server server = BootToTitle();
 		string userID, password;
-		Guest(server, nickname, out userID, out password);
-		if(prepare != null) prepare(server);
+		string session = Guest(server, nickname, out userID, out password);
+		if(prepare != null) prepare(server, session);
 		PlayerPrefs.SetString("User_Auth_Type", "TEMP");
 		UserAccount.UserId = userID;
 		UserAccount.Password = password;
