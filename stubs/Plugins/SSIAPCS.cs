@@ -1,6 +1,7 @@
 // Stand-in for the in-app purchase plug-in (SSIAPCS). There is no store here: a purchase flow
 // always ends unpaid (the player cancelled), and a recovery flow finds no unfinished purchase.
-// Only a test's own call to ApproveNextPurchaseForTest makes the next flow pay.
+// Only a test's own call to ApproveNextPurchaseForTest makes the next flow pay; its receipt names
+// the store auth token (the server's transaction) it pays for.
 namespace Global
 {
 	public static class SSIAPCS
@@ -20,23 +21,30 @@ namespace Global
 		public static string SkuFromIncompletePurchase { get; private set; }
 		public static string StoreAuthToken { get; set; }
 
-		private static byte[] approvedReceipt;
+		private static bool approved;
 
-		public static void Open() { IsOpened = true; }
+		/// <summary>A new run of the program: no flow is under way.</summary>
+		public static void Open()
+		{
+			IsOpened = true;
+			State = STATE_NONE;
+			Receipt = null;
+			approved = false;
+		}
 
 		public static void Close() { IsOpened = false; }
 
-		public static void ApproveNextPurchaseForTest(byte[] receipt)
+		public static void ApproveNextPurchaseForTest()
 		{
-			approvedReceipt = receipt;
+			approved = true;
 		}
 
 		public static void StartPurchaseFlow(string sku)
 		{
-			if (approvedReceipt != null)
+			if (approved)
 			{
-				Receipt = approvedReceipt;
-				approvedReceipt = null;
+				approved = false;
+				Receipt = System.Text.Encoding.UTF8.GetBytes(StoreAuthToken ?? "");
 				State = 13;
 			}
 			else

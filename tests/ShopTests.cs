@@ -1,0 +1,133 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class ShopTests
+{
+	private static object Tab
+	{
+		get { return typeof(ShopPopup).GetField("MenuState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Popup.Focused); }
+	}
+
+	private static bool Focused(string prefab)
+	{
+		return Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith(prefab);
+	}
+
+	private static void Ok()
+	{
+		Host.Click("OnClick", "BtnOkBase");
+		TestEnv.StepUntil(() => false, 12);
+	}
+
+	/// <summary>The lobby's shop button, then a tab (0 diamonds, 1 gold, 2 tickets, 3 packs, 4 slots).</summary>
+	private static void OpenTab(int tab)
+	{
+		if(!TestEnv.StepUntil(() => Focused("Popup_Shop("), 60))
+		{
+			Host.Click("OnShop", null);
+			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop(")));
+		}
+		Host.Click("OnMenuClick", tab.ToString());
+		Assert.Equal((ShopPopup.Enum)tab, Tab);
+	}
+
+	/// <summary>Taps an item, then OK on the confirmation.</summary>
+	private static void Buy(string handler, int item)
+	{
+		Host.Click(handler, item.ToString());
+		Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop_Buy")));
+		Ok();
+	}
+
+	[Fact]
+	public void GoldIsBoughtWithDiamondsAndWithTooFewDiamondsTheDiamondTabOpens()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Spender"))
+		{
+			int cash = SSC.MyCash, gold = SSC.MyGold;
+			GoldStoreData row = GoldStoreData.OrderList[0];
+			OpenTab(1);
+			Buy("OnBuyGoldClick", 0);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyGold -> 0") && Focused("Popup_Notice_1Btn")));
+			Assert.Equal(cash - (int)row.price, SSC.MyCash);
+			Assert.Equal(gold + row.quantity + row.bonusQuantity, SSC.MyGold);
+			Ok();
+
+			SSC.MyCash = 0;
+			OpenTab(1);
+			Buy("OnBuyGoldClick", 0);
+			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
+			Ok();
+			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop(")));
+			Assert.Equal(ShopPopup.Enum.Cash, Tab);
+			Assert.Equal(1, server.Log.Count(l => l == "api store/buyGold -> 0"));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void DiamondsAreNotPaidByTheStoreStandInUnlessATestApprovesThePurchase()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Buyer"))
+		{
+			int cash = SSC.MyCash;
+			OpenTab(0);
+			Buy("OnBuyCashClick", 0);
+			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
+			Ok();
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCashClose -> 0")));
+			Assert.Equal(cash, SSC.MyCash);
+			Assert.DoesNotContain("api store/buyCashCommit -> 0", server.Log);
+
+			Global.SSIAPCS.ApproveNextPurchaseForTest();
+			CashStoreData row = CashStoreData.Get4Market(SSD.DEVICE_CURRENT, SSD.PAYMENT_CURRENT, SSD.MONEY_CURRENT, 0);
+			OpenTab(0);
+			Buy("OnBuyCashClick", 0);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCashCommit -> 0") && SSC.MyCash == cash + row.quantity + row.bonusQuantity),
+				string.Join(",", server.Log.Where(l => l.StartsWith("api"))) + " cash " + SSC.MyCash + " focused " + (Popup.Focused == null ? "-" : Popup.Focused.name));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void TicketsAndCardSlotsAreBoughtWithDiamonds()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Stocker"))
+		{
+			int tickets = SSC.MyTicket, slots = SSC.CardMaxCount;
+			OpenTab(2);
+			Buy("OnBuyTicketClick", 0);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyPlayTicket -> 0") && Focused("Popup_Notice_1Btn")));
+			Assert.Equal(tickets + PlayTicketStoreData.OrderList[0].quantity, SSC.MyTicket);
+			Ok();
+			OpenTab(4);
+			Buy("OnBuyInvenClick", 0);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCardInvenExpand -> 0") && Focused("Popup_Notice_1Btn")));
+			Assert.Equal(slots + CardInvenExpandStoreData.OrderList[0].quantity, SSC.CardMaxCount);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void AFiveCardPackIsBoughtOpenedAndItsBetterCardsEquipped()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Collector"))
+		{
+			int cards = CardItem.OrderList.Count, gold = SSC.MyGold;
+			OpenTab(3);
+			Buy("OnBuyCardPackClick", 0);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCardPack -> 0") && Popup.Focused is CardGetPopup && Popup.Focused.IsOpened));
+			Assert.Equal(cards + 5, CardItem.OrderList.Count);
+			Assert.Equal(gold - (int)CardStoreData.Get("CARD_PACK_NORMAL_5").price, SSC.MyGold);
+			Host.Click("OnTouch", null);
+			TestEnv.StepUntil(() => false, 200);
+			Host.Click("OnNext", null);
+			TestEnv.StepUntil(() => false, 400);
+			Host.Click("OnEquip", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/multiEquip -> 0")));
+			TestEnv.NoFault();
+		}
+	}
+}
