@@ -16,6 +16,9 @@ public static class TestEnv
 	public static void Start()
 	{
 		Host.Shutdown();
+		// a fresh program: popups are allowed again whatever the last test left
+		Popup.Active = true;
+		typeof(Tutorial).GetProperty("IsOpen").SetValue(null, false);
 		Engine.Reset();
 		if(Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
 	}
