@@ -1,6 +1,6 @@
 // dotnet run --project host [server address]
 // Without an address the game server stand-in starts on loopback (port GAME_SERVER_PORT, else
-// 18080, else a free one). Commands on standard input: screen, click NAME [SENDER], type N TEXT,
+// 18080, else a free one). Commands on standard input: screen, click NAME [SENDER or PATH/SENDER], type N TEXT,
 // wait S, quit.
 using System;
 using System.Collections.Concurrent;

@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class InventoryTests
+{
+	private static InventoryScene Inventory
+	{
+		get { return Host.Scene.GetComponent<InventoryScene>(); }
+	}
+
+	private static T Field<T>(string name)
+	{
+		return (T)typeof(InventoryScene).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Inventory);
+	}
+
+	private static CardItem[] Listed
+	{
+		get { return Field<FastArray<CardItem>>("CurrentCardList").ToArray(); }
+	}
+
+	/// <summary>A guest with the 30 starter cards, its best ones equipped, in the inventory.</summary>
+	private static GameServer.Server Owner(string nickname)
+	{
+		GameServer.Server server = TestEnv.BootGuest(nickname, (s, session) => TestEnv.Api(s, "card/autoEquip", new { session = session }));
+		Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
+		Host.Click("OnInventory", null);
+		Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "InventoryScene" && !LoadingIndicator.IsActive && Popup.Focused == null && Listed.Length > 0));
+		return server;
+	}
+
+	/// <summary>Taps the row of the listed card.</summary>
+	private static void Tap(CardItem card)
+	{
+		int row = System.Array.IndexOf(Listed, card);
+		Assert.InRange(row, 0, SceneLoader.ArrayLength - 1);
+		Host.Click("OnCardClick", "CardListPanel/" + (row + Inventory.CardListPanel.ItemOffsetCount));
+		TestEnv.StepUntil(() => false, 12);
+	}
+
+	[Fact]
+	public void CardsAreListedSortedByGradeBothWaysAndTheGroupWheelTurns()
+	{
+		using(GameServer.Server server = Owner("Sorter"))
+		{
+			Host.Click("OnSortClick", null);
+			Host.Click("OnSortHighGradeClick", null);
+			int[] grades = Listed.Select(c => c.GradeValue).ToArray();
+			Assert.Equal(grades.OrderByDescending(g => g), grades);
+			Host.Click("OnSortClick", null);
+			Host.Click("OnSortLowGradeClick", null);
+			grades = Listed.Select(c => c.GradeValue).ToArray();
+			Assert.Equal(grades.OrderBy(g => g), grades);
+
+			Host.Click("OnGroupRightClick", null);
+			Assert.True(TestEnv.StepUntil(() => Inventory.PageCurrentCount.text == "2", 120));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void ASpareCardIsEquippedInItsArtistsSlotAndThenUnequipped()
+	{
+		using(GameServer.Server server = Owner("Equipper"))
+		{
+			CardItem spare = Listed.Take(SceneLoader.ArrayLength).First(c => !c.IsEquip);
+			CardItem holder = CardItem.OrderList.ToArray().First(c => c.IsEquip && c.ItemRaw.artistDataID == spare.ItemRaw.artistDataID);
+			Tap(spare);
+			Host.Click("OnMainEquipClick", null);
+			Host.Click("OnEquipClick", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/equip -> 0") && spare.IsEquip));
+			Assert.False(holder.IsEquip);
+
+			Host.Click("OnMainUnEquipClick", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/dequip -> 0") && !spare.IsEquip));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void SellingACardRemovesItAndPaysItsPriceInGold()
+	{
+		using(GameServer.Server server = Owner("Seller"))
+		{
+			CardItem card = Listed.Take(SceneLoader.ArrayLength).First(c => !c.IsEquip);
+			int gold = SSC.MyGold, count = CardItem.OrderList.Count;
+			Tap(card);
+			Host.Click("OnSell", null);
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Card_Sell")));
+			Host.Click("OnClick", "BtnOkBase");
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/sell -> 0") && CardItem.OrderList.Count == count - 1));
+			Assert.Equal(gold + card.SellPrice, SSC.MyGold);
+			Assert.Null(CardItem.Get(card.UUID));
+			TestEnv.NoFault();
+		}
+	}
+}
