@@ -97,4 +97,33 @@ public class InventoryTests
 			TestEnv.NoFault();
 		}
 	}
+
+	[Fact]
+	public void IntensifyingWithTheRecommendedMaterialsChargesGoldAndUsesThemUp()
+	{
+		using(GameServer.Server server = Owner("Booster"))
+		{
+			CardItem target = Listed.First(c => c.IsEquip && c.Level < CardItem.MAX_LEVEL);
+			Tap(target);
+			Host.Click("OnIntensifyClick", null);
+			Host.Click("OnRecommendClick", null);
+			int materials = Field<List<CardItem>>("MaterialCardItem").Count;
+			Assert.InRange(materials, 1, ConfigData.Get("CONCURRENT_INTENSIFY_CARD").IntegerValue);
+			int gold = SSC.MyGold, count = CardItem.OrderList.Count;
+			Host.Click("OnIntensifyTryClick", null);
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is CardIntensifyPopup && Popup.Focused.IsOpened));
+			Host.Click("OnTryClick", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/intensify -> 0")));
+			for(int i = 0; i < materials + 6 && Popup.Focused is CardIntensifyPopup; ++i)
+			{
+				TestEnv.StepUntil(() => false, 120);
+				Host.Click("OnNextClick", null);
+			}
+			Assert.True(TestEnv.StepUntil(() => CardItem.OrderList.Count == count - materials));
+			Assert.True(SSC.MyGold < gold);
+
+			Assert.Equal(1, server.Log.Count(l => l == "api card/intensify -> 0"));
+			TestEnv.NoFault();
+		}
+	}
 }

@@ -415,7 +415,7 @@ namespace GameServer
 				string total = equipped.Count == (int)team["memberNumber"]
 					? equipped.Select(c => (string)c["grade"]).OrderBy(g => Array.IndexOf(order, g)).First() : null;
 				effect["totalGrade"] = total;
-				effect["cardGradeBonusDataID"] = total == null ? null : "GRADE_BONUS_" + total;
+				effect["cardGradeBonusDataID"] = total;
 				var theme = equipped.GroupBy(c => (string)Row("CardData", (string)c["cardDataID"])["theme"])
 					.OrderByDescending(g => g.Count()).FirstOrDefault();
 				bool shared = theme != null && theme.Count() >= 2;
