@@ -126,4 +126,24 @@ public class InventoryTests
 			TestEnv.NoFault();
 		}
 	}
+
+	[Fact]
+	public void APackMailedForAFullInventoryIsOpenedOnEnteringTheInventory()
+	{
+		GameServer.Server server = TestEnv.BootGuest("Hoarder", (s, session) =>
+		{
+			TestEnv.Api(s, "store/buyCardPack", new { session = session, id = "CARD_PACK_NORMAL_10" });
+			TestEnv.Api(s, "store/buyCardPack", new { session = session, id = "CARD_PACK_NORMAL_10" });
+			TestEnv.Api(s, "store/buyCardPack", new { session = session, id = "CARD_PACK_NORMAL_5" });
+		});
+		using(server)
+		{
+			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
+			Assert.Equal(50, CardItem.OrderList.Count);
+			Host.Click("OnInventory", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api message/takeAttachmentAll -> 0") && Popup.Focused is CardGetPopup && Popup.Focused.IsOpened));
+			Assert.Equal(55, CardItem.OrderList.Count);
+			TestEnv.NoFault();
+		}
+	}
 }

@@ -443,6 +443,13 @@ namespace GameServer
 		/// <summary>Credits one providable item and describes it as the client's ReceivedBenefit map entry.</summary>
 		private void Provide(Account a, JObject map, string itemType, string options, int quantity)
 		{
+			Provide(a, map, itemType, options, quantity, true);
+		}
+
+		/// <param name="mailWhenFull">cards that do not fit the inventory go to the mailbox as a
+		/// sealed pack, as an inventory-full message</param>
+		private void Provide(Account a, JObject map, string itemType, string options, int quantity, bool mailWhenFull)
+		{
 			JObject entry = new JObject();
 			entry["provideOptionTypes"] = options;
 			entry["quantity"] = quantity;
@@ -455,6 +462,20 @@ namespace GameServer
 				case "USER_NICKNAME_CHANGER": a.user["nicknameChanger"] = (int)a.user["nicknameChanger"] + quantity; break;
 				case "CARD_INVEN_EXPAND": a.cards["maxCardCount"] = (int)a.cards["maxCardCount"] + quantity; break;
 				case "CARD":
+					if (mailWhenFull && Entry(a).Count + quantity > (int)a.cards["maxCardCount"])
+					{
+						JObject message = Owned(null);
+						message["subject"] = "@LocaleData:system_message_card_count_overflow_subject";
+						message["description"] = "";
+						JObject item = Owned(null);
+						item["providableTypeID"] = itemType;
+						item["provideOptionTypes"] = options;
+						item["quantity"] = quantity;
+						message["attachment"] = new JArray(item);
+						((JObject)a.messages["box"])[(string)message["uuid"]] = message;
+						a.newMessages.Add((string)message["uuid"]);
+						break;
+					}
 					string gotcha = options.Split('|').FirstOrDefault(o => o.StartsWith("CARD_")) ?? "CARD_NORMAL_GOTCHA";
 					entry["context"] = GiveCards(a, quantity, gotcha);
 					break;
@@ -883,7 +904,7 @@ namespace GameServer
 					JObject reward = new JObject();
 					foreach (JObject item in message.Value["attachment"].Children<JObject>())
 					{
-						Provide(a, reward, (string)item["providableTypeID"], (string)item["provideOptionTypes"], (int)item["quantity"]);
+						Provide(a, reward, (string)item["providableTypeID"], (string)item["provideOptionTypes"], (int)item["quantity"], false);
 					}
 					result.Add(reward);
 				}
