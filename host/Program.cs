@@ -1,7 +1,7 @@
 // dotnet run --project host [server address]
 // Without an address the game server stand-in starts on loopback (port GAME_SERVER_PORT, else
 // 18080, else a free one). Commands on standard input: screen, click NAME [SENDER or PATH/SENDER], type N TEXT,
-// wait S, quit.
+// back (the device's back key), wait S, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -62,6 +62,9 @@ public static class Program
 		{
 			case "quit":
 				return false;
+			case "back":
+				Input.PressKey(KeyCode.Escape);
+				break;
 			case "screen":
 				Console.Write(Host.Screen());
 				break;
@@ -77,7 +80,7 @@ public static class Program
 				if (words.Length > 1 && double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) waitUntil = clock.Elapsed.TotalSeconds + seconds;
 				break;
 			default:
-				Console.WriteLine("commands: screen, click NAME [SENDER], type N TEXT, wait S, quit");
+				Console.WriteLine("commands: screen, click NAME [SENDER], type N TEXT, back, wait S, quit");
 				break;
 		}
 		return true;
