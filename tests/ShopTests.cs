@@ -130,4 +130,49 @@ public class ShopTests
 			TestEnv.NoFault();
 		}
 	}
+
+	[Fact]
+	public void AFullInventorySendsTheBuyerToTheSlotTabAndAtTheSlotMaximumNoSlotIsSold()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Packer"))
+		{
+			CardAccount.Instance.maxCardCount = CardItem.OrderList.Count + 2;
+			OpenTab(3);
+			Buy("OnBuyCardPackClick", 0);
+			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
+			Ok();
+			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop(")));
+			Assert.Equal(ShopPopup.Enum.CardExpand, Tab);
+
+			SSC.CardMaxCount = ConfigData.Get("MAX_EXPAND_CARD_COUNT").IntegerValue;
+			Buy("OnBuyInvenClick", 0);
+			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
+			Assert.DoesNotContain(server.Log, l => l.StartsWith("api store/buyCard"));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void APurchasePaidButNotFinishedIsCreditedWhenTheTitleIsLeft()
+	{
+		GameServer.Server server = TestEnv.BootGuest("Returner", (s, session) =>
+		{
+			// a run that ended after the store paid and before the receipt was answered
+			string transaction = (string)TestEnv.Api(s, "store/buyCashBegin", new { session = session, id = "CASH_10" })["result"]["transactionID"];
+			Global.SSIAPCS.StoreAuthToken = transaction;
+			Global.SSIAPCS.ApproveNextPurchaseForTest();
+			Global.SSIAPCS.StartPurchaseFlow("diamonds.CASH_10");
+			SSP.IsPurchasing = true;	// as SSP marks it when it sends the receipt
+			Global.SSIAPCS.Open();
+		}, false);
+		using(server)
+		{
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCashCommit -> 0") && Focused("Popup_Notice_1Btn"), 12000), string.Join(",", server.Log.Where(l => l.StartsWith("api"))) + " focused " + (Popup.Focused == null ? "-" : Popup.Focused.name) + " scene " + SceneLoader.LoadedLevelName);
+			Ok();
+			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
+			Assert.Equal(50 + 10, SSC.MyCash);
+			Assert.True(Global.SSIAPCS.IsDone);
+			TestEnv.NoFault();
+		}
+	}
 }

@@ -71,7 +71,7 @@ public static class TestEnv
 	}
 
 	/// <summary>The same up to the auto login; prepare can change the server first.</summary>
-	public static GameServer.Server BootGuest(string nickname, Action<GameServer.Server, string> prepare)
+	public static GameServer.Server BootGuest(string nickname, Action<GameServer.Server, string> prepare, bool toLobby = true)
 	{
 		GameServer.Server server = BootToTitle();
 		string userID, password;
@@ -81,7 +81,7 @@ public static class TestEnv
 		UserAccount.UserId = userID;
 		UserAccount.Password = password;
 		Host.Click("AutoLogin", null);
-		Xunit.Assert.True(StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene", 12000));
+		if(toLobby) Xunit.Assert.True(StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene", 12000));
 		return server;
 	}
 

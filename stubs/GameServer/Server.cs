@@ -254,7 +254,8 @@ namespace GameServer
 			public JObject user, cards, game, music, store, messages, league;
 			public readonly List<string> giftSenders = new List<string>();
 			public readonly List<string> newMessages = new List<string>();
-			public string gameSessionID, pendingTransaction;
+			public string gameSessionID;
+			public readonly List<string> openTransactions = new List<string>();
 		}
 
 		public string NewUuid()
@@ -915,28 +916,28 @@ namespace GameServer
 			case "store/buyCashBegin":
 			{
 				if (Row("CashStoreData", (string)q["id"]) == null) return Fail(ERROR_UNKNOWN_ITEM);
-				a.pendingTransaction = NewUuid() + ":" + (string)q["id"];
+				string transaction = NewUuid() + ":" + (string)q["id"];
+				a.openTransactions.Add(transaction);
 				JObject result = new JObject();
-				result["transactionID"] = a.pendingTransaction;
+				result["transactionID"] = transaction;
 				return Ok(result);
 			}
 			case "store/buyCashCommit":
 			{
-				string transaction = (string)q["transactionID"];
-				if (transaction == null || transaction != a.pendingTransaction) return Fail(ERROR_BAD_RECEIPT);
-				// The stand-in has no store to ask: a receipt is accepted when it is Base64 text
-				// naming the transaction it pays for.
-				string receipt;
-				try { receipt = Encoding.UTF8.GetString(Convert.FromBase64String((string)q["receipt"] ?? "")); }
+				// The stand-in has no store to ask: a receipt is Base64 text naming the open
+				// transaction it paid for (a retried purchase names the one it was begun under).
+				string paid;
+				try { paid = Encoding.UTF8.GetString(Convert.FromBase64String((string)q["receipt"] ?? "")); }
 				catch (FormatException) { return Fail(ERROR_BAD_RECEIPT); }
-				if (receipt != transaction) return Fail(ERROR_BAD_RECEIPT);
-				JObject row = Row("CashStoreData", transaction.Substring(transaction.IndexOf(':') + 1));
+				if (!a.openTransactions.Contains(paid) || !a.openTransactions.Contains((string)q["transactionID"] ?? "")) return Fail(ERROR_BAD_RECEIPT);
+				JObject row = Row("CashStoreData", paid.Substring(paid.IndexOf(':') + 1));
 				a.store["cash"] = (int)a.store["cash"] + (int)row["quantity"] + (int)row["bonusQuantity"];
-				a.pendingTransaction = null;
+				a.openTransactions.Remove(paid);
+				a.openTransactions.Remove((string)q["transactionID"]);
 				return Ok(null);
 			}
 			case "store/buyCashClose":
-				a.pendingTransaction = null;
+				a.openTransactions.Remove((string)q["transactionID"] ?? "");
 				return Ok(null);
 			case "store/buyGold": return Buy(a, "GoldStoreData", (string)q["id"]);
 			case "store/buyPlayTicket": return Buy(a, "PlayTicketStoreData", (string)q["id"]);

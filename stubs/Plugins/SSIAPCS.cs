@@ -1,5 +1,6 @@
 // Stand-in for the in-app purchase plug-in (SSIAPCS). There is no store here: a purchase flow
-// always ends unpaid (the player cancelled), and a recovery flow finds no unfinished purchase.
+// always ends unpaid (the player cancelled), and a recovery flow finds only a purchase that was
+// paid but never finished (the program stopped before its receipt was answered).
 // Only a test's own call to ApproveNextPurchaseForTest makes the next flow pay; its receipt names
 // the store auth token (the server's transaction) it pays for.
 namespace Global
@@ -22,8 +23,12 @@ namespace Global
 		public static string StoreAuthToken { get; set; }
 
 		private static bool approved;
+		// a paid purchase whose FinishPurchase has not come yet; it outlives a restart
+		private static string pendingSku;
+		private static byte[] pendingReceipt;
 
-		/// <summary>A new run of the program: no flow is under way.</summary>
+		/// <summary>A new run of the program: no flow is under way (a paid, unfinished purchase stays
+		/// for the recovery flow).</summary>
 		public static void Open()
 		{
 			IsOpened = true;
@@ -45,6 +50,8 @@ namespace Global
 			{
 				approved = false;
 				Receipt = System.Text.Encoding.UTF8.GetBytes(StoreAuthToken ?? "");
+				pendingSku = sku;
+				pendingReceipt = Receipt;
 				State = 13;
 			}
 			else
@@ -55,13 +62,24 @@ namespace Global
 
 		public static void StartIncompletePurchaseFlow()
 		{
-			State = 102;
+			if (pendingSku != null)
+			{
+				SkuFromIncompletePurchase = pendingSku;
+				Receipt = pendingReceipt;
+				State = 103;
+			}
+			else
+			{
+				State = 102;
+			}
 		}
 
 		public static void FinishPurchase()
 		{
 			State = STATE_NONE;
 			Receipt = null;
+			pendingSku = null;
+			pendingReceipt = null;
 		}
 
 		public static void ForceClearPurchase()
