@@ -70,6 +70,7 @@ public class InventoryTests
 			CardItem holder = CardItem.OrderList.ToArray().First(c => c.IsEquip && c.ItemRaw.artistDataID == spare.ItemRaw.artistDataID);
 			Tap(spare);
 			Host.Click("OnMainEquipClick", null);
+			Assert.All(Listed, c => Assert.Equal(spare.ItemRaw.artistDataID, c.ItemRaw.artistDataID));
 			Host.Click("OnEquipClick", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/equip -> 0") && spare.IsEquip));
 			Assert.False(holder.IsEquip);
@@ -143,6 +144,32 @@ public class InventoryTests
 			Host.Click("OnInventory", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api message/takeAttachmentAll -> 0") && Popup.Focused is CardGetPopup && Popup.Focused.IsOpened));
 			Assert.Equal(55, CardItem.OrderList.Count);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void IntensifyTakesNoMoreMaterialsThanTheCapAndWithoutGoldLeadsToTheGoldShop()
+	{
+		using(GameServer.Server server = Owner("Capped"))
+		{
+			CardItem target = Listed.First(c => c.IsEquip && c.Level < CardItem.MAX_LEVEL);
+			Tap(target);
+			Host.Click("OnIntensifyClick", null);
+			int cap = ConfigData.Get("CONCURRENT_INTENSIFY_CARD").IntegerValue;
+			foreach(CardItem material in Listed.Take(SceneLoader.ArrayLength).Where(c => c != target && !c.IsEquip).Take(cap + 1).ToArray())
+			{
+				Tap(material);
+			}
+			Assert.Equal(cap, Field<List<CardItem>>("MaterialCardItem").Count);
+
+			SSC.MyGold = 0;
+			Host.Click("OnIntensifyTryClick", null);
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened));
+			Host.Click("OnClick", "BtnOkBase");
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is ShopPopup && Popup.Focused.IsOpened));
+			Assert.Equal(ShopPopup.Enum.Gold, typeof(ShopPopup).GetField("MenuState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Popup.Focused));
+			Assert.DoesNotContain("api card/intensify -> 0", server.Log);
 			TestEnv.NoFault();
 		}
 	}
