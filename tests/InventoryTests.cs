@@ -99,14 +99,21 @@ public class InventoryTests
 		}
 	}
 
+	/// <summary>Picks an equipped card below the top level and opens its intensify step.</summary>
+	private static CardItem BeginIntensify()
+	{
+		CardItem target = Listed.First(c => c.IsEquip && c.Level < CardItem.MAX_LEVEL);
+		Tap(target);
+		Host.Click("OnIntensifyClick", null);
+		return target;
+	}
+
 	[Fact]
 	public void IntensifyingWithTheRecommendedMaterialsChargesGoldAndUsesThemUp()
 	{
 		using(GameServer.Server server = Owner("Booster"))
 		{
-			CardItem target = Listed.First(c => c.IsEquip && c.Level < CardItem.MAX_LEVEL);
-			Tap(target);
-			Host.Click("OnIntensifyClick", null);
+			CardItem target = BeginIntensify();
 			Host.Click("OnRecommendClick", null);
 			int materials = Field<List<CardItem>>("MaterialCardItem").Count;
 			Assert.InRange(materials, 1, ConfigData.Get("CONCURRENT_INTENSIFY_CARD").IntegerValue);
@@ -153,9 +160,7 @@ public class InventoryTests
 	{
 		using(GameServer.Server server = Owner("Capped"))
 		{
-			CardItem target = Listed.First(c => c.IsEquip && c.Level < CardItem.MAX_LEVEL);
-			Tap(target);
-			Host.Click("OnIntensifyClick", null);
+			CardItem target = BeginIntensify();
 			int cap = ConfigData.Get("CONCURRENT_INTENSIFY_CARD").IntegerValue;
 			foreach(CardItem material in Listed.Take(SceneLoader.ArrayLength).Where(c => c != target && !c.IsEquip).Take(cap + 1).ToArray())
 			{
