@@ -95,6 +95,11 @@ public class InventoryTests
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/sell -> 0") && CardItem.OrderList.Count == count - 1));
 			Assert.Equal(gold + card.SellPrice, SSC.MyGold);
 			Assert.Null(CardItem.Get(card.UUID));
+
+			// the server's account agrees at the next login
+			var again = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
+			Assert.Equal(count - 1, ((Newtonsoft.Json.Linq.JObject)again["cardAccount"]["cardEntry"]).Count);
+			Assert.Equal(SSC.MyGold, (int)again["storeAccount"]["gold"]);
 			TestEnv.NoFault();
 		}
 	}
