@@ -71,4 +71,61 @@ public class PlayTests
 			TestEnv.NoFault();
 		}
 	}
+
+	[Fact]
+	public void TappingEveryNoteAtItsTimeAndPlaceJudgesThemAllAndRecordsTheHighScore()
+	{
+		using(GameServer.Server server = Player("Tapper"))
+		{
+			StartSong(server);
+			IngameScene scene = IngameScene.Instance;
+			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
+			// the touch area, lane sizes and lane centres a scene file would hold: lane i spans x
+			// from i*1000
+			scene.TouchTrackArea = new Rect(-100000f, -100000f, 200000f, 200000f);
+			for(int lane = 0; lane < scene.TouchTrackRects.Length; ++lane)
+			{
+				scene.TouchTrackRects[lane] = new Rect(lane * 1000f, -100000f, 1000f, 200000f);
+			}
+			scene.TouchTrackCenter13Positions = new float[IngameScene.TRACK_MAX_NUM];
+			for(int channel = 0; channel < IngameScene.TRACK_MAX_NUM; ++channel)
+			{
+				scene.TouchTrackCenter13Positions[channel] = (channel / scene.TouchTrackStride) * 1000f + 500f;
+			}
+
+			float scale = NGUIPosition.Height / Screen.height;
+			System.Collections.Generic.HashSet<IngameScene.Note> tapped = new System.Collections.Generic.HashSet<IngameScene.Note>();
+			System.Collections.Generic.List<Touch> lifting = new System.Collections.Generic.List<Touch>();
+			int finger = 0;
+			for(int frame = 0; frame < 20000 && SceneLoader.LoadedLevelName == "IngameScene"; ++frame)
+			{
+				System.Collections.Generic.List<Touch> touches = new System.Collections.Generic.List<Touch>(lifting);
+				lifting.Clear();
+				if(IngameScene.Instance == scene && scene.Sequencer != null)
+				{
+					foreach(IngameScene.Note note in scene.Notes.ToArray())
+					{
+						if(note == null || !note.IsPlayNote || tapped.Contains(note) || scene.Sequencer.Sec < note.SecCali) continue;
+						tapped.Add(note);
+						float x = (note.ChannelId / scene.TouchTrackStride) * 1000f + 500f;
+						Touch touch = new Touch { fingerId = ++finger, position = new Vector2(x / scale + Screen.width * 0.5f, Screen.height * 0.5f), phase = TouchPhase.Began };
+						touches.Add(touch);
+						touch.phase = TouchPhase.Ended;
+						lifting.Add(touch);
+					}
+				}
+				Input.SetTouches(touches.ToArray());
+				Engine.Step();
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0"), 12000));
+			Assert.Equal(24, tapped.Count);
+			Assert.True(0 == SSC.GameResults.MissCount + SSC.GameResults.GoodCount, "miss " + SSC.GameResults.MissCount + " good " + SSC.GameResults.GoodCount + " perfect " + SSC.GameResults.PerfectCount + " s " + SSC.GameResults.SPerfectCount + " none " + SSC.GameResults.NoneCount);
+			Assert.Equal(24, SSC.GameResults.SPerfectCount + SSC.GameResults.PerfectCount);
+
+			var account = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
+			Assert.Equal(SSC.GameResults.TotalScore, (int)account["musicAccount"]["musicRecords"][SSC.SelectedMusicItem.Define.id]["highscore"]);
+			TestEnv.NoFault();
+		}
+	}
 }

@@ -163,7 +163,8 @@ namespace SEQ
 			info.eventCount = order.Length;
 			info.channelCount = perChannel.Count;
 			info.tempoCount = 1;
-			info.tickEnd = tickEnd;
+			// the chart ends a measure after its last event ends, so that note can still be judged
+			info.tickEnd = tickEnd + t.tickPerBeat * t.beatPerMeasure;
 			*Info = info;
 		}
 
