@@ -72,6 +72,74 @@ public class PlayTests
 		}
 	}
 
+	/// <summary>The touch area, lane sizes and lane centres a scene file would hold: lane i spans x
+	/// from i*1000.</summary>
+	private static void SizeLanes(IngameScene scene)
+	{
+		scene.TouchTrackArea = new Rect(-100000f, -100000f, 200000f, 200000f);
+		for(int lane = 0; lane < scene.TouchTrackRects.Length; ++lane)
+		{
+			scene.TouchTrackRects[lane] = new Rect(lane * 1000f, -100000f, 1000f, 200000f);
+		}
+		scene.TouchTrackCenter13Positions = new float[IngameScene.TRACK_MAX_NUM];
+		for(int channel = 0; channel < IngameScene.TRACK_MAX_NUM; ++channel)
+		{
+			scene.TouchTrackCenter13Positions[channel] = (channel / scene.TouchTrackStride) * 1000f + 500f;
+		}
+	}
+
+	/// <summary>Taps each played note's lane through Input, late by the given seconds, until done; returns the taps.</summary>
+	private static int TapEveryNote(IngameScene scene, float late, System.Func<bool> done)
+	{
+		float scale = NGUIPosition.Height / Screen.height;
+		System.Collections.Generic.HashSet<IngameScene.Note> tapped = new System.Collections.Generic.HashSet<IngameScene.Note>();
+		System.Collections.Generic.List<Touch> lifting = new System.Collections.Generic.List<Touch>();
+		int finger = 0;
+		for(int frame = 0; frame < 20000 && !done(); ++frame)
+		{
+			System.Collections.Generic.List<Touch> touches = new System.Collections.Generic.List<Touch>(lifting);
+			lifting.Clear();
+			if(IngameScene.Instance == scene && scene.Sequencer != null && scene.Sequencer.IsPlaying())
+			{
+				foreach(IngameScene.Note note in scene.Notes.ToArray())
+				{
+					if(note == null || !note.IsPlayNote || tapped.Contains(note) || scene.Sequencer.Sec < note.SecCali + late) continue;
+					tapped.Add(note);
+					float x = (note.ChannelId / scene.TouchTrackStride) * 1000f + 500f;
+					Touch touch = new Touch { fingerId = ++finger, position = new Vector2(x / scale + Screen.width * 0.5f, Screen.height * 0.5f), phase = TouchPhase.Began };
+					touches.Add(touch);
+					touch.phase = TouchPhase.Ended;
+					lifting.Add(touch);
+				}
+			}
+			Input.SetTouches(touches.ToArray());
+			Engine.Step();
+			System.Threading.Thread.Sleep(1);
+		}
+		return tapped.Count;
+	}
+
+	[Fact]
+	public void TouchSyncTappedLateSetsTheCalibrationFromTheTaps()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Syncer"))
+		{
+			Host.Click("OnProfileClick", null);
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is UserInfoPopup && Popup.Focused.IsOpened));
+			Host.Click("OnTouchSync", null);
+			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance != null && IngameScene.Instance.State == IngameScene.STATE.ReadyToStart, 12000));
+			IngameScene scene = IngameScene.Instance;
+			IngameAutoSync sync = Object.FindObjectOfType<IngameAutoSync>();
+			SizeLanes(scene);
+			Host.Click("OnTouchToStart", null);
+			Assert.Equal(8, TapEveryNote(scene, 0.1f, () => sync.State == IngameAutoSync.STATE.Step4_1_Nice || sync.State == IngameAutoSync.STATE.Step4_2_Bad));
+			Assert.Equal(IngameAutoSync.STATE.Step4_1_Nice, sync.State);
+			Host.Click("OnReplayAndSyncApply", null);
+			Assert.InRange(Setting.Calibration, 0.05f, 0.15f);
+			TestEnv.NoFault();
+		}
+	}
+
 	[Fact]
 	public void TappingEveryNoteAtItsTimeAndPlaceJudgesThemAllAndRecordsTheHighScore()
 	{
@@ -80,51 +148,64 @@ public class PlayTests
 			StartSong(server);
 			IngameScene scene = IngameScene.Instance;
 			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
-			// the touch area, lane sizes and lane centres a scene file would hold: lane i spans x
-			// from i*1000
-			scene.TouchTrackArea = new Rect(-100000f, -100000f, 200000f, 200000f);
-			for(int lane = 0; lane < scene.TouchTrackRects.Length; ++lane)
-			{
-				scene.TouchTrackRects[lane] = new Rect(lane * 1000f, -100000f, 1000f, 200000f);
-			}
-			scene.TouchTrackCenter13Positions = new float[IngameScene.TRACK_MAX_NUM];
-			for(int channel = 0; channel < IngameScene.TRACK_MAX_NUM; ++channel)
-			{
-				scene.TouchTrackCenter13Positions[channel] = (channel / scene.TouchTrackStride) * 1000f + 500f;
-			}
-
-			float scale = NGUIPosition.Height / Screen.height;
-			System.Collections.Generic.HashSet<IngameScene.Note> tapped = new System.Collections.Generic.HashSet<IngameScene.Note>();
-			System.Collections.Generic.List<Touch> lifting = new System.Collections.Generic.List<Touch>();
-			int finger = 0;
-			for(int frame = 0; frame < 20000 && SceneLoader.LoadedLevelName == "IngameScene"; ++frame)
-			{
-				System.Collections.Generic.List<Touch> touches = new System.Collections.Generic.List<Touch>(lifting);
-				lifting.Clear();
-				if(IngameScene.Instance == scene && scene.Sequencer != null)
-				{
-					foreach(IngameScene.Note note in scene.Notes.ToArray())
-					{
-						if(note == null || !note.IsPlayNote || tapped.Contains(note) || scene.Sequencer.Sec < note.SecCali) continue;
-						tapped.Add(note);
-						float x = (note.ChannelId / scene.TouchTrackStride) * 1000f + 500f;
-						Touch touch = new Touch { fingerId = ++finger, position = new Vector2(x / scale + Screen.width * 0.5f, Screen.height * 0.5f), phase = TouchPhase.Began };
-						touches.Add(touch);
-						touch.phase = TouchPhase.Ended;
-						lifting.Add(touch);
-					}
-				}
-				Input.SetTouches(touches.ToArray());
-				Engine.Step();
-				System.Threading.Thread.Sleep(1);
-			}
+			SizeLanes(scene);
+			int taps = TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0"), 12000));
-			Assert.Equal(24, tapped.Count);
+			Assert.Equal(24, taps);
 			Assert.True(0 == SSC.GameResults.MissCount + SSC.GameResults.GoodCount, "miss " + SSC.GameResults.MissCount + " good " + SSC.GameResults.GoodCount + " perfect " + SSC.GameResults.PerfectCount + " s " + SSC.GameResults.SPerfectCount + " none " + SSC.GameResults.NoneCount);
 			Assert.Equal(24, SSC.GameResults.SPerfectCount + SSC.GameResults.PerfectCount);
 
 			var account = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
 			Assert.Equal(SSC.GameResults.TotalScore, (int)account["musicAccount"]["musicRecords"][SSC.SelectedMusicItem.Define.id]["highscore"]);
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void ALockedSongKeepsStartOffAndWithoutTicketsStartOpensTheTicketShop()
+	{
+		using(GameServer.Server server = Player("Chooser"))
+		{
+			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
+			Host.Click("OnNext", null);
+			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "SelectMusicScene" && !LoadingIndicator.IsActive && Popup.Focused == null));
+			SelectMusicScene select = Host.Scene.GetComponent<SelectMusicScene>();
+			UIDraggableCircularPanel list = select.MusicListPanel;
+
+			int locked = MusicItem.OrderList.IndexOf(MusicItem.Get("music_ek_lock"));
+			Host.Click("OnMusicClick", "MusicListPanel/" + (locked + list.ItemOffsetCount));
+			Assert.True(MusicItem.Get("music_ek_lock").IsLocked(SSC.Difficult));
+			Assert.False(select.StartButton.IsEnable);
+
+			Host.Click("OnMusicClick", "MusicListPanel/" + list.ItemOffsetCount);
+			Assert.True(select.StartButton.IsEnable);
+			SSC.MyTicket = 0;
+			Host.Click("OnNext", null);
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened));
+			Host.Click("OnClick", "BtnOkBase");
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is ShopPopup && Popup.Focused.IsOpened));
+			Assert.Equal(ShopPopup.Enum.Ticket, typeof(ShopPopup).GetField("MenuState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Popup.Focused));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
+	public void ContinuingFromPauseCountsDownThreeSecondsBeforeThePlayGoesOn()
+	{
+		using(GameServer.Server server = Player("Breather"))
+		{
+			StartSong(server);
+			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance.State == IngameScene.STATE.Running, 3000));
+			Host.Click("OnPauseButton", null);
+			TestEnv.StepUntil(() => false, 30);
+			float paused = IngameScene.Instance.Sequencer.Sec;
+			Host.Click("OnContinue", null);
+			TestEnv.StepUntil(() => false, 150);
+			Assert.True(IngameScene.Instance.IsPaused);
+			Assert.Equal(paused, IngameScene.Instance.Sequencer.Sec);
+			Assert.True(TestEnv.StepUntil(() => !IngameScene.Instance.IsPaused, 120));
+			TestEnv.StepUntil(() => false, 30);
+			Assert.True(IngameScene.Instance.Sequencer.Sec > paused);
 			TestEnv.NoFault();
 		}
 	}
