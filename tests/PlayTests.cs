@@ -209,4 +209,53 @@ public class PlayTests
 			TestEnv.NoFault();
 		}
 	}
+
+	[Fact]
+	public void AFailedDownloadOffersARetry()
+	{
+		GameServer.Server server = Player("Offline");
+		Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
+		Host.Click("OnNext", null);
+		Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "SelectMusicScene" && !LoadingIndicator.IsActive && Popup.Focused == null));
+		server.Dispose();
+		Host.Click("OnNext", null);
+		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Gauge_Failed")));
+		Host.Click("OnClick", "BtnOkBase");
+		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Gauge(")));
+		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Gauge_Failed")));
+		TestEnv.NoFault();
+	}
+
+	[Fact]
+	public void BeatingALeagueRivalShowsTheWeeklyRankingOnLeavingTheResult()
+	{
+		using(GameServer.Server server = Player("Climber"))
+		{
+			// a rival in the same league with a small score on the same song
+			string id, pw;
+			string rival = TestEnv.Guest(server, "Rival", out id, out pw);
+			TestEnv.Api(server, "music/select", new { session = rival, musicID = "music_fx_lock", difficultTypeID = "EASY" });
+			string game = (string)TestEnv.Api(server, "game/play", new { session = rival })["result"]["gameSessionID"];
+			TestEnv.Api(server, "game/complete", new { session = rival, gameSessionID = game, leaderCardUUID = "", miss = 23, good = 1, perfect = 0, superPerfect = 0, totalScore = 5, isMissionCompleted = false });
+
+			StartSong(server);
+			Assert.Equal("music_fx_lock", SSC.SelectedMusicItem.Define.id);
+			IngameScene scene = IngameScene.Instance;
+			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
+			SizeLanes(scene);
+			TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0") && SceneLoader.LoadedLevelName == "ResultScene", 12000));
+
+			for(int i = 0; i < 12 && !(Popup.Focused is WeeklyRankingPopup); ++i)
+			{
+				if(TestEnv.StepUntil(() => Popup.Focused is WeeklyRankingPopup, 120)) break;
+				if(Popup.Focused != null && Popup.Focused.IsOpened) Host.Click("OnClick", "BtnOkBase");
+				else Host.Click("OnLobby", null);
+			}
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is WeeklyRankingPopup && Popup.Focused.IsOpened), "score " + SSC.GameResults.TotalScore + " list " + (SSNet.LeagueOverwhelmList == null ? "null" : string.Join(",", SSNet.LeagueOverwhelmList)) + " ranking " + string.Join(",", RankingItem.OrderList.ToArray().Where(r => r.objectID > 0).Select(r => r.nickname + ":" + r.objectID + ":" + r.totalScore)) + " scene " + SceneLoader.LoadedLevelName + " focused " + (Popup.Focused == null ? "-" : Popup.Focused.name));
+			var overtaken = (System.Collections.Generic.List<RankingItem>)typeof(ResultScene).GetField("OverwhelmList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Object.FindObjectOfType<ResultScene>());
+			Assert.Equal("Rival", overtaken[0].nickname);
+			TestEnv.NoFault();
+		}
+	}
 }
