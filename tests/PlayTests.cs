@@ -114,7 +114,7 @@ public class PlayTests
 			}
 			Input.SetTouches(touches.ToArray());
 			Engine.Step();
-			System.Threading.Thread.Sleep(1);
+			System.Threading.Thread.Sleep(WWW.InFlight > 0 ? 4 : 1);
 		}
 		return tapped.Count;
 	}

@@ -131,7 +131,9 @@ public static class TestEnv
 		{
 			if(done()) return true;
 			Engine.Step();
-			System.Threading.Thread.Sleep(1);
+			// game time runs ahead of the clock; while a request is out it runs slower, so the
+			// client's time-outs (game time) stay longer than the server's answers (real time)
+			System.Threading.Thread.Sleep(WWW.InFlight > 0 ? 4 : 1);
 		}
 		return done();
 	}

@@ -41,8 +41,18 @@ namespace UnityEngine
 				done = true;
 				return;
 			}
-			Task.Run(() => Fetch(postData, requestHeaders));
+			System.Threading.Interlocked.Increment(ref inFlight);
+			Task.Run(async () =>
+			{
+				try { await Fetch(postData, requestHeaders); }
+				finally { System.Threading.Interlocked.Decrement(ref inFlight); }
+			});
 		}
+
+		private static int inFlight;
+
+		/// <summary>Network requests not answered yet (a headless run can wait for them).</summary>
+		public static int InFlight { get { return inFlight; } }
 
 		private async Task Fetch(byte[] postData, Dictionary<string, string> requestHeaders)
 		{
