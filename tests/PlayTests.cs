@@ -153,7 +153,7 @@ public class PlayTests
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0"), 12000));
 			Assert.Equal(24, taps);
 			Assert.True(0 == SSC.GameResults.MissCount + SSC.GameResults.GoodCount, "miss " + SSC.GameResults.MissCount + " good " + SSC.GameResults.GoodCount + " perfect " + SSC.GameResults.PerfectCount + " s " + SSC.GameResults.SPerfectCount + " none " + SSC.GameResults.NoneCount);
-			Assert.Equal(24, SSC.GameResults.SPerfectCount + SSC.GameResults.PerfectCount);
+			Assert.Equal(24, SSC.GameResults.SPerfectCount);
 
 			var account = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
 			Assert.Equal(SSC.GameResults.TotalScore, (int)account["musicAccount"]["musicRecords"][SSC.SelectedMusicItem.Define.id]["highscore"]);
