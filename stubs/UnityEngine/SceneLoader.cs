@@ -135,30 +135,13 @@ namespace UnityEngine
 				{
 					// "a/b = c/d": the object a field made at c/d also stands at a/b.
 					Transform same = root.transform.Find(words[2]);
-					int cut = words[0].LastIndexOf('/');
-					Transform parent = cut < 0 ? root.transform : root.transform.Find(words[0].Substring(0, cut));
 					if(same == null) continue;
-					if(parent == null)
-					{
-						AddListedObjects(root, new string[] { words[0].Substring(0, cut) }, 0);
-						parent = root.transform.Find(words[0].Substring(0, cut));
-					}
-					same.SetParent(parent);
+					int cut = words[0].LastIndexOf('/');
+					same.SetParent(cut < 0 ? root.transform : MakePath(root.transform, words[0].Substring(0, cut)));
 					same.gameObject.name = words[0].Substring(cut + 1);
 					continue;
 				}
-				Transform t = root.transform;
-				foreach(string part in words[0].Split('/'))
-				{
-					Transform next = t.Find(part);
-					if(next == null)
-					{
-						GameObject child = new GameObject(part);
-						child.transform.SetParent(t);
-						next = child.transform;
-					}
-					t = next;
-				}
+				Transform t = MakePath(root.transform, words[0]);
 				Type type = words.Length > 1 ? FindScript(words[1]) ?? FindScript("UnityEngine." + words[1]) : null;
 				if(type != null && t.gameObject.GetComponent(type.Name) == null)
 				{
@@ -167,12 +150,31 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>A component added to a built object, wired, and woken if the object is live.</summary>
+		/// <summary>The object at path below root, made along the way where missing.</summary>
+		private static Transform MakePath(Transform root, string path)
+		{
+			Transform t = root;
+			foreach(string part in path.Split('/'))
+			{
+				Transform next = t.Find(part);
+				if(next == null)
+				{
+					GameObject child = new GameObject(part);
+					child.transform.SetParent(t);
+					next = child.transform;
+				}
+				t = next;
+			}
+			return t;
+		}
+
+		/// <summary>A component added to a built object, wired, and woken if the object is live (a
+		/// prefab's objects are not).</summary>
 		private static void AttachWired(GameObject go, Type type, int depth)
 		{
 			Component c = Engine.Attach(go, type);
 			Wire(c, go, depth);
-			if(go.activeInHierarchy && !go.isAsset) Engine.Awaken(c);
+			if(go.activeInHierarchy) Engine.Awaken(c);
 		}
 
 		/// <summary>"path/Field[N]": the array field of the script on that object (the root when no
