@@ -5,17 +5,7 @@ using Xunit;
 [Collection("engine")]
 public class AccountTests
 {
-	/// <summary>Taps OK and lets a moment pass, as a player does.</summary>
-	private static void Ok()
-	{
-		Host.Click("OnClick", "BtnOkBase");
-		TestEnv.StepUntil(() => false, 12);
-	}
 
-	private static void Wait(int frames)
-	{
-		TestEnv.StepUntil(() => false, frames);
-	}
 
 	private static void WaitFor<T>() where T : Popup
 	{
@@ -31,12 +21,12 @@ public class AccountTests
 	{
 		Host.Click("OnClickNewGame", null);
 		WaitFor<Popup>();
-		Ok();
+		TestEnv.Ok();
 		WaitFor<InputPopup>();
 		Assert.True(Host.Type(1, nickname));
-		Ok();
+		TestEnv.Ok();
 		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.name.StartsWith("Popup_Notice_2Btn_3Msg")));
-		Ok();
+		TestEnv.Ok();
 		Assert.True(TestEnv.StepUntil(() => SSNet.IsLogin));
 	}
 
@@ -60,7 +50,7 @@ public class AccountTests
 			Assert.False(Popup.Focused.BtnOkEnable);
 			Host.Click("OnSelect", "card_fx_a1_love_p.png");
 			Assert.True(Popup.Focused.BtnOkEnable);
-			Ok();
+			TestEnv.Ok();
 			WaitFor<CardGetPopup>();
 			Host.Click("OnTouch", null);
 			for(int page = 0; page < 8 && !server.Log.Contains("api card/autoEquip -> 0"); ++page)
@@ -94,14 +84,14 @@ public class AccountTests
 			Host.Type(2, "wrong123");
 			Host.Click("OnLogin", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/login -> -3013") && Popup.Focused != null && !(Popup.Focused is LoginPopup)));
-			Ok();
+			TestEnv.Ok();
 			WaitFor<LoginPopup>();
 			Assert.Equal(string.Empty, ((LoginPopup)Popup.Focused).PWInput.text);
 
 			Host.Type(2, "secret12");
 			Host.Click("OnLogin", null);
 			Assert.True(TestEnv.StepUntil(() => SSNet.IsLogin && Popup.Focused != null && !(Popup.Focused is LoginPopup)));
-			Ok();
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene"));
 			Assert.True(UserAccount.IsRegular);
 			Assert.Equal("Mailer", UserAccount.NickName);
@@ -131,7 +121,7 @@ public class AccountTests
 			Host.Click("OnNextClick", null);
 			Host.Click("OnYesClick", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/putAuthVendor -> 0") && Popup.Focused != null && Popup.Focused.name.StartsWith("Popup_Notice_1Btn")));
-			Ok();
+			TestEnv.Ok();
 			WaitFor<CardGetPopup>();
 
 			Assert.True(UserAccount.IsRegular);
@@ -169,9 +159,9 @@ public class AccountTests
 		Host.Click("OnNameClick", null);
 		WaitFor<InputPopup>();
 		Host.Type(1, name);
-		Ok();
-		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.name.StartsWith("Popup_Notice_2Btn_3Msg") && Popup.Focused.IsOpened));
-		Ok();
+		TestEnv.Ok();
+		Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Notice_2Btn_3Msg")));
+		TestEnv.Ok();
 		WaitFor<EditPopup>();
 	}
 
@@ -212,7 +202,7 @@ public class AccountTests
 			Host.Click("OnProfileClick", null);
 			WaitFor<SelectPopup>();
 			Host.Click("OnSelect", "card_ek_a2_stage_p.png");
-			Ok();
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changeProfileImageWithURL -> 0")));
 			Assert.EndsWith("card_ek_a2_stage_p.png", UserAccount.ProfileImage);
 
@@ -220,7 +210,7 @@ public class AccountTests
 			Host.Click("OnNationClick", null);
 			WaitFor<SelectPopup>();
 			Host.Click("OnSelect", "KR");
-			Ok();
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changeIsoCode -> 0")));
 			Assert.Equal("KR", UserAccount.IsoCode);
 			TestEnv.NoFault();
@@ -240,7 +230,7 @@ public class AccountTests
 			Host.Type(2, "wrongpw1");
 			Host.Click("OnChange", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changeEmail -> -3000") && Popup.Focused != null && !(Popup.Focused is ChangeEmailPopup)));
-			Ok();
+			TestEnv.Ok();
 			WaitFor<ChangeEmailPopup>();
 			Host.Type(2, "secret12");
 			Host.Click("OnChange", null);
@@ -287,7 +277,7 @@ public class AccountTests
 			Host.Click("OnDeleteStep2", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/leave -> 0")));
 			Assert.True(TestEnv.StepUntil(() => !UserAccount.IsValid && Popup.Focused != null && Popup.Focused.IsOpened));
-			Ok();
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(() => TestEnv.Title != null && TestEnv.Title.State == TitleScene.STATE.Select, 20000));
 			Host.Click("OnClickLogin", null);
 			WaitFor<LoginPopup>();

@@ -38,7 +38,7 @@ public class InventoryTests
 		int row = System.Array.IndexOf(Listed, card);
 		Assert.InRange(row, 0, SceneLoader.ArrayLength - 1);
 		Host.Click("OnCardClick", "CardListPanel/" + (row + Inventory.CardListPanel.ItemOffsetCount));
-		TestEnv.StepUntil(() => false, 12);
+		TestEnv.Wait(12);
 	}
 
 	[Fact]
@@ -90,7 +90,7 @@ public class InventoryTests
 			int gold = SSC.MyGold, count = CardItem.OrderList.Count;
 			Tap(card);
 			Host.Click("OnSell", null);
-			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Card_Sell")));
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Card_Sell")));
 			Host.Click("OnClick", "BtnOkBase");
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/sell -> 0") && CardItem.OrderList.Count == count - 1));
 			Assert.Equal(gold + card.SellPrice, SSC.MyGold);
@@ -129,7 +129,7 @@ public class InventoryTests
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/intensify -> 0")));
 			for(int i = 0; i < materials + 6 && Popup.Focused is CardIntensifyPopup; ++i)
 			{
-				TestEnv.StepUntil(() => false, 120);
+				TestEnv.Wait(120);
 				Host.Click("OnNextClick", null);
 			}
 			Assert.True(TestEnv.StepUntil(() => CardItem.OrderList.Count == count - materials));
@@ -178,7 +178,7 @@ public class InventoryTests
 			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened));
 			Host.Click("OnClick", "BtnOkBase");
 			Assert.True(TestEnv.StepUntil(() => Popup.Focused is ShopPopup && Popup.Focused.IsOpened));
-			Assert.Equal(ShopPopup.Enum.Gold, typeof(ShopPopup).GetField("MenuState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Popup.Focused));
+			Assert.Equal(ShopPopup.Enum.Gold, TestEnv.ShopTab);
 			Assert.DoesNotContain("api card/intensify -> 0", server.Log);
 			TestEnv.NoFault();
 		}

@@ -10,7 +10,7 @@ public class LeavingTests
 		using(GameServer.Server server = TestEnv.BootToTitle())
 		{
 			Input.PressKey(KeyCode.Escape);
-			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Exit")));
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Exit")));
 			Assert.False(Engine.QuitRequested);
 			Host.Click("OnClick", "BtnOkBase");
 			Assert.True(TestEnv.StepUntil(() => Engine.QuitRequested, 120));
@@ -24,9 +24,9 @@ public class LeavingTests
 		using(GameServer.Server server = TestEnv.BootGuestToLobby("Sleeper"))
 		{
 			Startup.Instance.gameObject.SendMessage("OnApplicationPause", true);
-			TestEnv.StepUntil(() => false, 60);
+			TestEnv.Wait(60);
 			Startup.Instance.gameObject.SendMessage("OnApplicationPause", false);
-			TestEnv.StepUntil(() => false, 60);
+			TestEnv.Wait(60);
 			Assert.Equal("LobbyScene", SceneLoader.LoadedLevelName);
 
 			Startup.Instance.gameObject.SendMessage("OnApplicationPause", true);

@@ -11,16 +11,7 @@ public class LobbyTests
 		get { return Host.Scene.GetComponent<LobbyScene>(); }
 	}
 
-	private static bool Focused(string prefab)
-	{
-		return Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith(prefab);
-	}
 
-	private static void Ok()
-	{
-		Host.Click("OnClick", "BtnOkBase");
-		TestEnv.StepUntil(() => false, 12);
-	}
 
 	[Fact]
 	public void TheLeagueRankingShowsThePlayerAmongNpcsWithACountdownAndRefreshHasACooldown()
@@ -48,13 +39,13 @@ public class LobbyTests
 		using(GameServer.Server server = TestEnv.BootGuest("Finisher", (s, session) => s.EndSeason()))
 		{
 			int cash = -1;
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_League_Ranking")));
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_League_Ranking")));
 			cash = SSC.MyCash;
-			Ok();
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_League_Result")));
-			Ok();
-			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api league/takePlayOffBenefit -> 0") && Focused("Popup_GameRewards")));
-			Ok();
+			TestEnv.Ok();
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_League_Result")));
+			TestEnv.Ok();
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api league/takePlayOffBenefit -> 0") && TestEnv.Focused("Popup_GameRewards")));
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady));
 			Assert.Equal(cash + 10, SSC.MyCash);
 			Assert.Equal("SILVER", LeagueAccount.Instance.leagueClass);
@@ -72,9 +63,9 @@ public class LobbyTests
 			s.SendGiftTicket("Giver", "Taker");
 		}))
 		{
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_League_Gift_Ticket")));
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_League_Gift_Ticket")));
 			int tickets = SSC.MyTicket;
-			Ok();
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api league/takeLeagueGiftAll -> 0") && TestEnv.LobbyReady()));
 			Assert.Equal(tickets + 1, SSC.MyTicket);
 			TestEnv.NoFault();
@@ -94,7 +85,7 @@ public class LobbyTests
 
 			SSC.SelectedNewsData.uri = "ss://selectmusic?music=music_fx_jet&difficult=hard";
 			Host.Click("OnEventClick", null);
-			TestEnv.StepUntil(() => false, 60);
+			TestEnv.Wait(60);
 			Assert.Equal("LobbyScene", SceneLoader.LoadedLevelName);
 			TestEnv.NoFault();
 
@@ -114,7 +105,7 @@ public class LobbyTests
 			for(int i = 0; i < 4 && Tutorial.IsOpen; ++i)
 			{
 				Tutorial.Instance.gameObject.SendMessage("OnNext");
-				TestEnv.StepUntil(() => false, 30);
+				TestEnv.Wait(30);
 			}
 			Assert.False(Tutorial.IsOpen);
 			Assert.Equal(bool.FalseString, PlayerPrefs.GetString("Tutorial_Lobby", bool.TrueString));
@@ -139,7 +130,7 @@ public class LobbyTests
 
 			Host.Click("OnBuyClick", "Gold");
 			Assert.True(TestEnv.StepUntil(() => Popup.Focused is ShopPopup && Popup.Focused.IsOpened));
-			Assert.Equal(ShopPopup.Enum.Gold, typeof(ShopPopup).GetField("MenuState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Popup.Focused));
+			Assert.Equal(ShopPopup.Enum.Gold, TestEnv.ShopTab);
 			TestEnv.NoFault();
 		}
 	}

@@ -5,21 +5,11 @@ using Xunit;
 [Collection("engine")]
 public class MasterDataTests
 {
-	public static string RepoFile(string relative)
-	{
-		for(DirectoryInfo d = new DirectoryInfo(System.AppContext.BaseDirectory); d != null; d = d.Parent)
-		{
-			string path = Path.Combine(d.FullName, relative);
-			if(File.Exists(path)) return path;
-		}
-		throw new FileNotFoundException(relative);
-	}
-
 	/// <summary>Installs and opens the shipped master data as the title does after its version check.</summary>
 	public static void InstallAndOpen()
 	{
 		SSD.InitMarketStatus();
-		byte[] bytes = Encoding.UTF8.GetBytes(File.ReadAllText(RepoFile("stubs/GameServer/content/Data/assetData.json")).Replace("{SERVER}", "http://localhost"));
+		byte[] bytes = Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(GameServer.Server.DefaultContentDir, "Data/assetData.json")).Replace("{SERVER}", "http://localhost"));
 		bool installed = false;
 		CoroutineTaskManager.AddTask(Install(bytes, () => installed = true));
 		Assert.True(TestEnv.StepUntil(() => installed));

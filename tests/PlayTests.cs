@@ -18,7 +18,7 @@ public class PlayTests
 		Host.Click("OnNext", null);
 		Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "SelectMusicScene" && !LoadingIndicator.IsActive && Popup.Focused == null));
 		Host.Click("OnNext", null);
-		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Gauge_Succeed")));
+		Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Gauge_Succeed")));
 		Host.Click("OnClick", "BtnOkBase");
 		Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/play -> 0") && IngameScene.Instance != null, 12000));
 	}
@@ -48,7 +48,7 @@ public class PlayTests
 			StartSong(server);
 			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance.State == IngameScene.STATE.Running, 3000));
 			Host.Click("OnPauseButton", null);
-			TestEnv.StepUntil(() => false, 30);
+			TestEnv.Wait(30);
 			Assert.True(IngameScene.Instance.IsPaused);
 			Host.Click("OnLeave", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/over -> 0") && SceneLoader.LoadedLevelName == "LobbyScene"));
@@ -184,7 +184,7 @@ public class PlayTests
 			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened));
 			Host.Click("OnClick", "BtnOkBase");
 			Assert.True(TestEnv.StepUntil(() => Popup.Focused is ShopPopup && Popup.Focused.IsOpened));
-			Assert.Equal(ShopPopup.Enum.Ticket, typeof(ShopPopup).GetField("MenuState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Popup.Focused));
+			Assert.Equal(ShopPopup.Enum.Ticket, TestEnv.ShopTab);
 			TestEnv.NoFault();
 		}
 	}
@@ -197,14 +197,14 @@ public class PlayTests
 			StartSong(server);
 			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance.State == IngameScene.STATE.Running, 3000));
 			Host.Click("OnPauseButton", null);
-			TestEnv.StepUntil(() => false, 30);
+			TestEnv.Wait(30);
 			float paused = IngameScene.Instance.Sequencer.Sec;
 			Host.Click("OnContinue", null);
-			TestEnv.StepUntil(() => false, 150);
+			TestEnv.Wait(150);
 			Assert.True(IngameScene.Instance.IsPaused);
 			Assert.Equal(paused, IngameScene.Instance.Sequencer.Sec);
 			Assert.True(TestEnv.StepUntil(() => !IngameScene.Instance.IsPaused, 120));
-			TestEnv.StepUntil(() => false, 30);
+			TestEnv.Wait(30);
 			Assert.True(IngameScene.Instance.Sequencer.Sec > paused);
 			TestEnv.NoFault();
 		}
@@ -219,10 +219,10 @@ public class PlayTests
 		Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "SelectMusicScene" && !LoadingIndicator.IsActive && Popup.Focused == null));
 		server.Dispose();
 		Host.Click("OnNext", null);
-		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Gauge_Failed")));
+		Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Gauge_Failed")));
 		Host.Click("OnClick", "BtnOkBase");
-		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Gauge(")));
-		Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith("Popup_Gauge_Failed")));
+		Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Gauge(")));
+		Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Gauge_Failed")));
 		TestEnv.NoFault();
 	}
 

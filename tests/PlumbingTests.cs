@@ -22,12 +22,12 @@ public class PlumbingTests
 			Host.Click("OnClick", "BtnOkBase");
 			Assert.True(ok);
 			Assert.False(popup.IsOpened);
-			TestEnv.StepUntil(() => false, 30);
+			TestEnv.Wait(30);
 
 			bool backed = false;
 			Popup.Open("Popup_Notice_1Btn", p, (pop, btn) => backed = !btn.isOk);
 			Assert.True(TestEnv.StepUntil(() => Popup.Focused != null && Popup.Focused.IsOpened));
-			TestEnv.StepUntil(() => false, 30);
+			TestEnv.Wait(30);
 			Input.PressKey(KeyCode.Escape);
 			Assert.True(TestEnv.StepUntil(() => backed, 60));
 			TestEnv.NoFault();

@@ -5,40 +5,27 @@ using Xunit;
 [Collection("engine")]
 public class ShopTests
 {
-	private static object Tab
-	{
-		get { return typeof(ShopPopup).GetField("MenuState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Popup.Focused); }
-	}
 
-	private static bool Focused(string prefab)
-	{
-		return Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith(prefab);
-	}
 
-	private static void Ok()
-	{
-		Host.Click("OnClick", "BtnOkBase");
-		TestEnv.StepUntil(() => false, 12);
-	}
 
 	/// <summary>The lobby's shop button, then a tab (0 diamonds, 1 gold, 2 tickets, 3 packs, 4 slots).</summary>
 	private static void OpenTab(int tab)
 	{
-		if(!TestEnv.StepUntil(() => Focused("Popup_Shop("), 60))
+		if(!TestEnv.StepUntil(() => TestEnv.Focused("Popup_Shop("), 60))
 		{
 			Host.Click("OnShop", null);
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop(")));
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Shop(")));
 		}
 		Host.Click("OnMenuClick", tab.ToString());
-		Assert.Equal((ShopPopup.Enum)tab, Tab);
+		Assert.Equal((ShopPopup.Enum)tab, TestEnv.ShopTab);
 	}
 
 	/// <summary>Taps an item, then OK on the confirmation.</summary>
 	private static void Buy(string handler, int item)
 	{
 		Host.Click(handler, item.ToString());
-		Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop_Buy")));
-		Ok();
+		Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Shop_Buy")));
+		TestEnv.Ok();
 	}
 
 	[Fact]
@@ -50,18 +37,18 @@ public class ShopTests
 			GoldStoreData row = GoldStoreData.OrderList[0];
 			OpenTab(1);
 			Buy("OnBuyGoldClick", 0);
-			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyGold -> 0") && Focused("Popup_Notice_1Btn")));
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyGold -> 0") && TestEnv.Focused("Popup_Notice_1Btn")));
 			Assert.Equal(cash - (int)row.price, SSC.MyCash);
 			Assert.Equal(gold + row.quantity + row.bonusQuantity, SSC.MyGold);
-			Ok();
+			TestEnv.Ok();
 
 			SSC.MyCash = 0;
 			OpenTab(1);
 			Buy("OnBuyGoldClick", 0);
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
-			Ok();
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop(")));
-			Assert.Equal(ShopPopup.Enum.Cash, Tab);
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Notice_1Btn")));
+			TestEnv.Ok();
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Shop(")));
+			Assert.Equal(ShopPopup.Enum.Cash, TestEnv.ShopTab);
 			Assert.Equal(1, server.Log.Count(l => l == "api store/buyGold -> 0"));
 			TestEnv.NoFault();
 		}
@@ -75,8 +62,8 @@ public class ShopTests
 			int cash = SSC.MyCash;
 			OpenTab(0);
 			Buy("OnBuyCashClick", 0);
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
-			Ok();
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Notice_1Btn")));
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCashClose -> 0")));
 			Assert.Equal(cash, SSC.MyCash);
 			Assert.DoesNotContain("api store/buyCashCommit -> 0", server.Log);
@@ -99,12 +86,12 @@ public class ShopTests
 			int tickets = SSC.MyTicket, slots = SSC.CardMaxCount;
 			OpenTab(2);
 			Buy("OnBuyTicketClick", 0);
-			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyPlayTicket -> 0") && Focused("Popup_Notice_1Btn")));
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyPlayTicket -> 0") && TestEnv.Focused("Popup_Notice_1Btn")));
 			Assert.Equal(tickets + PlayTicketStoreData.OrderList[0].quantity, SSC.MyTicket);
-			Ok();
+			TestEnv.Ok();
 			OpenTab(4);
 			Buy("OnBuyInvenClick", 0);
-			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCardInvenExpand -> 0") && Focused("Popup_Notice_1Btn")));
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCardInvenExpand -> 0") && TestEnv.Focused("Popup_Notice_1Btn")));
 			Assert.Equal(slots + CardInvenExpandStoreData.OrderList[0].quantity, SSC.CardMaxCount);
 			TestEnv.NoFault();
 		}
@@ -122,9 +109,9 @@ public class ShopTests
 			Assert.Equal(cards + 5, CardItem.OrderList.Count);
 			Assert.Equal(gold - (int)CardStoreData.Get("CARD_PACK_NORMAL_5").price, SSC.MyGold);
 			Host.Click("OnTouch", null);
-			TestEnv.StepUntil(() => false, 200);
+			TestEnv.Wait(200);
 			Host.Click("OnNext", null);
-			TestEnv.StepUntil(() => false, 400);
+			TestEnv.Wait(400);
 			Host.Click("OnEquip", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/multiEquip -> 0")));
 			TestEnv.NoFault();
@@ -139,14 +126,14 @@ public class ShopTests
 			CardAccount.Instance.maxCardCount = CardItem.OrderList.Count + 2;
 			OpenTab(3);
 			Buy("OnBuyCardPackClick", 0);
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
-			Ok();
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Shop(")));
-			Assert.Equal(ShopPopup.Enum.CardExpand, Tab);
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Notice_1Btn")));
+			TestEnv.Ok();
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Shop(")));
+			Assert.Equal(ShopPopup.Enum.CardExpand, TestEnv.ShopTab);
 
 			SSC.CardMaxCount = ConfigData.Get("MAX_EXPAND_CARD_COUNT").IntegerValue;
 			Buy("OnBuyInvenClick", 0);
-			Assert.True(TestEnv.StepUntil(() => Focused("Popup_Notice_1Btn")));
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Notice_1Btn")));
 			Assert.DoesNotContain(server.Log, l => l.StartsWith("api store/buyCard"));
 			TestEnv.NoFault();
 		}
@@ -167,8 +154,8 @@ public class ShopTests
 		}, false);
 		using(server)
 		{
-			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCashCommit -> 0") && Focused("Popup_Notice_1Btn"), 12000), string.Join(",", server.Log.Where(l => l.StartsWith("api"))) + " focused " + (Popup.Focused == null ? "-" : Popup.Focused.name) + " scene " + SceneLoader.LoadedLevelName);
-			Ok();
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api store/buyCashCommit -> 0") && TestEnv.Focused("Popup_Notice_1Btn"), 12000), string.Join(",", server.Log.Where(l => l.StartsWith("api"))) + " focused " + (Popup.Focused == null ? "-" : Popup.Focused.name) + " scene " + SceneLoader.LoadedLevelName);
+			TestEnv.Ok();
 			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
 			Assert.Equal(50 + 10, SSC.MyCash);
 			Assert.True(Global.SSIAPCS.IsDone);

@@ -107,10 +107,35 @@ public static class TestEnv
 		Host.Type(2, password);
 		Host.Click("OnLogin", null);
 		Xunit.Assert.True(StepUntil(() => SSNet.IsLogin && Popup.Focused != null && !(Popup.Focused is LoginPopup)));
-		StepUntil(() => false, 12);
+		Wait(12);
 		Host.Click("OnClick", "BtnOkBase");
 		Xunit.Assert.True(StepUntil(LobbyReady, 12000));
 		return server;
+	}
+
+	/// <summary>Lets frames pass, as a player takes a moment.</summary>
+	public static void Wait(int frames)
+	{
+		StepUntil(() => false, frames);
+	}
+
+	/// <summary>Taps OK on the focused popup and lets a moment pass.</summary>
+	public static void Ok()
+	{
+		Host.Click("OnClick", "BtnOkBase");
+		Wait(12);
+	}
+
+	/// <summary>An opened popup made from the named prefab has focus.</summary>
+	public static bool Focused(string prefab)
+	{
+		return Popup.Focused != null && Popup.Focused.IsOpened && Popup.Focused.name.StartsWith(prefab);
+	}
+
+	/// <summary>The tab the focused shop shows.</summary>
+	public static ShopPopup.Enum ShopTab
+	{
+		get { return (ShopPopup.Enum)typeof(ShopPopup).GetField("MenuState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Popup.Focused); }
 	}
 
 	/// <summary>No script has thrown since the start.</summary>
