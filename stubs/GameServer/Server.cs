@@ -391,6 +391,12 @@ namespace GameServer
 			return (JObject)a.cards["cardEntry"];
 		}
 
+		/// <summary>The owned card with this uuid; null for none or no uuid.</summary>
+		private JObject Card(Account a, string uuid)
+		{
+			return uuid == null ? null : (JObject)Entry(a)[uuid];
+		}
+
 		private JArray GiveCards(Account a, int count, string gotcha)
 		{
 			JArray given = new JArray();
@@ -763,7 +769,7 @@ namespace GameServer
 			//---------------------------------------------------------------- card
 			case "card/sell":
 			{
-				JObject card = (JObject)Entry(a)[(string)q["uuid"]];
+				JObject card = Card(a, (string)q["uuid"]);
 				if (card == null) return Fail(ERROR_UNKNOWN_ITEM);
 				a.store["gold"] = (int)a.store["gold"] + (int)Row("CardGradeType", (string)card["grade"])["sellPrice"];
 				Entry(a).Remove((string)q["uuid"]);
@@ -773,9 +779,9 @@ namespace GameServer
 			case "card/equip":
 			case "card/dequip":
 			{
-				JObject card = (JObject)Entry(a)[(string)q["uuid"]];
+				JObject card = Card(a, (string)q["uuid"]);
 				if (card == null) return Fail(ERROR_UNKNOWN_ITEM);
-				JObject replaced = (string)q["replacedUuid"] == null ? null : (JObject)Entry(a)[(string)q["replacedUuid"]];
+				JObject replaced = Card(a, (string)q["replacedUuid"]);
 				if (replaced != null) replaced["isEquip"] = false;
 				card["isEquip"] = path == "card/equip";
 				UpdateBonus(a);
@@ -787,8 +793,8 @@ namespace GameServer
 			case "card/multiEquip":
 				foreach (JObject pair in q["list"].Children<JObject>())
 				{
-					JObject card = (JObject)Entry(a)[(string)pair["equipCardUUID"]];
-					JObject replaced = (string)pair["equippedCardUUID"] == null ? null : (JObject)Entry(a)[(string)pair["equippedCardUUID"]];
+					JObject card = Card(a, (string)pair["equipCardUUID"]);
+					JObject replaced = Card(a, (string)pair["equippedCardUUID"]);
 					if (replaced != null) replaced["isEquip"] = false;
 					if (card != null) card["isEquip"] = true;
 				}
@@ -796,12 +802,12 @@ namespace GameServer
 				return Ok(null);
 			case "card/intensify":
 			{
-				JObject card = (JObject)Entry(a)[(string)q["uuid"]];
+				JObject card = Card(a, (string)q["uuid"]);
 				if (card == null) return Fail(ERROR_UNKNOWN_ITEM);
 				JArray context = new JArray();
 				foreach (string uuid in q["materials"].Values<string>())
 				{
-					JObject material = (JObject)Entry(a)[uuid];
+					JObject material = Card(a, uuid);
 					if (material == null) return Fail(ERROR_UNKNOWN_ITEM);
 					int level = (int)card["level"];
 					JObject rates = Row("CardIntensifyData", (string)card["grade"] + "." + level);
@@ -988,7 +994,7 @@ namespace GameServer
 				records[music] = record;
 			}
 			List<Account> before = Members(a).Where(m => m != a && TotalScore(m) >= TotalScore(a)).ToList();
-			JObject leader = (string)q["leaderCardUUID"] == null ? null : (JObject)Entry(a)[(string)q["leaderCardUUID"]];
+			JObject leader = Card(a, (string)q["leaderCardUUID"]);
 			if (score > (int)record["highscore"])
 			{
 				record["highscore"] = score;
