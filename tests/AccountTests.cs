@@ -65,6 +65,8 @@ public class AccountTests
 			Assert.Equal(30, CardItem.OrderList.Count);
 			Assert.True(TestEnv.StepUntil(() => CardItem.OrderList.ToArray().Any(c => c.IsEquip)));
 			Assert.Equal("LobbyScene", SceneLoader.LoadedLevelName);
+			// the lobby finishes loading (the header's emblem is set) and shows its first-visit pictures
+			Assert.True(TestEnv.StepUntil(() => Tutorial.IsOpen && !LoadingIndicator.IsActive));
 			TestEnv.NoFault();
 		}
 	}

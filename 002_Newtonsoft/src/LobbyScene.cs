@@ -1064,6 +1064,7 @@ public class LobbyScene : MonoBehaviour
         {
             // Refresh my data
             RankingListPanel.Refresh();
+            UserInfo.Instance.UpdateEmblem();
             NewGame_TutorialComplete();
         });
     }
