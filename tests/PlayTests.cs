@@ -136,6 +136,14 @@ public class PlayTests
 			Assert.Equal(IngameAutoSync.STATE.Step4_1_Nice, sync.State);
 			Host.Click("OnReplayAndSyncApply", null);
 			Assert.InRange(Setting.Calibration, 0.05f, 0.15f);
+
+			// back in the lobby the calibration can be run again: its screen loads a second time
+			Host.Click("OnNext", null);
+			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
+			Host.Click("OnProfileClick", null);
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is UserInfoPopup && Popup.Focused.IsOpened));
+			Host.Click("OnTouchSync", null);
+			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance != null && IngameScene.Instance.State == IngameScene.STATE.ReadyToStart, 12000));
 			TestEnv.NoFault();
 		}
 	}

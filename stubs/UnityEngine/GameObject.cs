@@ -151,10 +151,13 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The latest loaded root first: a scene loaded again is found over an older copy kept alive.</summary>
 		public static GameObject Find(string name)
 		{
-			foreach(GameObject root in Engine.Roots())
+			GameObject[] roots = Engine.Roots();
+			for(int i = roots.Length - 1; i >= 0; --i)
 			{
+				GameObject root = roots[i];
 				if(!root.activeInHierarchy) continue;
 				if(root.name == name) return root;
 				Transform t = name.Contains("/") ? root.transform.Find(name) : FindDeep(root.transform, name);
