@@ -235,7 +235,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void BeatingALeagueRivalShowsTheWeeklyRankingOnLeavingTheResult()
+	public void BeatingALeagueRivalShowsTheWeeklyRankingAndGivesATicketOnLeavingTheResult()
 	{
 		using(GameServer.Server server = Player("Climber"))
 		{
@@ -254,15 +254,24 @@ public class PlayTests
 			TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0") && SceneLoader.LoadedLevelName == "ResultScene", 12000));
 
-			for(int i = 0; i < 12 && !(Popup.Focused is WeeklyRankingPopup); ++i)
+			// the result's popups, then its buttons; leaving shows the weekly ranking, then a ticket a rival
+			ResultScene result = Object.FindObjectOfType<ResultScene>();
+			for(int i = 0; i < 40 && result.TouchBlock.gameObject.activeSelf; ++i)
 			{
-				if(TestEnv.StepUntil(() => Popup.Focused is WeeklyRankingPopup, 120)) break;
+				TestEnv.Wait(60);
 				if(Popup.Focused != null && Popup.Focused.IsOpened) Host.Click("OnClick", "BtnOkBase");
-				else Host.Click("OnLobby", null);
 			}
-			Assert.True(TestEnv.StepUntil(() => Popup.Focused is WeeklyRankingPopup && Popup.Focused.IsOpened), "score " + SSC.GameResults.TotalScore + " list " + (SSNet.LeagueOverwhelmList == null ? "null" : string.Join(",", SSNet.LeagueOverwhelmList)) + " ranking " + string.Join(",", RankingItem.OrderList.ToArray().Where(r => r.objectID > 0).Select(r => r.nickname + ":" + r.objectID + ":" + r.totalScore)) + " scene " + SceneLoader.LoadedLevelName + " focused " + (Popup.Focused == null ? "-" : Popup.Focused.name));
-			var overtaken = (System.Collections.Generic.List<RankingItem>)typeof(ResultScene).GetField("OverwhelmList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Object.FindObjectOfType<ResultScene>());
+			TestEnv.Wait(60);
+			int tickets = SSC.MyTicket;
+			Host.Click("OnLobby", null);
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is WeeklyRankingPopup && Popup.Focused.BtnOkEnable));
+			var overtaken = (System.Collections.Generic.List<RankingItem>)typeof(ResultScene).GetField("OverwhelmList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(result);
 			Assert.Equal("Rival", overtaken[0].nickname);
+			TestEnv.Ok();
+			Assert.True(TestEnv.StepUntil(() => Popup.Focused is WeeklyRewardPopup && Popup.Focused.IsOpened));
+			TestEnv.Ok();
+			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "LobbyScene"));
+			Assert.Equal(tickets + 1, SSC.MyTicket);
 			TestEnv.NoFault();
 		}
 	}

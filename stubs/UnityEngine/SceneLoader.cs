@@ -194,6 +194,10 @@ namespace UnityEngine
 				if(array == null) continue;
 				Array kept = Array.CreateInstance(array.GetType().GetElementType(), length);
 				Array.Copy(array, kept, Math.Min(length, array.Length));
+				for(int i = array.Length; i < length; ++i)
+				{
+					kept.SetValue(Make(kept.GetType().GetElementType(), owner.gameObject, name + i, 1), i);
+				}
 				for(int i = length; i < array.Length; ++i)
 				{
 					Component extra = array.GetValue(i) as Component;
