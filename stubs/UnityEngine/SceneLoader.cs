@@ -192,11 +192,12 @@ namespace UnityEngine
 				FieldInfo f = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 				Array array = f == null ? null : f.GetValue(c) as Array;
 				if(array == null) continue;
-				Array kept = Array.CreateInstance(array.GetType().GetElementType(), length);
+				Type element = array.GetType().GetElementType();
+				Array kept = Array.CreateInstance(element, length);
 				Array.Copy(array, kept, Math.Min(length, array.Length));
 				for(int i = array.Length; i < length; ++i)
 				{
-					kept.SetValue(Make(kept.GetType().GetElementType(), owner.gameObject, name + i, 1), i);
+					kept.SetValue(Make(element, owner.gameObject, name + i, 1), i);
 				}
 				for(int i = length; i < array.Length; ++i)
 				{
