@@ -1,7 +1,7 @@
 // dotnet run --project host [server address]
 // Without an address the game server stand-in starts on loopback (port GAME_SERVER_PORT, else
 // 18080, else a free one). Commands on standard input: screen, click NAME [SENDER or PATH/SENDER], type N TEXT,
-// back (the device's back key), wait S, quit.
+// back (the device's back key), background S (the app leaves for S seconds), wait S, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -79,8 +79,12 @@ public static class Program
 				double seconds;
 				if (words.Length > 1 && double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) waitUntil = clock.Elapsed.TotalSeconds + seconds;
 				break;
+			case "background":
+				float away;
+				if (words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out away)) Engine.Background(away);
+				break;
 			default:
-				Console.WriteLine("commands: screen, click NAME [SENDER], type N TEXT, back, wait S, quit");
+				Console.WriteLine("commands: screen, click NAME [SENDER], type N TEXT, back, background S, wait S, quit");
 				break;
 		}
 		return true;

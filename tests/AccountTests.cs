@@ -116,10 +116,9 @@ public class AccountTests
 			Host.Type(2, "pass1234");
 			Host.Type(3, "pass9999");
 			SignUpPopup signUp = (SignUpPopup)Popup.Focused;
-			Assert.False(signUp.NextBtn.IsEnable);
 			Assert.NotEqual(string.Empty, signUp.VerifyLabel.text);
+			Assert.False(Host.Click("OnNextClick", null));
 			Host.Type(3, "pass1234");
-			Assert.True(signUp.NextBtn.IsEnable);
 			Host.Click("OnNextClick", null);
 			Host.Click("OnYesClick", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/putAuthVendor -> 0") && Popup.Focused != null && Popup.Focused.name.StartsWith("Popup_Notice_1Btn")));
@@ -255,6 +254,7 @@ public class AccountTests
 			Host.Type(2, "newpass12");
 			Host.Type(3, "newpass99");
 			Assert.NotEqual(string.Empty, ((ChangePasswordPopup)Popup.Focused).Verify.text);
+			Assert.False(Host.Click("OnChange", null));
 			Host.Type(3, "newpass12");
 			Host.Click("OnChange", null);
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api user/changePassword -> 0")));

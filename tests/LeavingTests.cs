@@ -23,16 +23,11 @@ public class LeavingTests
 	{
 		using(GameServer.Server server = TestEnv.BootGuestToLobby("Sleeper"))
 		{
-			Startup.Instance.gameObject.SendMessage("OnApplicationPause", true);
-			TestEnv.Wait(60);
-			Startup.Instance.gameObject.SendMessage("OnApplicationPause", false);
+			Engine.Background(1f);
 			TestEnv.Wait(60);
 			Assert.Equal("LobbyScene", SceneLoader.LoadedLevelName);
 
-			Startup.Instance.gameObject.SendMessage("OnApplicationPause", true);
-			float away = Time.time + Startup.RestartDelay + 1f;
-			while(Time.time < away) Engine.Step();
-			Startup.Instance.gameObject.SendMessage("OnApplicationPause", false);
+			Engine.Background(Startup.RestartDelay + 1f);
 			Assert.True(TestEnv.StepUntil(() => TestEnv.Title != null && TestEnv.Title.State == TitleScene.STATE.Select, 20000));
 			TestEnv.NoFault();
 		}

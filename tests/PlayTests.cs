@@ -183,7 +183,7 @@ public class PlayTests
 			int locked = MusicItem.OrderList.IndexOf(MusicItem.Get("music_ek_lock"));
 			Host.Click("OnMusicClick", "MusicListPanel/" + (locked + list.ItemOffsetCount));
 			Assert.True(MusicItem.Get("music_ek_lock").IsLocked(SSC.Difficult));
-			Assert.False(select.StartButton.IsEnable);
+			Assert.False(Host.Click("OnNext", null));
 
 			Host.Click("OnMusicClick", "MusicListPanel/" + list.ItemOffsetCount);
 			Assert.True(select.StartButton.IsEnable);
@@ -198,14 +198,15 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void ContinuingFromPauseCountsDownThreeSecondsBeforeThePlayGoesOn()
+	public void LeavingTheAppPausesThePlayAndContinueCountsDownThreeSecondsBeforeItGoesOn()
 	{
 		using(GameServer.Server server = Player("Breather"))
 		{
 			StartSong(server);
 			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance.State == IngameScene.STATE.Running, 3000));
-			Host.Click("OnPauseButton", null);
+			Engine.Background(2f);
 			TestEnv.Wait(30);
+			Assert.True(IngameScene.Instance.PopupPause.gameObject.activeSelf);
 			float paused = IngameScene.Instance.Sequencer.Sec;
 			Host.Click("OnContinue", null);
 			TestEnv.Wait(150);

@@ -119,9 +119,10 @@ public static class TestEnv
 		StepUntil(() => false, frames);
 	}
 
-	/// <summary>Taps OK on the focused popup and lets a moment pass.</summary>
+	/// <summary>Taps OK on the focused popup once it is on, and lets a moment pass.</summary>
 	public static void Ok()
 	{
+		StepUntil(() => Popup.Focused == null || Popup.Focused.BtnOkEnable, 600);
 		Host.Click("OnClick", "BtnOkBase");
 		Wait(12);
 	}

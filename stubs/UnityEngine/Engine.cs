@@ -270,6 +270,16 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
+		/// <summary>The device: the app goes to the background for seconds and comes back. Every live
+		/// script hears OnApplicationPause(true), the clock moves on with no frame run, then
+		/// OnApplicationPause(false).</summary>
+		public static void Background(float seconds)
+		{
+			foreach(MonoBehaviour b in LiveBehaviours()) Call(b, "OnApplicationPause", true);
+			Time.Skip(seconds);
+			foreach(MonoBehaviour b in LiveBehaviours()) Call(b, "OnApplicationPause", false);
+		}
+
 		private static bool IsLive(MonoBehaviour b)
 		{
 			return !b.isDestroyed && b.enabled && b.gameObject.activeInHierarchy;

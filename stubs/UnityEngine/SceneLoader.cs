@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 
@@ -118,7 +119,9 @@ namespace UnityEngine
 		/// field: each line "path/to/object ComponentType" of a prefab or scene placeholder makes
 		/// the objects along the path and gives the last one that component, wired as a field is;
 		/// a line "Field[N]" gives an array field its length, "a/b = c/d" puts the object made at
-		/// c/d at a/b.
+		/// c/d at a/b, and "a/b member = value" is a value the content gives a field or property
+		/// of a component there ("." is the root; a path part "X*" stands for every child whose
+		/// name starts with X).
 		/// </summary>
 		internal static void AddListedObjects(GameObject root, string[] lines, int first)
 		{
@@ -129,6 +132,11 @@ namespace UnityEngine
 				if(words[0].EndsWith("]"))
 				{
 					SetArrayLength(root, words[0]);
+					continue;
+				}
+				if(words.Length > 3 && words[2] == "=")
+				{
+					foreach(Transform owner in FindAll(root.transform, words[0])) SetValue(owner.gameObject, words[1], words);
 					continue;
 				}
 				if(words.Length == 3 && words[1] == "=")
@@ -177,34 +185,86 @@ namespace UnityEngine
 			if(go.activeInHierarchy) Engine.Awaken(c);
 		}
 
+		/// <summary>The objects at path below root ("." is the root); a part "X*" matches every child
+		/// whose name starts with X.</summary>
+		private static List<Transform> FindAll(Transform root, string path)
+		{
+			List<Transform> found = new List<Transform> { root };
+			if(path == ".") return found;
+			foreach(string part in path.Split('/'))
+			{
+				List<Transform> next = new List<Transform>();
+				foreach(Transform t in found)
+				{
+					for(int i = 0; i < t.childCount; ++i)
+					{
+						string name = t.GetChild(i).name;
+						if(part.EndsWith("*") ? name.StartsWith(part.TrimEnd('*')) : name == part) next.Add(t.GetChild(i));
+					}
+				}
+				found = next;
+			}
+			return found;
+		}
+
+		/// <summary>"path member = value": sets the field or property of the first component on go
+		/// that has it, from text, a number, or the numbers of a vector, rect or array.</summary>
+		private static void SetValue(GameObject go, string member, string[] words)
+		{
+			string[] value = new string[words.Length - 3];
+			Array.Copy(words, 3, value, 0, value.Length);
+			foreach(Component c in go.components)
+			{
+				FieldInfo f = c.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				PropertyInfo p = f == null ? c.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public) : null;
+				if(f != null) f.SetValue(c, Parse(f.FieldType, value));
+				else if(p != null && p.CanWrite) p.SetValue(c, Parse(p.PropertyType, value));
+				else continue;
+				return;
+			}
+		}
+
+		private static object Parse(Type type, string[] words)
+		{
+			if(type == typeof(string)) return string.Join(" ", words);
+			float[] numbers = Array.ConvertAll(words, w => float.Parse(w, CultureInfo.InvariantCulture));
+			if(type.IsPrimitive) return Convert.ChangeType(numbers[0], type);
+			if(!type.IsArray) return Activator.CreateInstance(type, Array.ConvertAll(numbers, n => (object)n));
+			Array array = Array.CreateInstance(type.GetElementType(), numbers.Length);
+			for(int i = 0; i < numbers.Length; ++i) array.SetValue(Convert.ChangeType(numbers[i], type.GetElementType()), i);
+			return array;
+		}
+
 		/// <summary>"path/Field[N]": the array field of the script on that object (the root when no
 		/// path) holds N elements, not ArrayLength.</summary>
 		private static void SetArrayLength(GameObject root, string word)
 		{
 			int slash = word.LastIndexOf('/');
-			Transform owner = slash < 0 ? root.transform : root.transform.Find(word.Substring(0, slash));
+			List<Transform> owners = FindAll(root.transform, slash < 0 ? "." : word.Substring(0, slash));
 			word = word.Substring(slash + 1);
 			string name = word.Substring(0, word.IndexOf('['));
 			int length = int.Parse(word.Substring(name.Length + 1, word.Length - name.Length - 2));
-			if(owner == null) return;
-			foreach(Component c in owner.gameObject.components)
+			foreach(Transform owner in owners)
 			{
-				FieldInfo f = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				Array array = f == null ? null : f.GetValue(c) as Array;
-				if(array == null) continue;
-				Type element = array.GetType().GetElementType();
-				Array kept = Array.CreateInstance(element, length);
-				Array.Copy(array, kept, Math.Min(length, array.Length));
-				for(int i = array.Length; i < length; ++i)
+				foreach(Component c in owner.gameObject.components)
 				{
-					kept.SetValue(Make(element, owner.gameObject, name + i, 1), i);
+					FieldInfo f = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					Array array = f == null ? null : f.GetValue(c) as Array;
+					if(array == null) continue;
+					Type element = array.GetType().GetElementType();
+					Array kept = Array.CreateInstance(element, length);
+					Array.Copy(array, kept, Math.Min(length, array.Length));
+					for(int i = array.Length; i < length; ++i)
+					{
+						kept.SetValue(Make(element, owner.gameObject, name + i, 1), i);
+					}
+					for(int i = length; i < array.Length; ++i)
+					{
+						Component extra = array.GetValue(i) as Component;
+						if(extra != null) Engine.DestroyNow(extra.gameObject);
+					}
+					f.SetValue(c, kept);
 				}
-				for(int i = length; i < array.Length; ++i)
-				{
-					Component extra = array.GetValue(i) as Component;
-					if(extra != null) Engine.DestroyNow(extra.gameObject);
-				}
-				f.SetValue(c, kept);
 			}
 		}
 

@@ -17,6 +17,12 @@ namespace UnityEngine
 			time += deltaTime;
 		}
 
+		/// <summary>The clock moves on with no frame run (the app was in the background).</summary>
+		internal static void Skip(float seconds)
+		{
+			time += seconds;
+		}
+
 		internal static void LevelLoaded()
 		{
 			levelLoadTime = time;
