@@ -1,7 +1,8 @@
 // dotnet run --project host [server address]
 // Without an address the game server stand-in starts on loopback (port GAME_SERVER_PORT, else
 // 18080, else a free one). Commands on standard input: screen, click NAME [SENDER or PATH/SENDER], type N TEXT,
-// back (the device's back key), background S (the app leaves for S seconds), wait S, quit.
+// tap N [S] (the N-th lane of a play, held S seconds), back (the device's back key),
+// background S (the app leaves for S seconds), wait S, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -38,13 +39,13 @@ public static class Program
 
 		Host.Boot(url);
 		Stopwatch clock = Stopwatch.StartNew();
-		double waitUntil = 0;
+		int waitUntil = 0;
 		while (!Engine.QuitRequested)
 		{
 			string command;
-			if (clock.Elapsed.TotalSeconds >= waitUntil && commands.TryTake(out command))
+			if (Engine.FrameCount >= waitUntil && commands.TryTake(out command))
 			{
-				if (!Run(command.Trim(), clock, ref waitUntil)) break;
+				if (!Run(command.Trim(), ref waitUntil)) break;
 			}
 			Engine.Step();
 			double ahead = Engine.FrameCount / 60.0 - clock.Elapsed.TotalSeconds;
@@ -54,7 +55,7 @@ public static class Program
 		return 0;
 	}
 
-	private static bool Run(string command, Stopwatch clock, ref double waitUntil)
+	private static bool Run(string command, ref int waitUntil)
 	{
 		string[] words = command.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0) return true;
@@ -77,14 +78,21 @@ public static class Program
 				break;
 			case "wait":
 				double seconds;
-				if (words.Length > 1 && double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) waitUntil = clock.Elapsed.TotalSeconds + seconds;
+				// in frames from the command before it (each command takes a frame), so taps between
+				// waits keep the beat
+				if (words.Length > 1 && double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) waitUntil = Engine.FrameCount - 1 + (int)Math.Round(seconds * 60);
+				break;
+			case "tap":
+				int lane;
+				float held = 0f;
+				if (words.Length < 2 || !int.TryParse(words[1], out lane) || (words.Length > 2 && !float.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out held)) || !Host.Tap(lane, held)) Console.WriteLine("no such lane");
 				break;
 			case "background":
 				float away;
 				if (words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out away)) Engine.Background(away);
 				break;
 			default:
-				Console.WriteLine("commands: screen, click NAME [SENDER], type N TEXT, back, background S, wait S, quit");
+				Console.WriteLine("commands: screen, click NAME [SENDER], type N TEXT, tap N [S], back, background S, wait S, quit");
 				break;
 		}
 		return true;

@@ -72,47 +72,21 @@ public class PlayTests
 		}
 	}
 
-	/// <summary>The touch area, lane sizes and lane centres a scene file would hold: lane i spans x
-	/// from i*1000.</summary>
-	private static void SizeLanes(IngameScene scene)
-	{
-		scene.TouchTrackArea = new Rect(-100000f, -100000f, 200000f, 200000f);
-		for(int lane = 0; lane < scene.TouchTrackRects.Length; ++lane)
-		{
-			scene.TouchTrackRects[lane] = new Rect(lane * 1000f, -100000f, 1000f, 200000f);
-		}
-		scene.TouchTrackCenter13Positions = new float[IngameScene.TRACK_MAX_NUM];
-		for(int channel = 0; channel < IngameScene.TRACK_MAX_NUM; ++channel)
-		{
-			scene.TouchTrackCenter13Positions[channel] = (channel / scene.TouchTrackStride) * 1000f + 500f;
-		}
-	}
-
-	/// <summary>Taps each played note's lane through Input, late by the given seconds, until done; returns the taps.</summary>
+	/// <summary>Taps each played note's lane from the start, late by the given seconds, until done; returns the taps.</summary>
 	private static int TapEveryNote(IngameScene scene, float late, System.Func<bool> done)
 	{
-		float scale = NGUIPosition.Height / Screen.height;
 		System.Collections.Generic.HashSet<IngameScene.Note> tapped = new System.Collections.Generic.HashSet<IngameScene.Note>();
-		System.Collections.Generic.List<Touch> lifting = new System.Collections.Generic.List<Touch>();
-		int finger = 0;
 		for(int frame = 0; frame < 20000 && !done(); ++frame)
 		{
-			System.Collections.Generic.List<Touch> touches = new System.Collections.Generic.List<Touch>(lifting);
-			lifting.Clear();
 			if(IngameScene.Instance == scene && scene.Sequencer != null && scene.Sequencer.IsPlaying())
 			{
 				foreach(IngameScene.Note note in scene.Notes.ToArray())
 				{
 					if(note == null || !note.IsPlayNote || tapped.Contains(note) || scene.Sequencer.Sec < note.SecCali + late) continue;
 					tapped.Add(note);
-					float x = (note.ChannelId / scene.TouchTrackStride) * 1000f + 500f;
-					Touch touch = new Touch { fingerId = ++finger, position = new Vector2(x / scale + Screen.width * 0.5f, Screen.height * 0.5f), phase = TouchPhase.Began };
-					touches.Add(touch);
-					touch.phase = TouchPhase.Ended;
-					lifting.Add(touch);
+					Assert.True(Host.Tap(note.ChannelId / scene.TouchTrackStride + 1, 0f));
 				}
 			}
-			Input.SetTouches(touches.ToArray());
 			Engine.Step();
 			System.Threading.Thread.Sleep(WWW.InFlight > 0 ? 4 : 1);
 		}
@@ -130,7 +104,6 @@ public class PlayTests
 			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance != null && IngameScene.Instance.State == IngameScene.STATE.ReadyToStart, 12000));
 			IngameScene scene = IngameScene.Instance;
 			IngameAutoSync sync = Object.FindObjectOfType<IngameAutoSync>();
-			SizeLanes(scene);
 			Host.Click("OnTouchToStart", null);
 			Assert.Equal(8, TapEveryNote(scene, 0.1f, () => sync.State == IngameAutoSync.STATE.Step4_1_Nice || sync.State == IngameAutoSync.STATE.Step4_2_Bad));
 			Assert.Equal(IngameAutoSync.STATE.Step4_1_Nice, sync.State);
@@ -156,7 +129,6 @@ public class PlayTests
 			StartSong(server);
 			IngameScene scene = IngameScene.Instance;
 			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
-			SizeLanes(scene);
 			int taps = TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0"), 12000));
 			Assert.Equal(24, taps);
@@ -251,7 +223,6 @@ public class PlayTests
 			Assert.Equal("music_fx_lock", SSC.SelectedMusicItem.Define.id);
 			IngameScene scene = IngameScene.Instance;
 			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
-			SizeLanes(scene);
 			TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0") && SceneLoader.LoadedLevelName == "ResultScene", 12000));
 

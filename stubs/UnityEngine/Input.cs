@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Input and Screen: keys and touches are fed in by the start
-// or a test (PressKey, SetTouches) and last one frame.
+// or a test (PressKey, PressTouch); a key lasts one frame, a touch as long as it is held.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,30 +17,49 @@ namespace UnityEngine
 
 	public static class Input
 	{
+		private class Finger
+		{
+			public Touch touch;
+			public int heldFrames;
+		}
+
 		private static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-		private static Touch[] touches = new Touch[0];
+		private static readonly List<Finger> fingers = new List<Finger>();
+		private static int lastFingerId;
 
 		public static bool multiTouchEnabled { get; set; }
-		public static int touchCount { get { return touches.Length; } }
+		public static int touchCount { get { return fingers.Count; } }
 
-		public static Touch GetTouch(int index) { return touches[index]; }
+		public static Touch GetTouch(int index) { return fingers[index].touch; }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 
 		/// <summary>The key reads as pressed during the next frame.</summary>
 		public static void PressKey(KeyCode key) { keysDown.Add(key); }
 
-		/// <summary>These touches are read during the next frame.</summary>
-		public static void SetTouches(params Touch[] current) { touches = current; }
+		/// <summary>A finger touches the screen position during the next frame (Began), stays there
+		/// heldFrames frames more (Stationary), then lifts (Ended).</summary>
+		public static void PressTouch(Vector2 position, int heldFrames)
+		{
+			Finger finger = new Finger { touch = new Touch { fingerId = ++lastFingerId, position = position, phase = TouchPhase.Began }, heldFrames = heldFrames };
+			fingers.Add(finger);
+		}
 
 		internal static void EndFrame()
 		{
 			keysDown.Clear();
-			touches = new Touch[0];
+			fingers.RemoveAll(f => f.touch.phase == TouchPhase.Ended);
+			foreach(Finger finger in fingers)
+			{
+				Touch touch = finger.touch;
+				touch.phase = finger.heldFrames-- > 0 ? TouchPhase.Stationary : TouchPhase.Ended;
+				finger.touch = touch;
+			}
 		}
 
 		internal static void Reset()
 		{
-			EndFrame();
+			keysDown.Clear();
+			fingers.Clear();
 		}
 	}
 

@@ -121,14 +121,14 @@ namespace UnityEngine
 		/// a line "Field[N]" gives an array field its length, "a/b = c/d" puts the object made at
 		/// c/d at a/b, and "a/b member = value" is a value the content gives a field or property
 		/// of a component there ("." is the root; a path part "X*" stands for every child whose
-		/// name starts with X).
+		/// name starts with X). Lines starting with # are comments.
 		/// </summary>
 		internal static void AddListedObjects(GameObject root, string[] lines, int first)
 		{
 			for(int i = first; i < lines.Length; ++i)
 			{
 				string[] words = lines[i].Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-				if(words.Length == 0) continue;
+				if(words.Length == 0 || words[0].StartsWith("#")) continue;
 				if(words[0].EndsWith("]"))
 				{
 					SetArrayLength(root, words[0]);
