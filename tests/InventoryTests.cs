@@ -82,6 +82,22 @@ public class InventoryTests
 	}
 
 	[Fact]
+	public void AMemberTappedOnTheGroupWheelIsSelectedAndUnequipped()
+	{
+		using(GameServer.Server server = Owner("Wheeler"))
+		{
+			CardItem member = SSC.GetGroupMemberItem(0, 1);
+			Assert.True(member.IsEquip);
+			Host.Click("OnGroupCardClick", "GroupListPanel/10000/1");
+			Assert.Same(member, Field<CardItem>("SelectCardItem"));
+			Host.Click("OnMainUnEquipClick", null);
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api card/dequip -> 0") && !member.IsEquip));
+			Assert.Null(SSC.GetGroupMemberItem(0, 1));
+			TestEnv.NoFault();
+		}
+	}
+
+	[Fact]
 	public void SellingACardRemovesItAndPaysItsPriceInGold()
 	{
 		using(GameServer.Server server = Owner("Seller"))
