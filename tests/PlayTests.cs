@@ -24,23 +24,6 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void ASongIsDownloadedPlayedToTheEndAndItsResultSent()
-	{
-		using(GameServer.Server server = Player("Singer"))
-		{
-			int tickets = -1;
-			StartSong(server);
-			tickets = SSC.MyTicket;
-			Assert.Equal(GameServer.Server.MaxTicket - 1, tickets);
-			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "ResultScene", 12000));
-			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0")));
-			Assert.Equal(24, SSC.GameResults.NoteCount);
-			Assert.Equal(0, SSC.GameResults.GoodCount + SSC.GameResults.PerfectCount + SSC.GameResults.SPerfectCount);
-			TestEnv.NoFault();
-		}
-	}
-
-	[Fact]
 	public void PausingAndLeavingASongEndsTheGameAndGoesBackToTheLobby()
 	{
 		using(GameServer.Server server = Player("Quitter"))
@@ -58,9 +41,9 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void WithoutAGroupEveryMissDrainsTheLifeToGameOverAndTheLobbyButtonLeaves()
+	public void UntouchedEveryMissDrainsTheLifeToGameOverEvenWithAGroupAndTheLobbyButtonLeaves()
 	{
-		using(GameServer.Server server = TestEnv.BootGuest("Loser", null))
+		using(GameServer.Server server = Player("Loser"))
 		{
 			StartSong(server);
 			Assert.True(TestEnv.StepUntil(() => IngameScene.Instance != null && IngameScene.Instance.PopupGameOver.gameObject.activeSelf, 12000));
@@ -127,6 +110,7 @@ public class PlayTests
 		using(GameServer.Server server = Player("Tapper"))
 		{
 			StartSong(server);
+			Assert.Equal(GameServer.Server.MaxTicket - 1, SSC.MyTicket);
 			IngameScene scene = IngameScene.Instance;
 			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
 			int taps = TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
@@ -134,6 +118,8 @@ public class PlayTests
 			Assert.Equal(24, taps);
 			Assert.True(0 == SSC.GameResults.MissCount + SSC.GameResults.GoodCount, "miss " + SSC.GameResults.MissCount + " good " + SSC.GameResults.GoodCount + " perfect " + SSC.GameResults.PerfectCount + " s " + SSC.GameResults.SPerfectCount + " none " + SSC.GameResults.NoneCount);
 			Assert.Equal(24, SSC.GameResults.SPerfectCount);
+			// the rating paid in gold, with the constants IngameScene declares: score / 9000 + 275 + 30 (Easy) × 2 (SuperPerfect)
+			Assert.Equal(SSC.GameResults.TotalScore / 9000 + 275 + 30 * 2, SSC.GameResults.RhythmPoint);
 
 			var account = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
 			Assert.Equal(SSC.GameResults.TotalScore, (int)account["musicAccount"]["musicRecords"][SSC.SelectedMusicItem.Define.id]["highscore"]);
