@@ -11,16 +11,29 @@ public class PlayTests
 		return TestEnv.BootGuest(nickname, (s, session) => TestEnv.Api(s, "card/autoEquip", new { session = session }));
 	}
 
-	/// <summary>Lobby → Ready → SelectMusic → Start: downloads the song, then OK goes to the loading scene.</summary>
-	private static void StartSong(GameServer.Server server)
+	/// <summary>Lobby → Ready: the song list.</summary>
+	private static SelectMusicScene SelectMusic()
 	{
 		Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
 		Host.Click("OnNext", null);
 		Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "SelectMusicScene" && !LoadingIndicator.IsActive && Popup.Focused == null));
+		return Host.Scene.GetComponent<SelectMusicScene>();
+	}
+
+	/// <summary>Start on the chosen song: downloads it, then OK goes to the loading scene.</summary>
+	private static void StartChosenSong(GameServer.Server server)
+	{
 		Host.Click("OnNext", null);
 		Assert.True(TestEnv.StepUntil(() => TestEnv.Focused("Popup_Gauge_Succeed")));
 		Host.Click("OnClick", "BtnOkBase");
 		Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/play -> 0") && IngameScene.Instance != null, 12000));
+	}
+
+	/// <summary>Lobby → Ready → SelectMusic → Start on the song it offers first.</summary>
+	private static void StartSong(GameServer.Server server)
+	{
+		SelectMusic();
+		StartChosenSong(server);
 	}
 
 	[Fact]
@@ -128,19 +141,36 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void ALockedSongKeepsStartOffAndWithoutTicketsStartOpensTheTicketShop()
+	public void ALockedSongKeepsStartOffUntilTheChallengeIsClearedAfterALoginTooAndWithoutTicketsStartOpensTheTicketShop()
 	{
 		using(GameServer.Server server = Player("Chooser"))
 		{
-			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
-			Host.Click("OnNext", null);
-			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "SelectMusicScene" && !LoadingIndicator.IsActive && Popup.Focused == null));
-			SelectMusicScene select = Host.Scene.GetComponent<SelectMusicScene>();
+			SelectMusicScene select = SelectMusic();
 			UIDraggableCircularPanel list = select.MusicListPanel;
-
-			int locked = MusicItem.OrderList.IndexOf(MusicItem.Get("music_ek_lock"));
-			Host.Click("OnMusicClick", "MusicListPanel/" + (locked + list.ItemOffsetCount));
+			string locked = "MusicListPanel/" + (MusicItem.OrderList.IndexOf(MusicItem.Get("music_ek_lock")) + list.ItemOffsetCount);
+			Host.Click("OnMusicClick", locked);
 			Assert.True(MusicItem.Get("music_ek_lock").IsLocked(SSC.Difficult));
+			Assert.False(Host.Click("OnNext", null));
+
+			// the challenge before it (music_fx_lock), cleared at Easy with every note tapped
+			Host.Click("OnMusicClick", "MusicListPanel/" + (MusicItem.OrderList.IndexOf(MusicItem.Get("music_fx_lock")) + list.ItemOffsetCount));
+			Host.Click("OnEasyClick", null);
+			StartChosenSong(server);
+			IngameScene scene = IngameScene.Instance;
+			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
+			TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
+			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0"), 12000));
+
+			// logged in again, the account's records come from the server: open at Easy, not at Hard
+			Engine.Background(Startup.RestartDelay + 1f);
+			Assert.True(TestEnv.StepUntil(() => TestEnv.Title != null && TestEnv.Title.State == TitleScene.STATE.Select, 20000));
+			Host.Click("AutoLogin", null);
+			select = SelectMusic();
+			list = select.MusicListPanel;
+			Host.Click("OnMusicClick", locked);
+			Host.Click("OnEasyClick", null);
+			Assert.True(select.StartButton.IsEnable);
+			Host.Click("OnHardClick", null);
 			Assert.False(Host.Click("OnNext", null));
 
 			Host.Click("OnMusicClick", "MusicListPanel/" + list.ItemOffsetCount);

@@ -1001,6 +1001,16 @@ namespace GameServer
 				record["leaderCard"] = leader;
 			}
 			if (score > (int)record["weeklyHighscore"]) record["weeklyHighscore"] = score;
+			// the star of the difficulty played, from the share of missed notes as the client works it
+			// out (SSC.CalcMusicStarCountByMissRate); a better one already recorded stays
+			JObject balance = Row("MusicBalanceData", (string)Row("MusicData", music)["balance"]);
+			int miss = (int)q["miss"];
+			float missPercent = miss * 100f / (miss + (int)q["good"] + (int)q["perfect"] + (int)q["superPerfect"]);
+			int stars = (int)balance["threeStarMaxMiss"] >= missPercent ? 3 : (int)balance["twoStarMaxMiss"] >= missPercent ? 2 : (int)balance["oneStarMaxMiss"] >= missPercent ? 1 : 0;
+			JObject difficult = Row("DifficultType", (string)a.music["difficultTypeID"]);
+			string field = ((string)difficult["id"]).ToLowerInvariant() + "ScoreTypeValue";
+			int star = (int)difficult["value"] * 3 + stars - 1;
+			if (stars > 0 && (record[field].Type == JTokenType.Null || (int)record[field] < star)) record[field] = star;
 
 			JObject answer = Ok(null);
 			JObject mission = (JObject)a.game["challengeMission"];
