@@ -36,6 +36,19 @@ public class PlayTests
 		StartChosenSong(server);
 	}
 
+	/// <summary>Taps OK on the result's popups until its buttons are on.</summary>
+	private static ResultScene ThroughResultPopups()
+	{
+		Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "ResultScene", 12000));
+		ResultScene result = Object.FindObjectOfType<ResultScene>();
+		for(int i = 0; i < 40 && result.TouchBlock.gameObject.activeSelf; ++i)
+		{
+			TestEnv.Wait(60);
+			if(Popup.Focused != null && Popup.Focused.IsOpened) Host.Click("OnClick", "BtnOkBase");
+		}
+		return result;
+	}
+
 	[Fact]
 	public void PausingAndLeavingASongEndsTheGameAndGoesBackToTheLobby()
 	{
@@ -134,8 +147,11 @@ public class PlayTests
 			// the rating paid in gold, with the constants IngameScene declares: score / 9000 + 275 + 30 (Easy) × 2 (SuperPerfect)
 			Assert.Equal(SSC.GameResults.TotalScore / 9000 + 275 + 30 * 2, SSC.GameResults.RhythmPoint);
 
+			// the gold the result's popups pay is the server's too
+			ThroughResultPopups();
 			var account = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
 			Assert.Equal(SSC.GameResults.TotalScore, (int)account["musicAccount"]["musicRecords"][SSC.SelectedMusicItem.Define.id]["highscore"]);
+			Assert.Equal(SSC.MyGold, (int)account["storeAccount"]["gold"]);
 			TestEnv.NoFault();
 		}
 	}
@@ -243,12 +259,7 @@ public class PlayTests
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0") && SceneLoader.LoadedLevelName == "ResultScene", 12000));
 
 			// the result's popups, then its buttons; leaving shows the weekly ranking, then a ticket a rival
-			ResultScene result = Object.FindObjectOfType<ResultScene>();
-			for(int i = 0; i < 40 && result.TouchBlock.gameObject.activeSelf; ++i)
-			{
-				TestEnv.Wait(60);
-				if(Popup.Focused != null && Popup.Focused.IsOpened) Host.Click("OnClick", "BtnOkBase");
-			}
+			ResultScene result = ThroughResultPopups();
 			TestEnv.Wait(60);
 			int tickets = SSC.MyTicket;
 			Host.Click("OnLobby", null);

@@ -1011,6 +1011,13 @@ namespace GameServer
 			string field = ((string)difficult["id"]).ToLowerInvariant() + "ScoreTypeValue";
 			int star = (int)difficult["value"] * 3 + stars - 1;
 			if (stars > 0 && (record[field].Type == JTokenType.Null || (int)record[field] < star)) record[field] = star;
+			// the rating the result pays in gold, as IngameScene works it out: score / RP_BONUS_REVISION +
+			// RP_BONUS + the difficulty's bonus × the judgement score of the most frequent hit (ties to the higher)
+			int good = (int)q["good"], perfect = (int)q["perfect"], superPerfect = (int)q["superPerfect"];
+			string judged = perfect > superPerfect ? (good > perfect ? "GOOD" : "PERFECT") : good > superPerfect ? "GOOD" : "SPERFECT";
+			float rating = score / (int)Row("InGameConfigData", "RP_BONUS_REVISION")["integerValue"] + (int)Row("InGameConfigData", "RP_BONUS")["integerValue"]
+				+ (int)Row("InGameConfigData", "RP_BONUS_" + (string)difficult["id"])["integerValue"] * (float)Row("InGameConfigData", "JUDGEMENT_SCORE_" + judged)["doubleValue"];
+			a.store["gold"] = (int)a.store["gold"] + (int)rating;
 
 			JObject answer = Ok(null);
 			JObject mission = (JObject)a.game["challengeMission"];
