@@ -1004,8 +1004,8 @@ namespace GameServer
 			// the star of the difficulty played, from the share of missed notes as the client works it
 			// out (SSC.CalcMusicStarCountByMissRate); a better one already recorded stays
 			JObject balance = Row("MusicBalanceData", (string)Row("MusicData", music)["balance"]);
-			int miss = (int)q["miss"];
-			float missPercent = miss * 100f / (miss + (int)q["good"] + (int)q["perfect"] + (int)q["superPerfect"]);
+			int miss = (int)q["miss"], good = (int)q["good"], perfect = (int)q["perfect"], superPerfect = (int)q["superPerfect"];
+			float missPercent = miss * 100f / (miss + good + perfect + superPerfect);
 			int stars = (int)balance["threeStarMaxMiss"] >= missPercent ? 3 : (int)balance["twoStarMaxMiss"] >= missPercent ? 2 : (int)balance["oneStarMaxMiss"] >= missPercent ? 1 : 0;
 			JObject difficult = Row("DifficultType", (string)a.music["difficultTypeID"]);
 			string field = ((string)difficult["id"]).ToLowerInvariant() + "ScoreTypeValue";
@@ -1013,7 +1013,6 @@ namespace GameServer
 			if (stars > 0 && (record[field].Type == JTokenType.Null || (int)record[field] < star)) record[field] = star;
 			// the rating the result pays in gold, as IngameScene works it out: score / RP_BONUS_REVISION +
 			// RP_BONUS + the difficulty's bonus × the judgement score of the most frequent hit (ties to the higher)
-			int good = (int)q["good"], perfect = (int)q["perfect"], superPerfect = (int)q["superPerfect"];
 			string judged = perfect > superPerfect ? (good > perfect ? "GOOD" : "PERFECT") : good > superPerfect ? "GOOD" : "SPERFECT";
 			float rating = score / (int)Row("InGameConfigData", "RP_BONUS_REVISION")["integerValue"] + (int)Row("InGameConfigData", "RP_BONUS")["integerValue"]
 				+ (int)Row("InGameConfigData", "RP_BONUS_" + (string)difficult["id"])["integerValue"] * (float)Row("InGameConfigData", "JUDGEMENT_SCORE_" + judged)["doubleValue"];
