@@ -152,6 +152,8 @@ public class InventoryTests
 			Assert.True(SSC.MyGold < gold);
 
 			Assert.Equal(1, server.Log.Count(l => l == "api card/intensify -> 0"));
+			var again = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
+			Assert.Equal(SSC.MyGold, (int)again["storeAccount"]["gold"]);
 			TestEnv.NoFault();
 		}
 	}

@@ -803,19 +803,22 @@ namespace GameServer
 			case "card/intensify":
 			{
 				JObject card = Card(a, (string)q["uuid"]);
-				if (card == null) return Fail(ERROR_UNKNOWN_ITEM);
+				List<JObject> materials = q["materials"].Values<string>().Select(uuid => Card(a, uuid)).ToList();
+				if (card == null || materials.Contains(null)) return Fail(ERROR_UNKNOWN_ITEM);
+				// each step costs what the client charges for it: the material's grade and level in the
+				// card's row before the steps (MaterialCardInfo.SetProbability), 0 outside C/B/A/S 1 to 5
+				JObject prices = Row("CardIntensifyData", (string)card["grade"] + "." + card["level"]);
+				if (!Pay(a, "GOLD", materials.Sum(m => (int?)prices[(string)m["grade"] + m["level"] + "Price"] ?? 0))) return Fail(ERROR_NOT_ENOUGH_MONEY);
 				JArray context = new JArray();
-				foreach (string uuid in q["materials"].Values<string>())
+				foreach (JObject material in materials)
 				{
-					JObject material = Card(a, uuid);
-					if (material == null) return Fail(ERROR_UNKNOWN_ITEM);
 					int level = (int)card["level"];
 					JObject rates = Row("CardIntensifyData", (string)card["grade"] + "." + level);
 					double rate = (double)rates[(string)material["grade"] == "SM" ? "S5" : (string)material["grade"] + material["level"]];
 					bool success = level < 5 && random.NextDouble() < rate;
 					if (success) SetLevel(card, level + 1);
 					context.Add(success);
-					Entry(a).Remove(uuid);
+					Entry(a).Remove((string)material["uuid"]);
 				}
 				UpdateBonus(a);
 				JObject result = new JObject();
