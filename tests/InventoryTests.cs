@@ -113,7 +113,7 @@ public class InventoryTests
 			Assert.Null(CardItem.Get(card.UUID));
 
 			// the server's account agrees at the next login
-			var again = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
+			var again = TestEnv.ServerAccount(server);
 			Assert.Equal(count - 1, ((Newtonsoft.Json.Linq.JObject)again["cardAccount"]["cardEntry"]).Count);
 			Assert.Equal(SSC.MyGold, (int)again["storeAccount"]["gold"]);
 			TestEnv.NoFault();
@@ -152,7 +152,7 @@ public class InventoryTests
 			Assert.True(SSC.MyGold < gold);
 
 			Assert.Equal(1, server.Log.Count(l => l == "api card/intensify -> 0"));
-			var again = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
+			var again = TestEnv.ServerAccount(server);
 			Assert.Equal(SSC.MyGold, (int)again["storeAccount"]["gold"]);
 			TestEnv.NoFault();
 		}

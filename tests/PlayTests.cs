@@ -81,6 +81,14 @@ public class PlayTests
 		}
 	}
 
+	/// <summary>Taps every note of the song that has just started, at its time, until the play ends; returns the taps.</summary>
+	private static int TapTheSong()
+	{
+		IngameScene scene = IngameScene.Instance;
+		Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
+		return TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
+	}
+
 	/// <summary>Taps each played note's lane from the start, late by the given seconds, until done; returns the taps.</summary>
 	private static int TapEveryNote(IngameScene scene, float late, System.Func<bool> done)
 	{
@@ -137,9 +145,7 @@ public class PlayTests
 		{
 			StartSong(server);
 			Assert.Equal(GameServer.Server.MaxTicket - 1, SSC.MyTicket);
-			IngameScene scene = IngameScene.Instance;
-			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
-			int taps = TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
+			int taps = TapTheSong();
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0"), 12000));
 			Assert.Equal(24, taps);
 			Assert.True(0 == SSC.GameResults.MissCount + SSC.GameResults.GoodCount, "miss " + SSC.GameResults.MissCount + " good " + SSC.GameResults.GoodCount + " perfect " + SSC.GameResults.PerfectCount + " s " + SSC.GameResults.SPerfectCount + " none " + SSC.GameResults.NoneCount);
@@ -149,7 +155,7 @@ public class PlayTests
 
 			// the gold the result's popups pay is the server's too
 			ThroughResultPopups();
-			var account = TestEnv.Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
+			var account = TestEnv.ServerAccount(server);
 			Assert.Equal(SSC.GameResults.TotalScore, (int)account["musicAccount"]["musicRecords"][SSC.SelectedMusicItem.Define.id]["highscore"]);
 			Assert.Equal(SSC.MyGold, (int)account["storeAccount"]["gold"]);
 			TestEnv.NoFault();
@@ -172,9 +178,7 @@ public class PlayTests
 			Host.Click("OnMusicClick", "MusicListPanel/" + (MusicItem.OrderList.IndexOf(MusicItem.Get("music_fx_lock")) + list.ItemOffsetCount));
 			Host.Click("OnEasyClick", null);
 			StartChosenSong(server);
-			IngameScene scene = IngameScene.Instance;
-			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
-			TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
+			TapTheSong();
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0"), 12000));
 
 			// logged in again, the account's records come from the server: open at Easy, not at Hard
@@ -253,9 +257,7 @@ public class PlayTests
 
 			StartSong(server);
 			Assert.Equal("music_fx_lock", SSC.SelectedMusicItem.Define.id);
-			IngameScene scene = IngameScene.Instance;
-			Assert.True(TestEnv.StepUntil(() => scene.Notes != null && scene.TouchTrackRects != null, 3000));
-			TapEveryNote(scene, 0f, () => SceneLoader.LoadedLevelName != "IngameScene");
+			TapTheSong();
 			Assert.True(TestEnv.StepUntil(() => server.Log.Contains("api game/complete -> 0") && SceneLoader.LoadedLevelName == "ResultScene", 12000));
 
 			// the result's popups, then its buttons; leaving shows the weekly ranking, then a ticket a rival

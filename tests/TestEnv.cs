@@ -51,6 +51,12 @@ public static class TestEnv
 		}
 	}
 
+	/// <summary>The player's account as the server holds it: what the next login reads.</summary>
+	public static Newtonsoft.Json.Linq.JToken ServerAccount(GameServer.Server server)
+	{
+		return Api(server, "user/login", new { provider = "TEMP", userID = UserAccount.UserId, password = UserAccount.Password })["result"];
+	}
+
 	/// <summary>A guest who has played the tutorial, made through the server; returns its session.</summary>
 	public static string Guest(GameServer.Server server, string nickname, out string userID, out string password)
 	{
