@@ -223,7 +223,7 @@ public class AssetData
                 yield return wfef;
             } while(isJsonLoadingDone == false);
         }
-        if(isJsonLoadingFailed) yield break;
+        if(isJsonLoadingFailed) { callback(false); yield break; }
 
         // open
         CurrentProgress = 0;
