@@ -154,7 +154,6 @@ public class CardIntensifyPopup : Popup
 			{
 				SSC.Log("Card Intensify Try = " + res.Result);
 
-				State = STATE.Starting;
 				MyAnim.animation.wrapMode = WrapMode.Once;
 
 				// Copies the card from its raw data before the server result changes the account,
@@ -175,6 +174,13 @@ public class CardIntensifyPopup : Popup
 					for(int i = 0; i < jArray.Count; ++i) ResultContext.Add(jArray[i].Value<bool>());
 
 					SendCardIntensify();
+
+					State = STATE.Starting;
+				}
+				else
+				{
+					// Unblock back button
+					ParamBuffer.backBtnLock = false;
 				}
 			});
 		}
