@@ -45,7 +45,7 @@ public class CardObject : MonoBehaviour
 		//	CardInfo
 		if (null != cardItem) {
 			Tier.gameObject.SetActive( true );
-			Level.gameObject.SetActive( true );
+			Level.gameObject.SetActive( 0 < cardItem.Level );
 			
 			//	CardInfo
 			if (TYPE.Large == CardType) {
@@ -66,7 +66,7 @@ public class CardObject : MonoBehaviour
 				ThemeName.SetTexture( cardItem.ThemeNameImageUrl, cardItem.ThemeNameImageFile );
 				ArtistName.SetTexture( cardItem.ArtistNameImageUrl, cardItem.ArtistNameImageFile );
 				
-				// Level 0 keeps whatever level texture was assigned earlier; level n uses index
+				// Level 0 shows no level badge; level n uses index
 				// n-1.
 				if (0 < cardItem.Level) {
 					Level.mainTexture = SSC.LargeLevelTextures[cardItem.Grade][cardItem.Level-1];
