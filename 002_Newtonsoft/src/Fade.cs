@@ -184,12 +184,17 @@ public class Fade:GamePanelContents
 		this.Fill.alpha = (Fade.STATE.FadeIn == Fade.State ? 1f - t : t);
 		// The exact compare is reached because Clamp01 returns exactly 1 once time passes the end.
 		if (1f == t) {
-			// The state is saved first because Complete clears it; only a fade in then closes and
-			// hides the panel, and a fade out stays covering the screen.
+			// Only a fade in closes and hides the panel, before its callback runs so a fade the
+			// callback starts is kept; a fade out stays covering the screen.
 			Fade.STATE state = Fade.State;
-			Fade.Complete ();
 			if (Fade.STATE.FadeIn == state) {
+				Fade.OnDoneCallback callback = Fade.Callback;
 				Fade.Close ();
+				if (callback != null) {
+					callback ();
+				}
+			} else {
+				Fade.Complete ();
 			}
 		}
 	}
