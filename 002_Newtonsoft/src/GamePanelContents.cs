@@ -20,10 +20,10 @@ public abstract class GamePanelContents : MonoBehaviour
 
 	private void Start ()
 	{
-		IsVisibled = false;
-
 		// Every panel starts inactive; Show must be called to display it.
-		this.gameObject.SetActive (false);
+		if (!IsVisibled) {
+			this.gameObject.SetActive (false);
+		}
 
 		this.OnStart ();
 	}
