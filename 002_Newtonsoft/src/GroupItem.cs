@@ -320,7 +320,7 @@ public class GroupItem
 
 	/// <summary>
 	/// Levels outside 1..3 leave the previous bonus type, sign and value in place. Members of the
-	/// chosen theme take the band's theme level.
+	/// chosen theme take the band's theme level, the others none.
 	/// </summary>
 	private void ThemeBonusSetup()
 	{
@@ -350,9 +350,9 @@ public class GroupItem
 		}
 		for (int i = 0; i < MemberList.Count; i++)
 		{
-			if (MemberList[i] != null && MemberList[i].ThemeDataID == ThemeDataID)
+			if (MemberList[i] != null)
 			{
-				MemberList[i].ThemeLevel = ThemeLevel;
+				MemberList[i].ThemeLevel = (MemberList[i].ThemeDataID == ThemeDataID) ? ThemeLevel : 0;
 			}
 		}
 	}
