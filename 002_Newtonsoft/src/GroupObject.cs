@@ -296,10 +296,7 @@ public class GroupObject : MonoBehaviour
 				y = -50.0f;
 				break;
 			case 2:
-				if ( 0 < groupItem.Summary.Count ) {
-				} else {
-					x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
-				}
+				x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
 				y = -50.0f;
 				break;
 			// Counts of 1 or above 12 get no layout and stay at the origin.
