@@ -170,8 +170,7 @@ public class IngameAutoSync : MonoBehaviour
     public float TotalSyncSec;
 
     /// <summary>
-    /// Ascending by DeltaSec. Invalid notes keep whatever DeltaSec they last held and are sorted
-    /// along with the rest.
+    /// Ascending by DeltaSec. Invalid notes are left out of the list before it is sorted.
     /// </summary>
     private static int SyncNoteSortComparer(SyncNote l, SyncNote r)
     {
@@ -207,14 +206,17 @@ public class IngameAutoSync : MonoBehaviour
         SortedSyncNotes.Clear();
         for (int iNote = 0; iNote < SyncNotes.Length; iNote++)
         {
-            SortedSyncNotes.Add(SyncNotes[iNote]);
+            if (SyncNotes[iNote].IsValid)
+            {
+                SortedSyncNotes.Add(SyncNotes[iNote]);
+            }
         }
         SortedSyncNotes.Sort(SyncNoteSortComparer);
 
         Distances.Clear();
-        // Seven gaps for eight sorted notes. Distances was sized in Awake for exactly
-        // SyncNotes.Length - 1 entries.
-        for (int iNote = 0; iNote < SyncNotes.Length - 1; iNote++)
+        // One gap between each pair of adjacent valid notes. Distances was sized in Awake for at
+        // most SyncNotes.Length - 1 entries.
+        for (int iNote = 0; iNote < SortedSyncNotes.Count - 1; iNote++)
         {
             DistanceInfo info;
             info.Start = SortedSyncNotes[iNote].DeltaSec;
