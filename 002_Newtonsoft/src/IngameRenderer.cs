@@ -411,6 +411,16 @@ public class IngameRenderer : MonoBehaviour
 						this.IsFadeOut = false;
 					}
 				}
+				else
+				{
+					this.FadeTimeStart = this.FadeTimeLength = 0f;
+					this.ColorBgsColor.ForceAlpha = 1f;
+					if ( IngameScene.EnableRaveParticle
+					  && this.Particle )
+					{
+						this.Particle.ForceAlpha = 1f;
+					}
+				}
 			}
 		}
 		private void SetFadeOut( float fadeTime )
