@@ -2916,6 +2916,11 @@ public partial class IngameScene : MonoBehaviour
 		{
 			it = Touches[i];
 			int channelIdx = it.ChannelId;
+			Note cur = longInfo.Current;
+			if (cur != null && channelIdx != cur.ChannelId && (cur.LongNext == null || channelIdx != cur.LongNext.ChannelId))
+			{
+				continue;
+			}
 			if (channelIdx >= 0 && channelIdx < TouchTrackInfo.Length)
 			{
 				TrackInfo.TRACK_STATE state = TouchTrackInfo[channelIdx].State;
