@@ -351,8 +351,8 @@ public partial class InventoryScene : MonoBehaviour
 		bool	isComplete	= true;
 		do
 		{
-			// The second loop overwrites the result of the first, so the exit test depends only on
-			// the card objects.
+			// The card loop runs only when every group object is ready, so the exit test covers
+			// both lists.
 			isComplete		= true;
 			for ( int t = 0; t < GroupObjectList.Length; t++ )
 			{
@@ -362,7 +362,7 @@ public partial class InventoryScene : MonoBehaviour
 					break;
 				}
 			}
-			for ( int t = 0; t < CardObjectList.Length; t++ )
+			for ( int t = 0; isComplete && t < CardObjectList.Length; t++ )
 			{
 				isComplete	= CardObjectList[t].TextureCheck();
 				if ( !isComplete )
