@@ -345,6 +345,11 @@ public partial class InventoryScene : MonoBehaviour
 		recommendList.Sort( CompareWithLowGrade );
 		int concurrentIntensify			= ConfigData.Get( "CONCURRENT_INTENSIFY_CARD" ).IntegerValue;
 		int count						= recommendList.Count < concurrentIntensify ? recommendList.Count : concurrentIntensify;
+		// A max-level card takes exactly one material.
+		if ( IsMaxLevel == true && 1 < count )
+		{
+			count						= 1;
+		}
 		ClearMaterialCard();
 		for ( int t = 0; t < count; t++ )
 		{
