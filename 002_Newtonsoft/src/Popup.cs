@@ -60,6 +60,7 @@ public class Popup : MonoBehaviour
 	private Popup.Result RetBufferTemp;
 	
 	private GameObject savePrefab;
+	private string saveName;
 
 	public bool IsAutoSetup;
 
@@ -902,9 +903,8 @@ public class Popup : MonoBehaviour
 			if(0>=ThisOpenCount)
 			{
 				ParamBuffer = null;
-				// The Map key is the prefab name, the same key Get used in Map.Add, so savePrefab
-				// must stay set until this point.
-				Popup.Map.Remove(savePrefab.name);
+				// The Map key is the name passed to Get, the same key Get used in Map.Add.
+				Popup.Map.Remove(saveName);
 				this.savePrefab = null;
 				UnregistOpened(this);
 				if(Focused==this)
@@ -1154,10 +1154,10 @@ public class Popup : MonoBehaviour
 		}
 		
 		popup.savePrefab = prefab;
+		popup.saveName = name;
 		
-		// Map.Add throws if the prefab name is already a key, which happens when the name asked
-		// for differs from the prefab's own name.
-		Map.Add(prefab.name, popup);
+		// The popup is stored under the name asked for, so the lookup above finds it next time.
+		Map.Add(name, popup);
 		
 		Vector3 localPos = popup.transform.localPosition;
 		localPos.x = 0.0f;
