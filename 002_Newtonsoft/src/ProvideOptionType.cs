@@ -255,9 +255,9 @@ public class ProvideOptionType
 		Map_Common	= new Dictionary<Enum,ProvideOptionType>( type.Length );
 		Map_CardGotcha	= new Dictionary<Enum,ProvideOptionType>( type.Length );
 		Map_CardTarget	= new Dictionary<Enum,ProvideOptionType>( type.Length );
-		OrderList	= new FastArray<ProvideOptionType>(type.Length);
+		OrderList	= new FastArray<ProvideOptionType>(FAMILIES.Length);
 		// Pre-fills so OrderList can be indexed by value even when values have gaps.
-		OrderList.Fill( 0, type.Length, (idx)=>{ return null; } );
+		OrderList.Fill( 0, FAMILIES.Length, (idx)=>{ return null; } );
 
 		for( int n=0 ; n<type.Length ; n++ )
 		{
@@ -276,7 +276,7 @@ public class ProvideOptionType
 				Map_CardTarget.Add( type[n].evalue, type[n] );
 			}
 
-			// Value must lie in 0..Length-1, so values have to be dense from zero.
+			// Value lies in 0..FAMILIES.Length-1, since familyValue above throws otherwise.
 			OrderList[type[n].value] = type[n];
 		}
 	}
