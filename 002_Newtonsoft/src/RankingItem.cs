@@ -65,9 +65,9 @@ public class RankingItem
 
 	public void Init()
 	{
-		// Reads scores.Count before the null check below, so a null scores throws here.
-		Top5 = new FastArray<CardScore>( scores.Count );
-		LeaderCards = new FastArray<CardScore>( scores.Count );
+		// Capacity is zero when scores is null.
+		Top5 = new FastArray<CardScore>( scores != null ? scores.Count : 0 );
+		LeaderCards = new FastArray<CardScore>( scores != null ? scores.Count : 0 );
 
 		if ( scores != null && 0 < scores.Count )
 		{
@@ -85,11 +85,12 @@ public class RankingItem
 				}
 			}
 			// Sorted by score, highest first; equal scores are ordered by music id so the order is
-			// stable. Music must not be null for that tie-break.
+			// stable. Entries without Music are placed after those with it.
 			Top5.Sort( delegate(CardScore l, CardScore r)
 			{
 				if ( l.Score > r.Score ) return -1;
 				if ( l.Score < r.Score ) return 1;
+				if ( l.Music == null || r.Music == null ) return ( l.Music == null ? 1 : 0 ) - ( r.Music == null ? 1 : 0 );
 				return l.Music.id.CompareTo(r.Music.id);
 			} );
 			LeaderCards.Sort( delegate(CardScore l, CardScore r)
@@ -122,7 +123,7 @@ public class RankingItem
 		for ( int i = 0; i < OrderList.Count; i++ )
 		{
 			RankingItem	item = OrderList[i];
-			if ( item.uuid == uuid )
+			if ( item != null && item.uuid == uuid )
 			{
 				return item;
 			}
