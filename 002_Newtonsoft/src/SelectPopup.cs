@@ -192,7 +192,7 @@ public class SelectPopup : Popup
     {
       for (int ix = 0; ix < ItemObjs.Length; ++ix)
       {
-	if (ItemObjs[ix])
+	if (ItemObjs[ix] && null != ItemType)
 	{
 	  GameObject.Destroy(ItemObjs[ix]);
 	}
