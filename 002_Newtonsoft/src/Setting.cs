@@ -118,7 +118,7 @@ public static class Setting
                 + "-"
                 + string.Format("{0:X}", Convert.ToInt32(secondsSinceTimeStart))
                 + "-"
-                + string.Format("{0:X}", Convert.ToInt32(Time.time * 1000000.0f))
+                + string.Format("{0:X}", Convert.ToInt64(Time.time * 1000000.0f))
                 + "-"
                 + string.Format("{0:X}", rand.Next(1000000000))
                 + "-"
