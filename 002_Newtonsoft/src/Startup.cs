@@ -316,7 +316,7 @@ public class Startup : MonoBehaviour
         {
             // アプリケーションがバックグラウンドに行った.
             Startup.IsPaused = true;
-            Startup.RestartTimer = Time.time;
+            Startup.RestartTimer = Time.realtimeSinceStartup;
             BgmPlayer.PauseAll();
             SceneManager.Suspend();
         }
@@ -326,13 +326,13 @@ public class Startup : MonoBehaviour
         if (Startup.IsPaused)
         {
             // アプリケーションがフォアグラウンドに来た.
-            var resumeInterval = Time.time - Startup.RestartTimer;
+            var resumeInterval = Time.realtimeSinceStartup - Startup.RestartTimer;
             var result = MiniAudioCS.mina_restore();
             Startup.IsPaused = false;
             BgmPlayer.ResumeAll();
             SceneManager.Resume();
 
-            // Measured with Time.time from the moment of Suspend.
+            // Measured with Time.realtimeSinceStartup from the moment of Suspend.
             if (Startup.RestartDelay < resumeInterval)
             {
                 Startup.Restart();

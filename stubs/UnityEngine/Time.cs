@@ -4,10 +4,11 @@ namespace UnityEngine
 	public static class Time
 	{
 		private static float levelLoadTime;
+		private static float backgroundTime;
 
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float realtimeSinceStartup { get { return time; } }
+		public static float realtimeSinceStartup { get { return time + backgroundTime; } }
 		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static int frameCount { get { return Engine.FrameCount; } }
 
@@ -17,10 +18,11 @@ namespace UnityEngine
 			time += deltaTime;
 		}
 
-		/// <summary>The clock moves on with no frame run (the app was in the background).</summary>
+		/// <summary>The app was in the background: as in Unity, the game clock stands still and only
+		/// the real-time clock moves on.</summary>
 		internal static void Skip(float seconds)
 		{
-			time += seconds;
+			backgroundTime += seconds;
 		}
 
 		internal static void LevelLoaded()
@@ -33,6 +35,7 @@ namespace UnityEngine
 			time = 0f;
 			deltaTime = 0f;
 			levelLoadTime = 0f;
+			backgroundTime = 0f;
 		}
 	}
 }
