@@ -361,6 +361,11 @@ public class TitleScene : MonoBehaviour
 			else
 			{
 				Debug.LogError("Error:" + c.Response);
+
+				SSNet.OpenNetworkIrreducibleFailedPopup(c.Code, delegate(Popup pop, Popup.Result btn)
+				{
+					Startup.QuitManaged();
+				});
 			}
 		});
 
@@ -456,7 +461,7 @@ public class TitleScene : MonoBehaviour
 				UpdateLoadingGauge(1, 3, 0.5f, 1f, AssetData.Progress);
 				yield return wfef;
 			}
-			while (AssetData.IsDone);
+			while (!AssetData.IsDone);
 			
 			UpdateLoadingGauge(1, 3, 1f, 1f, 1f);
 			
@@ -574,6 +579,20 @@ public class TitleScene : MonoBehaviour
 					IsLessClientVersion = true;
 
 				IsAssetOpened = true;
+			}
+			else
+			{
+				SSNet.OpenNetworkFailedPopup(0, delegate(Popup pop, Popup.Result btn)
+				{
+					if (btn.isOk)
+					{
+						OpenAssetData();
+					}
+					else
+					{
+						Startup.QuitManaged();
+					}
+				});
 			}
 		});
 	}
