@@ -247,28 +247,28 @@ public class UserAccount
 	{
 		get {
 			AuthProviderItem item = AuthSSNet ;
-			return item != null && AuthType.id == item.provider ;
+			return item != null && ! ReferenceEquals( item , AuthInvalid ) && AuthType.id == item.provider ;
 		}
 	}
 	public static bool HasAuthSSNet
 	{
 		get
 		{
-			return ( null != AuthSSNet ) ;
+			return ( null != GetAuth( AuthProviderType.Get( AuthProviderType.Enum.SSNET ).id ) ) ;
 		}
 	}
 	public static bool IsAuthFB
 	{
 		get {
 			AuthProviderItem item = AuthFB ;
-			return item != null && AuthType.id == item.provider ;
+			return item != null && ! ReferenceEquals( item , AuthInvalid ) && AuthType.id == item.provider ;
 		}
 	}
 	public static bool HasAuthFB
 	{
 		get
 		{
-			return ( null != AuthFB ) ;
+			return ( null != GetAuth( AuthProviderType.Get( AuthProviderType.Enum.FACEBOOK ).id ) ) ;
 		}
 	}
 }
