@@ -170,11 +170,10 @@ public class Wait : GamePanelContents
   {
     if (null != Instance)
     {
-      // Callbacks run while the list is walked, and the list is cleared afterwards, so waits these
+      // Callbacks run while a copy of the list is walked, and the list is cleared afterwards, so waits these
       // callbacks add are dropped as well.
-      for (var node = Instance.WaitList.First; node != null; node = node.Next)
+      foreach (Data data in new List<Data>(Instance.WaitList))
       {
-	Data data = node.Value;
 	data.Progress = 1.0f;
 	OnProgressCallback callback = data.Callback;
 	if (callback != null) { callback(data); }
