@@ -929,7 +929,7 @@ public static class WWWFile
 				}
 			}else{
 				// バージョンファイルと一致しないキャッシュは使用できない為、削除しておく
-				RemoveFileCache( loadInfo.cacheFileName );
+				RemoveFile( loadInfo.cacheFilePath, loadInfo.cacheFileVersionPath );
 			}
 		}	// キャッシュ用保存ルートが指定されている時は、内部から外部に限らずキャッシュ優先
 
@@ -1119,6 +1119,10 @@ public static class WWWFile
 							}
 							try
 							{
+								if (File.Exists(loadInfo.cacheFilePath))
+								{
+									File.Delete(loadInfo.cacheFilePath);
+								}
 								File.Move(bakPath, loadInfo.cacheFilePath);
 							}
 							catch (Exception e)
