@@ -24,6 +24,8 @@ public class WWWFileWaiting
 
 	protected float Progress_ = 1f;
 
+	private int UpdateGeneration_ = 0;
+
 
 	public WWWFileWaiting()
 	{
@@ -82,6 +84,7 @@ public class WWWFileWaiting
 		{
 			Progress_ = 0f;
 			IsUpdating = true;
+			UpdateGeneration_ += 1;
 			CoroutineTaskManager.AddTask( UpdateTask() );
 		}
 	}
@@ -130,10 +133,11 @@ public class WWWFileWaiting
 	protected IEnumerator UpdateTask()
 	{
 		var endOfFrameWait = new WaitForEndOfFrame();
+		int generation = UpdateGeneration_;
 
 		// Clear sets IsUpdating to false, which ends this loop, but the callback below still
 		// fires.
-		while(true == this.IsUpdating && (false == this.IsDone))
+		while(true == this.IsUpdating && (false == this.IsDone) && generation == UpdateGeneration_)
 		{
 			DoneCount_ = 0;
 			Sumf_ = 0f;
@@ -163,6 +167,11 @@ public class WWWFileWaiting
 			}
 
 			yield return endOfFrameWait;
+		}
+
+		if(generation != UpdateGeneration_)
+		{
+			yield break;
 		}
 
 		this.IsUpdating = false;
