@@ -313,12 +313,20 @@ public static class WWWImage
 		// cache from ram.
 		if(CACHE_FLAG.None != ( CACHE_FLAG.Ram & cacheFlag ))
 		{
-			// On a RAM cache hit the callback runs synchronously, before Load returns.
+			// On a RAM cache hit of a finished load the callback runs synchronously, before Load
+			// returns; otherwise it runs when that load finishes.
 			if((null != RamCacheMap) && ret.Commit(url, RamCacheMap))
 			{
 				if(null != callback)
 				{
-					callback( ret );
+					if(ret.Value.IsDone)
+					{
+						callback( ret );
+					}
+					else
+					{
+						CoroutineTaskManager.AddTask( OnWaitRamCache(ret, callback) );
+					}
 				}
 				return ret;
 			}
@@ -422,6 +430,18 @@ public static class WWWImage
 		}
 
 		CoroutineState = CoroutineTaskManager.STATE.Sleep;
+	}
+	private static IEnumerator OnWaitRamCache(Result ret, OnResultCallback callback)
+	{
+		while(false == ret.Value.IsDone)
+		{
+			if(null == LoadList || ret.Value.IsCanceled)
+			{
+				yield break;
+			}
+			yield return wfs;
+		}
+		callback( ret );
 	}
 	private static IEnumerator OnLoad(LoadInfo loadInfo)
 	{
