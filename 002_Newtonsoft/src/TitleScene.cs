@@ -351,7 +351,6 @@ public class TitleScene : MonoBehaviour
 						Loading.gameObject.SetActive(false);
 						Updating.gameObject.SetActive(true);
 
-						// #30
 						UpdateLoadingGauge(UpdateLoadingGauge_stepSaved, UpdateLoadingGauge_stepMaxNumSaved, UpdateLoadingGauge_startSaved, UpdateLoadingGauge_endSaved, UpdateLoadingGauge_timeSaved);
 					}
 
@@ -597,7 +596,6 @@ public class TitleScene : MonoBehaviour
 		});
 	}
 	
-	// #17
 	static bool RequireDownload(string url, string path, HashSet<string> duplicationChecker)
 	{
 		if (null != duplicationChecker)
@@ -1969,7 +1967,6 @@ public class TitleScene : MonoBehaviour
 	
 	void GoToNextScene()
 	{
-		// #975
 		LoadingIndicator.Active();
 		// A purchase already in progress gets a 10 second wait, and anything else gets 1 second.
 		float waitTime = SSP.IsPurchasing ? 10 : 1;
