@@ -80,8 +80,8 @@ public class AbilityInfo : MonoBehaviour {
 		{
 			if (0 < cardItem.Score || 0 < value)
 			{
-				int toto = cardItem.Score + value;
-				this.ScoreRiseGauge.Value = toto/max;
+				int total = cardItem.Score + value;
+				this.ScoreRiseGauge.Value = total/max;
 			}
 		}
 		// With a score of 0 the base gauge is not written, so it keeps its old value.
