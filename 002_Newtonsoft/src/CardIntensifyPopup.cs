@@ -76,7 +76,7 @@ public class CardIntensifyPopup : Popup
 		Params param = (Params)ParamBuffer;
 
 		// Level 5 or above counts as max level, so the button reads upgrade instead of power up.
-		IsMaxLevel = param.selectCardItem.Level < 5 ? false : true;
+		IsMaxLevel = param.selectCardItem.Level < CardItem.MAX_LEVEL ? false : true;
 		if(!IsMaxLevel)
 		{
 			TryButtonText.text = LocaleData.Get("name_card_intensify_btn_powerup");
@@ -167,7 +167,7 @@ public class CardIntensifyPopup : Popup
 					paramBuff.selectCardItem.ChangeAccount(account);
 					// Computed again because one request can raise the level past the max
 					// threshold.
-					IsMaxLevel = paramBuff.selectCardItem.Level < 5 ? false : true;
+					IsMaxLevel = paramBuff.selectCardItem.Level < CardItem.MAX_LEVEL ? false : true;
 
 					var jArray = res.Result["context"].Value<JArray>();
 					// One bool per material card, in the same order as materialCardItem and price.

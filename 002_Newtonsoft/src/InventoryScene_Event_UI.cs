@@ -410,7 +410,7 @@ public partial class InventoryScene : MonoBehaviour
 			param.selectCardItem						= SelectCardItem;			
 			param.materialCardItem						= MaterialCardItem;
 			param.title									= LocaleData.Get(
-				SelectCardItem.Level < 5 ? "name_card_intensify_title_powerup" : "name_card_intensify_title_upgrade");
+				SelectCardItem.Level < CardItem.MAX_LEVEL ? "name_card_intensify_title_powerup" : "name_card_intensify_title_upgrade");
 			
 			List<string>	imgUrlList					= new List<string>();
 			List<string>	imgFileList					= new List<string>();

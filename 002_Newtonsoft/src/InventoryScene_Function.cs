@@ -91,7 +91,7 @@ public partial class InventoryScene : MonoBehaviour
 			{
 				// Level 5 and above counts as max level, which changes both the candidate filter
 				// and the one-material limit.
-				IsMaxLevel						= SelectCardItem.Level < 5 ? false : true;
+				IsMaxLevel						= SelectCardItem.Level < CardItem.MAX_LEVEL ? false : true;
 				SetCardListActive( true );
 				MaterialCard.gameObject.SetActive( true );
 				MaterialCard.Refresh( SelectCardItem, MaterialCardItem );
@@ -201,7 +201,7 @@ public partial class InventoryScene : MonoBehaviour
 			{
 				// A card at level 5 or higher accepts only copies with the same artist, grade and
 				// level; below that, any free card may be used.
-				if ( materialCardItem.Level >= 5 )
+				if ( materialCardItem.Level >= CardItem.MAX_LEVEL )
 				{
 					if ( CardItem.OrderList[t].ArtistDataID == materialCardItem.ArtistDataID && CardItem.OrderList[t].GradeValue == materialCardItem.GradeValue && CardItem.OrderList[t].Level == materialCardItem.Level )
 					{

@@ -44,7 +44,7 @@ public class MainInfo : MonoBehaviour {
 		float uneq = UnEquipPosX;
 		// Below level 5 the button offers power-up; at 5 or above with grade under 3 it offers
 		// upgrade; otherwise there is no button, and UnEquip moves to x = 0 to take its place.
-		if (cardItem.Level < 5)
+		if (cardItem.Level < CardItem.MAX_LEVEL)
 		{
 			Intensify.gameObject.SetActive(true);
 			this.IntensifyBox.sprite.color = PowerUpColor;

@@ -57,7 +57,7 @@ public class MaterialCardInfo : MonoBehaviour {
 					this.PriceList.Add(price);
 				});
 			}
-			else if (5 <= cardItem.Level && 0 < i)
+			else if (CardItem.MAX_LEVEL <= cardItem.Level && 0 < i)
 			{
 				this.MaterialCards[i].Refresh(null, true);
 			}
@@ -66,7 +66,7 @@ public class MaterialCardInfo : MonoBehaviour {
 				this.MaterialCards[i].Refresh(null, false);
 			}
 		}
-		if (cardItem.Level < 5)
+		if (cardItem.Level < CardItem.MAX_LEVEL)
 		{
 			this.Try.sprite.color = this.PowerUpColor;
 			this.Price.sprite.color = this.PowerUpPriceColor;
