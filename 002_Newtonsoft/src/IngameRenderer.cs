@@ -343,7 +343,7 @@ public class IngameRenderer : MonoBehaviour
 			Color trackColor = this.PressBeamColor;
 			// This touches 13 touch-track colours, so TouchTrackColors must have at least 13
 			// entries.
-			for ( int i = 0 ; i < 13 ; ++i )
+			for ( int i = 0 ; i < IngameScene.TRACK_MAX_NUM ; ++i )
 			{
 				var sprColor = renderer.TouchTrackColors[ i ];
 				trackColor.a = sprColor.Color.a;
