@@ -241,62 +241,62 @@ public class GroupObject : MonoBehaviour
 			case 12:
 				// For 12 cards the columns are centred: index 0 gets 0 - 255 + 42.5 = -212.5, and
 				// index 5 gets 212.5.
-				x = (((int)(i % max)) * CardItemInterval.x) - (CardItemInterval.x * half) + unit;
-				y = (((int)(i / max)) * CardItemInterval.y);
+				x = ((i % max) * CardItemInterval.x) - (CardItemInterval.x * half) + unit;
+				y = ((i / max) * CardItemInterval.y);
 				break;
 			case 11:
 				// The shorter second row shifts by a whole interval instead of a half, so its 5
 				// cards (11 in all) land at -170 to 170, centred under the six above.
-				x = (((int)(i % max)) * CardItemInterval.x) - (CardItemInterval.x * half) + ( i < max ? unit : CardItemInterval.x );
-				y = (((int)(i / max)) * CardItemInterval.y);
+				x = ((i % max) * CardItemInterval.x) - (CardItemInterval.x * half) + ( i < max ? unit : CardItemInterval.x );
+				y = ((i / max) * CardItemInterval.y);
 				break;
 			case 10:
-				x = (((int)(i % max)) * CardItemInterval.x) - (CardItemInterval.x * half);
-				y = (((int)(i / max)) * CardItemInterval.y);
+				x = ((i % max) * CardItemInterval.x) - (CardItemInterval.x * half);
+				y = ((i / max) * CardItemInterval.y);
 				break;
 			case 9:
-				x = (((int)(i % max)) * CardItemInterval.x) - (CardItemInterval.x * half) + ( i < max ? 0.0f : unit );
-				y = (((int)(i / max)) * CardItemInterval.y);
+				x = ((i % max) * CardItemInterval.x) - (CardItemInterval.x * half) + ( i < max ? 0.0f : unit );
+				y = ((i / max) * CardItemInterval.y);
 				break;
 			case 8:
-				x = (((int)(i % max)) * CardItemInterval.x) - (CardItemInterval.x * half) + unit;
-				y = (((int)(i / max)) * CardItemInterval.y);
+				x = ((i % max) * CardItemInterval.x) - (CardItemInterval.x * half) + unit;
+				y = ((i / max) * CardItemInterval.y);
 				break;
 			case 7:
-				x = (((int)(i % max)) * CardItemInterval.x) - (CardItemInterval.x * half) + ( i < max ? unit : CardItemInterval.x );
-				y = (((int)(i / max)) * CardItemInterval.y);
+				x = ((i % max) * CardItemInterval.x) - (CardItemInterval.x * half) + ( i < max ? unit : CardItemInterval.x );
+				y = ((i / max) * CardItemInterval.y);
 				break;
 			case 6:
 				// Six or fewer cards use one row at y -50. For 6 cards max is 3, so x runs from
 				// -212.5 to 212.5.
-				x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
+				x = (i * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
 				y = -50.0f;
 				break;
 			case 5:
-				x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + CardItemInterval.x;
+				x = (i * CardItemInterval.x) - (CardItemInterval.x * max) + CardItemInterval.x;
 				y = -50.0f;
 				break;
 			case 4:
 				if ( 0 < groupItem.Summary.Count ) {
 					// With summary text present, the four cards are pushed 16 units apart at the
 					// middle, making a gap between the two pairs.
-					x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + unit + ( i < max ? -16 : 16 );
+					x = (i * CardItemInterval.x) - (CardItemInterval.x * max) + unit + ( i < max ? -16 : 16 );
 				} else {
-					x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
+					x = (i * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
 				}
 				y = -50.0f;
 				break;
 			case 3:
 				if ( 0 < groupItem.Summary.Count ) {
 					float delta = CardItemInterval.x + 10;
-					x = (((int)(i)) * delta) - (delta * max) + delta;
+					x = (i * delta) - (delta * max) + delta;
 				} else {
-					x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + CardItemInterval.x;
+					x = (i * CardItemInterval.x) - (CardItemInterval.x * max) + CardItemInterval.x;
 				}
 				y = -50.0f;
 				break;
 			case 2:
-				x = (((int)(i)) * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
+				x = (i * CardItemInterval.x) - (CardItemInterval.x * max) + unit;
 				y = -50.0f;
 				break;
 			// Counts of 1 or above 12 get no layout and stay at the origin.
@@ -331,12 +331,12 @@ public class GroupObject : MonoBehaviour
 			switch( summary.Count ) {
 			case 3:
 				// Three lines sit at -95, 0 and 95.
-				x = (((int)(i)) * SummaryInterval.x) - (SummaryInterval.x);
+				x = (i * SummaryInterval.x) - (SummaryInterval.x);
 				break;
 			case 2:
 				float unit = SummaryInterval.x + 6.0f;
 				// Two lines sit at -101 and 101; any other count leaves every line at x 0.
-				x = (((int)(i)) * (unit * 2.0f) ) - (unit);
+				x = (i * (unit * 2.0f) ) - (unit);
 				break;
 			default:
 				break;
