@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class CardNewPageObject : MonoBehaviour
+public partial class CardNewPageObject : MonoBehaviour
 {
 	public delegate void OnCompleteCallback();
 	

@@ -1,10 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Marker component with no behaviour; its presence on an object is what matters.
+/// The card page's constructor and an empty Main; the page itself is in CardNewPageObject.cs.
 /// </summary>
 [System.Serializable()]
-public class CardNewPageObject : MonoBehaviour
+public partial class CardNewPageObject : MonoBehaviour
 {
     public CardNewPageObject() : base()
     {
