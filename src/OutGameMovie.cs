@@ -121,11 +121,11 @@ public class OutGameMovie : GamePanelContents {
 			return;
 		}
 
-		CurrentPlayVideoUri = newUrl;
-
 		// The old video must be disposed before the new one is created; Stop also clears
-		// CurrentPlayVideoUri, which is set again just above.
+		// CurrentPlayVideoUri, which is set again just below.
 		Stop ();
+
+		CurrentPlayVideoUri = newUrl;
 
 		Video = VideoTexCS.Create (newUrl, isAutoStart, true, 0.0, true, OnVideoStateChanged);
 	}

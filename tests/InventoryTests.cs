@@ -62,6 +62,19 @@ public class InventoryTests
 	}
 
 	[Fact]
+	public void TheLobbysBackgroundMovieKeepsPlayingIntoTheInventory()
+	{
+		using(GameServer.Server server = TestEnv.BootGuestToLobby("Watcher"))
+		{
+			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
+			VideoTexCS.Video video = OutGameMovie.Instance.Video;
+			Host.Click("OnInventory", null);
+			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "InventoryScene" && !LoadingIndicator.IsActive));
+			Assert.Same(video, OutGameMovie.Instance.Video);
+		}
+	}
+
+	[Fact]
 	public void ASpareCardIsEquippedInItsArtistsSlotAndThenUnequipped()
 	{
 		using(GameServer.Server server = Owner("Equipper"))
