@@ -59,8 +59,8 @@ public static class SSNation
 			new SSNation.UnityLanguage("de",SystemLanguage.German), //0x0407 독일
 			new SSNation.UnityLanguage("el",SystemLanguage.Greek),
 			new SSNation.UnityLanguage("he",SystemLanguage.Hebrew),
-			new SSNation.UnityLanguage("hi",SystemLanguage.Hugarian),
 			new SSNation.UnityLanguage("hu",SystemLanguage.Hugarian),
+			new SSNation.UnityLanguage("hi",SystemLanguage.Hugarian),
 			new SSNation.UnityLanguage("is",SystemLanguage.Icelandic),
 			new SSNation.UnityLanguage("id",SystemLanguage.Indonesian),
 			new SSNation.UnityLanguage("it",SystemLanguage.Italian),
