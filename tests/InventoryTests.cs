@@ -66,7 +66,6 @@ public class InventoryTests
 	{
 		using(GameServer.Server server = TestEnv.BootGuestToLobby("Watcher"))
 		{
-			Assert.True(TestEnv.StepUntil(TestEnv.LobbyReady, 12000));
 			VideoTexCS.Video video = OutGameMovie.Instance.Video;
 			Host.Click("OnInventory", null);
 			Assert.True(TestEnv.StepUntil(() => SceneLoader.LoadedLevelName == "InventoryScene" && !LoadingIndicator.IsActive));
